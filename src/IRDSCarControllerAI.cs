@@ -1355,7 +1355,7 @@ public class IRDSCarControllerAI : MonoBehaviour
 
         switch ((IRDSManager.RaceModes)IRDSMonobehaviorSingleton<IRDSManager>.Instance.raceModes)
         {
-            case IRDSManager.RaceModes.Normal:
+            case IRDSManager.RaceModes.Circuit:
                 return;
             case IRDSManager.RaceModes.LastManStanding:
                 ApplyRaceEndSettings();

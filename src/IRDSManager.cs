@@ -60,7 +60,8 @@ public class IRDSManager : IRDSMonobehaviorSingleton<IRDSManager> {
         CheckPoints,
         CaptureTheFlag,
         SpeedTrap,
-        Sprint
+        Sprint,
+        Undefined
     }
     [System.Serializable]
     public class IRDSSubTrackData {

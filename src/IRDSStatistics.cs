@@ -479,7 +479,7 @@ public class IRDSStatistics : IRDSMonobehaviorSingleton <IRDSStatistics>
             onRacePositionChangedAnyCar();
     }
 
-    void timeFormat(float ellapsedTime, out string timeCounter)
+    internal void timeFormat(float ellapsedTime, out string timeCounter)
     {
         float ellapsedTime1 = ellapsedTime;
 

@@ -1983,7 +1983,7 @@ public class IRDSWheel : MonoBehaviour
 
     }
 
-    static Vector3 RotatePointAroundPivot(Vector3 point, Vector3 pivot, Vector3 angles) 
+    internal static Vector3 RotatePointAroundPivot(Vector3 point, Vector3 pivot, Vector3 angles) 
     {
         Vector3 dir = point - pivot; // get point direction relative to pivot
         dir = Quaternion.Euler(angles) * dir; // rotate it
