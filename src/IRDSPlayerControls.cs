@@ -79,4 +79,119 @@ public class IRDSPlayerControls : MonoBehaviour
     public int mobileControlSelected;
     public List<string> gearShifterButtons = new List<string>();
     public bool useGearShifter;
+
+    private IRDSCarControllInput carInputs;
+    private float steer;
+    private float clutch;
+    private float handbrake;
+
+    void Awake()
+    {
+        carInputs = GetComponent<IRDSCarControllInput>();
+    }
+
+    //Reads the player's input each frame and writes it to the car, leaving to the AI what the player's aids give it.
+    void Update()
+    {
+        if (!carInputs.carPilot)
+            return;
+
+        float steerInput, throttleInput, brakeInput, clutchInput, handbrakeInput;
+        bool shiftUpPressed, shiftDownPressed, startEnginePressed, nitroHeld, sirenPressed;
+        if (controlType == ControlType.Keyboard)
+        {
+            steerInput = (Input.GetKey(rightKey) ? 1f : 0f) - (Input.GetKey(leftKey) ? 1f : 0f);
+            throttleInput = (Input.GetKey(throttleKey) || Input.GetKey(altThrottleKey)) ? 1f : 0f;
+            brakeInput = Input.GetKey(brakesKey) ? 1f : 0f;
+            clutchInput = Input.GetKey(clutchKey) ? 1f : 0f;
+            handbrakeInput = Input.GetKey(handbrakeKey) ? 1f : 0f;
+            shiftUpPressed = Input.GetKeyDown(shiftUpKey);
+            shiftDownPressed = Input.GetKeyDown(shiftDownKey);
+            startEnginePressed = Input.GetKeyDown(startEngineKey);
+            nitroHeld = Input.GetKey(nitroKey);
+            sirenPressed = Input.GetKeyDown(activateSirenKey);
+        }
+        else
+        {
+            steerInput = Input.GetAxis(steeringAxis);
+            throttleInput = Input.GetAxis(throttleAxis);
+            brakeInput = Input.GetAxis(brakeAxis);
+            //One axis for both pedals: throttle forward, brake backward
+            if (combinedAxisPedals)
+                brakeInput = -throttleInput;
+            //A button instead of the pedal's axis
+            if (overrideThrottleAxis)
+                throttleInput = Input.GetButton(throttleButton) ? 1f : 0f;
+            if (overrideBrakeAxis)
+                brakeInput = Input.GetButton(brakeButton) ? 1f : 0f;
+            clutchInput = Input.GetAxis(clutchAxis);
+            handbrakeInput = Input.GetButton(handbrakeButton) ? 1f : 0f;
+            shiftUpPressed = Input.GetButtonDown(shiftUpButton);
+            shiftDownPressed = Input.GetButtonDown(shiftDownButton);
+            startEnginePressed = Input.GetButtonDown(startEngineButton);
+            nitroHeld = Input.GetButton(nitroButton);
+            sirenPressed = Input.GetButtonDown(activateSirenButton);
+        }
+        throttleInput = Mathf.Clamp01(throttleInput);
+        brakeInput = Mathf.Clamp01(brakeInput);
+
+        //Digital input is ramped: pressing takes the *Time, releasing the *ReleaseTime (seconds from 0 to full)
+        float speed = carInputs.GetCarSpeed();
+        float steerRampTime = steerTime + veloSteerTime * speed;
+        if (steerInput * steer < 0)
+            steerRampTime /= steerCorrectionFactor;
+        steer = Ramp(steer, steerInput, steerRampTime, steerReleaseTime + veloSteerReleaseTime * speed);
+        if (carInputs.tclTriggered)
+            Car.Throttle = Ramp(Car.Throttle, throttleInput, throttleTimeTraction, throttleReleaseTimeTraction);
+        else
+            Car.Throttle = Ramp(Car.Throttle, throttleInput, throttleTime, throttleReleaseTime);
+        Car.Brake = Ramp(Car.Brake, brakeInput, throttleTime, throttleReleaseTime);
+        Car.ThrottleInput = throttleInput;
+        clutch = Ramp(clutch, clutchInput, clutchTime, clutchReleaseTime);
+        handbrake = Ramp(handbrake, handbrakeInput, handbrakeTime, handbrakeReleaseTime);
+
+        if (!carInputs.auto2)
+            carInputs.setSteerInput(steer);
+        if (!carInputs.auto3)
+            carInputs.setThrottleInput(Car.Throttle);
+        if (!carInputs.auto1)
+            carInputs.setBrakeInput(Car.Brake);
+        carInputs.setHandBrakeInput(handbrake);
+        carInputs.setClutchInput(clutch);
+
+        if (useGearShifter)
+        {
+            //gearShifterButtons[i] held selects gear i (0 reverse, 1 neutral, 2 first...); none held is neutral
+            int gearSelected = 1;
+            for (int i = 0; i < gearShifterButtons.Count; i++)
+            {
+                if (Input.GetButton(gearShifterButtons[i]))
+                    gearSelected = i;
+            }
+            if (carInputs.Drivetrain.gearWanted < gearSelected)
+                carInputs.shiftUp();
+            else if (carInputs.Drivetrain.gearWanted > gearSelected)
+                carInputs.shiftDown();
+        }
+        else
+        {
+            if (shiftUpPressed)
+                carInputs.shiftUp();
+            if (shiftDownPressed)
+                carInputs.shiftDown();
+        }
+        if (startEnginePressed)
+            carInputs.StartEngine();
+        carInputs.activateNitro = nitroHeld;
+        if (sirenPressed)
+            carInputs.activatePoliceSiren = !carInputs.activatePoliceSiren;
+    }
+
+    private float Ramp(float current, float target, float time, float releaseTime)
+    {
+        if (!carInputs.controllerInputDigital)
+            return target;
+        float step = Time.deltaTime / (target != 0 ? time : releaseTime);
+        return current + Mathf.Clamp(target - current, -step, step);
+    }
 }
