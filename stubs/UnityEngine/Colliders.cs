@@ -14,6 +14,10 @@ namespace UnityEngine
         [field: SerializeField] public bool isTrigger { get; set; }
         [field: SerializeField] public PhysicMaterial sharedMaterial { get; set; }
 
+        internal ColliderShape m_shape;   // the world shape, kept by PhysicsWorld
+
+        public Collider() { PhysicsWorld.Add(this); }
+
         // The Rigidbody on this object or the nearest parent.
         public Rigidbody attachedRigidbody
         {
@@ -97,6 +101,7 @@ namespace UnityEngine
         // Set by the physics step: the ground contact of the last step.
         internal bool grounded;
         internal WheelHit hit;
+        internal float m_lastCompression = float.NaN;
 
         public bool isGrounded { get { return grounded; } }
         public bool GetGroundHit(out WheelHit hit) { hit = this.hit; return grounded; }
