@@ -21,9 +21,12 @@ namespace UnityEngine
         // Objects built inside `build` get no messages until it returns; then Awake and OnEnable, object by object.
         public static void Load(Action build)
         {
+            int first = s_objects.Count;
             s_loading = true;
             try { build(); }
             finally { s_loading = false; }
+            for (int i = first; i < s_objects.Count; i++)   // stored and read back as a scene is: null arrays, lists and classes become empty ones
+                foreach (Component c in s_objects[i].m_components) Object.Serialize(c);
             Application.isPlaying = true;
             Time.s_levelLoadTime = Time.s_time;
             foreach (GameObject go in s_objects.ToArray())

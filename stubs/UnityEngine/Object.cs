@@ -154,6 +154,14 @@ namespace UnityEngine
             return go;
         }
 
+        internal static void Serialize(Component c)
+        {
+            foreach (FieldInfo f in SerializedFields(c.GetType()))
+                f.SetValue(c, CopyValue(f.FieldType, f.GetValue(c), s_noMap, 0));
+        }
+
+        static readonly Dictionary<Object, Object> s_noMap = new Dictionary<Object, Object>();
+
         static void CopyFields(Component src, Component dst, Dictionary<Object, Object> map)
         {
             Behaviour b = src as Behaviour;
