@@ -627,6 +627,58 @@ public class IRDSWPManager : IRDSMonobehaviorSingleton<IRDSWPManager>
 
     #region preProcessedData
 
+    //processes all the track data (main track, pit line and sub tracks) from the waypoints containers, as selecting the IRDSManager object on the editor did
+    public void ProcessTrackData()
+    {
+        GetWaypoinsInitial();
+        GetTrackLimitsInitial();
+        ProcessTrackData(waypointsSerialized, waypointsLeftSerialized, waypointsRightSerialized, ref SegmentDistanceFromStart1, ref radius1, ref radiusHill1, ref bankedAngle1, ref currentWaypointLeft1, ref currentWaypointRight1);
+        if (pitsActive && transform.parent.Find("PitLine_Track"))
+        {
+            GetWaypoinsPitsInitial();
+            radiusPit1 = GetRadius(waypointsPitsSerialized);
+        }
+        foreach (var a in transform.root.GetComponent<IRDSManager>().mainManager)
+        {
+            ProcessTrackData(a.waypointsSerialized, a.waypointsLeftSerialized, a.waypointsRightSerialized, ref a.SegmentDistanceFromStart1, ref a.radius1, ref a.radiusHill1, ref a.bankedAngle1, ref a.currentWaypointLeft1, ref a.currentWaypointRight1);
+            a.dataNotProcessed = false;
+        }
+        dataNotProcessed = false;
+    }
+
+    void ProcessTrackData(List<Transform> Waypoints, List<Transform> waypointsLeft, List<Transform> waypointsRight, ref float[] SegmentDistanceFromStart, ref float[] radius, ref float[] radiusHill, ref float[] bankedAngle, ref int[] currentWaypointLeft, ref int[] currentWaypointRight)
+    {
+        radius = GetRadius(Waypoints);
+        GetRadiusHill(ref radiusHill, Waypoints);
+        SegmentDistanceFromStart = new float[Waypoints.Count];
+        bankedAngle = CalculateBanked ? new float[Waypoints.Count] : null;
+        currentWaypointLeft = new int[Waypoints.Count];
+        currentWaypointRight = new int[Waypoints.Count];
+        for (int i = 0; i < Waypoints.Count; i++)
+        {
+            SegmentDistanceFromStart[i] = i > 0 ? SegmentDistanceFromStart[i - 1] + Vector3.Distance(Waypoints[i - 1].position, Waypoints[i].position) : 0;
+            currentWaypointLeft[i] = GetNearWaytpointTrackLimit(Waypoints[i], waypointsLeft, true);
+            currentWaypointRight[i] = GetNearWaytpointTrackLimit(Waypoints[i], waypointsRight, true);
+            if (CalculateBanked)
+            {
+                //positive when the outer side of the curve is the higher one
+                bankedAngle[i] = GetForwardAngle(waypointsLeft[currentWaypointLeft[i]], waypointsRight[currentWaypointRight[i]]) * (Waypoints[i].tag == "RGT" ? 1 : -1);
+            }
+        }
+    }
+
+    float[] GetRadius(List<Transform> Waypoints)
+    {
+        segmentsIsCurve = new bool[Waypoints.Count];
+        SegmentDistanceC = new float[Waypoints.Count];
+        float[] segmentDistance = new float[Waypoints.Count];
+        for (int i = 0; i < Waypoints.Count; i++)
+        {
+            GetDistanceOfSegments(i, Waypoints, ref segmentDistance);
+        }
+        return (GetRadius(Waypoints, Waypoints.Count, segmentDistance, SegmentDistanceC));
+    }
+
     void GetDistanceOfSegments(int i, List<Transform> Waypoints, ref float[] SegmentDistance)
     {
         int l = i;
