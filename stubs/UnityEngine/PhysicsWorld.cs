@@ -9,7 +9,7 @@ namespace UnityEngine
     // A collider's world shape, computed once per physics state.
     internal sealed class ColliderShape
     {
-        internal int epoch = -1, version = -1;
+        internal int epoch = -1, version = -1, bodyVersion = -1;
         internal Rigidbody body;                 // the attached rigidbody, null for a static collider
         internal Vector3 c, ax, ay, az, h;       // center, unit axes, half extents
         internal Vector3 min, max;               // world AABB
@@ -81,9 +81,13 @@ namespace UnityEngine
                 Math.Abs(s.ax.z) * s.h.x + Math.Abs(s.ay.z) * s.h.y + Math.Abs(s.az.z) * s.h.z);
             s.min = s.c - e;
             s.max = s.c + e;
-            Rigidbody body = null;
-            for (Transform p = t; p != null && body == null; p = p.m_parent) body = p.GetComponent<Rigidbody>();
-            s.body = body != null && !body.m_destroyed ? body : null;
+            if (s.bodyVersion != Engine.s_version)
+            {
+                s.bodyVersion = Engine.s_version;
+                Rigidbody body = null;
+                for (Transform p = t; p != null && body == null; p = p.m_parent) body = p.GetComponent<Rigidbody>();
+                s.body = body != null && !body.m_destroyed ? body : null;
+            }
             return s;
         }
 
@@ -341,7 +345,7 @@ namespace UnityEngine
             float r = w.radius, travel = w.suspensionDistance;
             Transform t = w.transform;
             Vector3 up = t.up;
-            if (b == null || b.isKinematic || !Live(b) || !Raycast(t.position, -up, travel + r, -1, b, false, out hit))
+            if (b == null || b.isKinematic || !Raycast(t.position, -up, travel + r, -1, b, false, out hit))
             {
                 w.grounded = false;
                 w.hit = new WheelHit();
@@ -410,8 +414,8 @@ namespace UnityEngine
         struct Contact
         {
             public Vector3 p, n;                 // point, normal pushing the pair's first collider out
-            public float depth, j, k;
-            public Vector3 ra, rb;
+            public float depth, j, k;             // depth, accumulated impulse, 1 / effective mass
+            public Vector3 rna, rnb, wa, wb;       // r x n for each body, and its turn per unit impulse
         }
 
         sealed class Pair
@@ -420,6 +424,7 @@ namespace UnityEngine
             public bool trigger, entered, flip;
             public int seen, first, count;
             public Rigidbody ba, bb;             // dynamic bodies, else null
+            public float ima, imb;               // their inverse masses
             public Vector3 relativeVelocity;     // of a's body against b's before the response
             public Collision ca, cb;
         }
@@ -429,7 +434,6 @@ namespace UnityEngine
         static readonly List<long> s_gone = new List<long>();
         static Contact[] s_c = new Contact[64];
         static int s_cn;
-        static readonly float[,] s_R = new float[3, 3], s_AR = new float[3, 3];
 
         static void Contacts()
         {
@@ -500,87 +504,61 @@ namespace UnityEngine
             s_c[s_cn++] = new Contact { p = p, n = n, depth = depth };
         }
 
-        // Corners of each box inside the other; when none is (edges crossing), the separating-axis overlap.
+        // The normal is the separating axis of least overlap; the points are the corners of each box inside the other
+        // (when none is, edges crossing: the middle of the overlap), each with its depth along the normal.
         static void BoxContacts(ColliderShape sa, ColliderShape sb)
         {
-            int before = s_cn;
-            Corners(sa, sb, 1f);
-            Corners(sb, sa, -1f);
-            if (s_cn > before) return;
             Vector3 axis;
             float depth;
             if (!Sat(sa, sb, out axis, out depth)) return;
+            int before = s_cn;
+            Corners(sa, sb, axis, Vector3.Dot(sb.c, axis) + Extent(sb, axis), 1f, depth);
+            Corners(sb, sa, axis, Vector3.Dot(sa.c, axis) - Extent(sa, axis), -1f, depth);
+            if (s_cn > before) return;
             Vector3 lo = new Vector3(Math.Max(sa.min.x, sb.min.x), Math.Max(sa.min.y, sb.min.y), Math.Max(sa.min.z, sb.min.z));
             Vector3 hi = new Vector3(Math.Min(sa.max.x, sb.max.x), Math.Min(sa.max.y, sb.max.y), Math.Min(sa.max.z, sb.max.z));
             AddContact((lo + hi) * 0.5f, axis, depth);
         }
 
-        // Each corner of x inside y: the normal of y's face on x's side with the least depth (sign -1: pushes y instead).
-        static void Corners(ColliderShape x, ColliderShape y, float sign)
+        // Each corner of x inside y, its depth past y's face `surface` along the normal (side -1: corners of the second box).
+        static void Corners(ColliderShape x, ColliderShape y, Vector3 normal, float surface, float side, float maxDepth)
         {
-            Vector3 toX = x.c - y.c;
-            float sx = Vector3.Dot(toX, y.ax) >= 0f ? 1f : -1f, sy = Vector3.Dot(toX, y.ay) >= 0f ? 1f : -1f, sz = Vector3.Dot(toX, y.az) >= 0f ? 1f : -1f;
             for (int i = 0; i < 8; i++)
             {
                 Vector3 corner = x.c + x.ax * ((i & 1) == 0 ? -x.h.x : x.h.x) + x.ay * ((i & 2) == 0 ? -x.h.y : x.h.y) + x.az * ((i & 4) == 0 ? -x.h.z : x.h.z);
                 Vector3 rel = corner - y.c;
-                float lx = Vector3.Dot(rel, y.ax), ly = Vector3.Dot(rel, y.ay), lz = Vector3.Dot(rel, y.az);
-                if (Math.Abs(lx) > y.h.x || Math.Abs(ly) > y.h.y || Math.Abs(lz) > y.h.z) continue;
-                float dx = y.h.x - sx * lx, dy = y.h.y - sy * ly, dz = y.h.z - sz * lz;
-                Vector3 n;
-                float depth;
-                if (dy <= dx && dy <= dz) { n = y.ay * sy; depth = dy; }
-                else if (dx <= dz) { n = y.ax * sx; depth = dx; }
-                else { n = y.az * sz; depth = dz; }
-                AddContact(corner, n * sign, depth);
+                if (Math.Abs(Vector3.Dot(rel, y.ax)) > y.h.x || Math.Abs(Vector3.Dot(rel, y.ay)) > y.h.y || Math.Abs(Vector3.Dot(rel, y.az)) > y.h.z) continue;
+                float depth = side * (surface - Vector3.Dot(corner, normal));
+                AddContact(corner, normal, Mathf.Clamp(depth, 0f, maxDepth));
             }
         }
 
-        // Separating-axis test of two oriented boxes; the axis of least overlap points from b towards a.
+        // Separating-axis test of two oriented boxes (faces, then edge pairs); the axis of least overlap points from b towards a.
         static bool Sat(ColliderShape a, ColliderShape b, out Vector3 axis, out float depth)
         {
             axis = Vector3.up;
             depth = float.PositiveInfinity;
             Vector3 d = b.c - a.c;
+            if (!Test(a, b, a.ax, d, ref axis, ref depth) || !Test(a, b, a.ay, d, ref axis, ref depth) || !Test(a, b, a.az, d, ref axis, ref depth)
+                || !Test(a, b, b.ax, d, ref axis, ref depth) || !Test(a, b, b.ay, d, ref axis, ref depth) || !Test(a, b, b.az, d, ref axis, ref depth))
+                return false;
             for (int i = 0; i < 3; i++)
                 for (int j = 0; j < 3; j++)
                 {
-                    s_R[i, j] = Vector3.Dot(Axis(a, i), Axis(b, j));
-                    s_AR[i, j] = Math.Abs(s_R[i, j]) + 1e-6f;
-                }
-            for (int i = 0; i < 3; i++)
-            {
-                float ra = Half(a, i), rb = Half(b, 0) * s_AR[i, 0] + Half(b, 1) * s_AR[i, 1] + Half(b, 2) * s_AR[i, 2];
-                if (!Test(Axis(a, i), d, ra + rb, ref axis, ref depth)) return false;
-            }
-            for (int j = 0; j < 3; j++)
-            {
-                float ra = Half(a, 0) * s_AR[0, j] + Half(a, 1) * s_AR[1, j] + Half(a, 2) * s_AR[2, j], rb = Half(b, j);
-                if (!Test(Axis(b, j), d, ra + rb, ref axis, ref depth)) return false;
-            }
-            for (int i = 0; i < 3; i++)
-                for (int j = 0; j < 3; j++)
-                {
-                    Vector3 c = Vector3.Cross(Axis(a, i), Axis(b, j));
+                    Vector3 c = Vector3.Cross(i == 0 ? a.ax : i == 1 ? a.ay : a.az, j == 0 ? b.ax : j == 1 ? b.ay : b.az);
                     float len = c.magnitude;
-                    if (len < 1e-4f) continue;
-                    c /= len;
-                    float ra = Extent(a, c), rb = Extent(b, c);
-                    if (!Test(c, d, ra + rb, ref axis, ref depth)) return false;
+                    if (len > 1e-4f && !Test(a, b, c / len, d, ref axis, ref depth)) return false;
                 }
             return true;
         }
 
-        static bool Test(Vector3 u, Vector3 d, float reach, ref Vector3 axis, ref float depth)
+        static bool Test(ColliderShape a, ColliderShape b, Vector3 u, Vector3 d, ref Vector3 axis, ref float depth)
         {
-            float dist = Vector3.Dot(d, u), overlap = reach - Math.Abs(dist);
+            float dist = Vector3.Dot(d, u), overlap = Extent(a, u) + Extent(b, u) - Math.Abs(dist);
             if (overlap < 0f) return false;
             if (overlap < depth) { depth = overlap; axis = dist > 0f ? -u : u; }
             return true;
         }
-
-        static Vector3 Axis(ColliderShape s, int i) { return i == 0 ? s.ax : i == 1 ? s.ay : s.az; }
-        static float Half(ColliderShape s, int i) { return i == 0 ? s.h.x : i == 1 ? s.h.y : s.h.z; }
 
         // Impulses along the normals (no bounce, no friction), then the bodies pushed apart by the depth.
         static void Solve()
@@ -590,22 +568,25 @@ namespace UnityEngine
                 Pair p = s_touched[pi];
                 if (p.trigger) continue;
                 Vector3 comA = p.ba != null ? WorldCom(p.ba) : Vector3.zero, comB = p.bb != null ? WorldCom(p.bb) : Vector3.zero;
+                Quaternion qa = p.ba != null ? p.ba.transform.rotation : Quaternion.identity, qb = p.bb != null ? p.bb.transform.rotation : Quaternion.identity;
+                p.ima = p.ba != null ? 1f / Math.Max(p.ba.mass, 1e-7f) : 0f;
+                p.imb = p.bb != null ? 1f / Math.Max(p.bb.mass, 1e-7f) : 0f;
                 for (int i = p.first; i < p.first + p.count; i++)
                 {
                     if (p.flip) s_c[i].n = -s_c[i].n;
                     Vector3 n = s_c[i].n;
-                    float k = 0f;
+                    float k = p.ima + p.imb;
                     if (p.ba != null)
                     {
-                        s_c[i].ra = s_c[i].p - comA;
-                        Vector3 rn = Vector3.Cross(s_c[i].ra, n);
-                        k += 1f / Math.Max(p.ba.mass, 1e-7f) + Vector3.Dot(rn, InvInertia(p.ba, p.ba.transform.rotation, rn));
+                        s_c[i].rna = Vector3.Cross(s_c[i].p - comA, n);
+                        s_c[i].wa = InvInertia(p.ba, qa, s_c[i].rna);
+                        k += Vector3.Dot(s_c[i].rna, s_c[i].wa);
                     }
                     if (p.bb != null)
                     {
-                        s_c[i].rb = s_c[i].p - comB;
-                        Vector3 rn = Vector3.Cross(s_c[i].rb, n);
-                        k += 1f / Math.Max(p.bb.mass, 1e-7f) + Vector3.Dot(rn, InvInertia(p.bb, p.bb.transform.rotation, rn));
+                        s_c[i].rnb = Vector3.Cross(s_c[i].p - comB, n);
+                        s_c[i].wb = InvInertia(p.bb, qb, s_c[i].rnb);
+                        k += Vector3.Dot(s_c[i].rnb, s_c[i].wb);
                     }
                     s_c[i].k = k > 0f ? 1f / k : 0f;
                     s_c[i].j = 0f;
@@ -616,42 +597,39 @@ namespace UnityEngine
                 {
                     Pair p = s_touched[pi];
                     if (p.trigger) continue;
+                    Vector3 va = Vector3.zero, wa = Vector3.zero, vb = Vector3.zero, wb = Vector3.zero;
+                    if (p.ba != null) { va = p.ba.velocity; wa = p.ba.angularVelocity; }
+                    if (p.bb != null) { vb = p.bb.velocity; wb = p.bb.angularVelocity; }
                     for (int i = p.first; i < p.first + p.count; i++)
                     {
                         Vector3 n = s_c[i].n;
-                        Vector3 va = p.ba != null ? p.ba.velocity + Vector3.Cross(p.ba.angularVelocity, s_c[i].ra) : Vector3.zero;
-                        Vector3 vb = p.bb != null ? p.bb.velocity + Vector3.Cross(p.bb.angularVelocity, s_c[i].rb) : Vector3.zero;
-                        float vn = Vector3.Dot(va - vb, n);
+                        float vn = Vector3.Dot(va - vb, n) + Vector3.Dot(wa, s_c[i].rna) - Vector3.Dot(wb, s_c[i].rnb);
                         float j = Math.Max(s_c[i].j - vn * s_c[i].k, 0f), dj = j - s_c[i].j;
                         if (dj == 0f) continue;
                         s_c[i].j = j;
-                        Vector3 P = n * dj;
-                        if (p.ba != null) Push(p.ba, s_c[i].ra, P);
-                        if (p.bb != null) Push(p.bb, s_c[i].rb, -P);
+                        va += n * (dj * p.ima);
+                        wa += s_c[i].wa * dj;
+                        vb -= n * (dj * p.imb);
+                        wb -= s_c[i].wb * dj;
                     }
+                    if (p.ba != null) { p.ba.velocity = va; p.ba.angularVelocity = wa; }
+                    if (p.bb != null) { p.bb.velocity = vb; p.bb.angularVelocity = wb; }
                 }
             for (int pi = 0; pi < s_touched.Count; pi++)
             {
                 Pair p = s_touched[pi];
-                if (p.trigger) continue;
+                if (p.trigger || p.ima + p.imb == 0f) continue;
                 int deepest = p.first;
                 for (int i = p.first; i < p.first + p.count; i++) if (s_c[i].depth > s_c[deepest].depth) deepest = i;
                 float corr = (s_c[deepest].depth - Slop) * Baumgarte;
                 if (corr <= 0f) continue;
-                float ia = p.ba != null ? 1f / Math.Max(p.ba.mass, 1e-7f) : 0f, ib = p.bb != null ? 1f / Math.Max(p.bb.mass, 1e-7f) : 0f;
-                Vector3 move = s_c[deepest].n * (corr / (ia + ib));
-                if (p.ba != null) p.ba.transform.position += move * ia;
-                if (p.bb != null) p.bb.transform.position -= move * ib;
+                Vector3 move = s_c[deepest].n * (corr / (p.ima + p.imb));
+                if (p.ba != null) p.ba.transform.position += move * p.ima;
+                if (p.bb != null) p.bb.transform.position -= move * p.imb;
             }
         }
 
         static Vector3 WorldCom(Rigidbody b) { Transform t = b.transform; return t.position + t.rotation * b.centerOfMass; }
-
-        static void Push(Rigidbody b, Vector3 r, Vector3 impulse)
-        {
-            b.velocity += impulse / Math.Max(b.mass, 1e-7f);
-            b.angularVelocity += InvInertia(b, b.transform.rotation, Vector3.Cross(r, impulse));
-        }
 
         // ---- messages: Enter/Stay for what touches this step, Exit for what stopped touching
 

@@ -9,20 +9,18 @@ public class CarPhysicsTests
     readonly ITestOutputHelper output;
     public CarPhysicsTests(ITestOutputHelper output) { this.output = output; }
 
+    // The example's track with one car on its first grid slot, facing the start line along +z.
     static GameObject Spawn(bool arcade, bool oldSuspension)
     {
         GameObject car = null;
         Engine.Load(() =>
         {
-            var ground = new GameObject("Ground");
-            var box = ground.AddComponent<BoxCollider>();
-            box.center = new Vector3(0f, -0.5f, 0f);
-            box.size = new Vector3(2000f, 1f, 2000f);
-            box.sharedMaterial = new PhysicMaterial { dynamicFriction = 1f };
+            IRDSWPManager wp = ExampleTrack.Build(new GameObject("IRDS"));
+            Transform slot = wp.transform.parent.Find("Grid").Find("Slot1");
             GameObject template = ExampleCar.Build(arcade);
             if (!oldSuspension)
                 foreach (IRDSWheel w in template.GetComponent<IRDSCarControllInput>().wheels) w.oldSuspension = false;
-            car = (GameObject)UnityEngine.Object.Instantiate(template, new Vector3(0f, 0.05f, 0f), Quaternion.identity);
+            car = (GameObject)UnityEngine.Object.Instantiate(template, slot.position + Vector3.up * 0.05f, slot.rotation);
             car.SetActive(true);
         });
         return car;
@@ -56,7 +54,8 @@ public class CarPhysicsTests
             }
             output.WriteLine("rest y " + car.transform.position.y + " v " + body.velocity.magnitude + " pos " + V(car.transform.position));
             Assert.True(body.velocity.magnitude < 0.05f);
-            Assert.True(new Vector2(car.transform.position.x, car.transform.position.z).magnitude < 0.05f);
+            Vector3 start = car.transform.position;
+            Assert.True(new Vector2(start.x - -3f, start.z - 124f).magnitude < 0.05f);   // not drifting off its slot
             Assert.InRange(car.transform.position.y, -0.1f, 0.1f);   // body's box bottom 0.2 m above the root: clear of the ground
 
             input.StartEngine();
@@ -81,7 +80,7 @@ public class CarPhysicsTests
             Assert.True(local.z > 25f);
             Assert.True(Math.Abs(local.x) < 1f);
             Assert.True(maxGear >= 4);
-            Assert.True(car.transform.position.z > 100f);
+            Assert.True(car.transform.position.z - start.z > 100f);
 
             input.setThrottleInput(0f);
             input.setBrakeInput(1f);
@@ -138,7 +137,7 @@ public class CarPhysicsTests
             output.WriteLine("after 8 s throttle: velocity " + V(local) + " max gear " + maxGear + " rpm " + drivetrain.rpm + " pos " + V(car.transform.position));
             Assert.True(local.z > 15f);
             Assert.True(Math.Abs(local.x) < 1f);
-            Assert.True(car.transform.position.z > 50f);
+            Assert.True(car.transform.position.z - 124f > 50f);
             Assert.True(maxGear >= 3);
 
             input.setThrottleInput(0.4f);
