@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: the physics simulation behind Physics, Rigidbody and the colliders.
 // Plain, not PhysX: every collider is an oriented box for contacts (a capsule is a capsule for rays, a mesh its bounds),
-// contacts are box corners inside the other box with impulses and no friction, a WheelCollider is a raycast spring.
+// contacts take the separating axis of least overlap as normal and the box corners as points, with impulses and no friction;
+// a WheelCollider is a raycast spring.
 using System;
 using System.Collections.Generic;
 
