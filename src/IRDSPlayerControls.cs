@@ -157,7 +157,8 @@ public class IRDSPlayerControls : MonoBehaviour
         if (!carInputs.auto1)
             carInputs.setBrakeInput(Car.Brake);
         carInputs.setHandBrakeInput(handbrake);
-        carInputs.setClutchInput(clutch);
+        //The drivetrain's clutch is its engagement (1 engaged): the pedal pressed disengages it
+        carInputs.setClutchInput(1f - clutch);
 
         if (useGearShifter)
         {
