@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-//Where the car is on the track: its waypoints, its laps and its race end.
+//Where the car is on the track: the waypoint it is at, the waypoint it steers to, its place between the track limits,
+//its laps, its progress through the race and its race end.
+//It runs for every car, players too, because the other cars read these values.
 public class IRDSNavigateTWaypoints : MonoBehaviour
 {
     public enum SubTrackChooseModes
@@ -20,19 +22,21 @@ public class IRDSNavigateTWaypoints : MonoBehaviour
     public event NavigationEventHandler OnRaceEnded;
     public event LapCompletedHandler OnLapCompletedValue;
 
-    public int currentWaypoint;
-    public int currentWaypointS;
-    public int currentWaypointB;
-    public int currentWaypointPit;
-    public int currentWaypointLaps;
-    public int previousWaypointSteer;
-    public int previousWaypoint;
-    public int currentWaypointLeft;
+    //Indices into the waypoints of the current track
+    public int currentWaypoint;             //the look-ahead waypoint the AI steers to
+    public int currentWaypointS;            //the waypoint the car is at: the last one it passed
+    public int currentWaypointB;            //the AI's own cursor for its brake look-ahead
+    public int currentWaypointPit;          //the look-ahead waypoint on the pit lane, 0 off the pit lane
+    public int currentWaypointLaps;         //how far the car went round in this lap
+    public int previousWaypointSteer;       //the waypoint before currentWaypoint
+    public int previousWaypoint;            //the previous currentWaypointS
+    public int currentWaypointLeft;         //the track limit waypoints beside currentWaypoint
     public int currentWaypointRight;
-    public int currentWaypointLeftOnCar;
+    public int currentWaypointLeftOnCar;    //the track limit waypoints beside currentWaypointS
     public int currentWaypointRightOnCar;
-    public int currentTrack;
+    public int currentTrack;                //0 is the main track, k is IRDSManager's mainManager[k - 1]
 
+    //Data of the current track
     public List<Transform> waypoints;
     public List<Transform> waypointsLeft;
     public List<Transform> waypointsRight;
@@ -42,12 +46,15 @@ public class IRDSNavigateTWaypoints : MonoBehaviour
     public int[] managerCurrentWaypointLeft;
     public int[] managerCurrentWaypointRight;
 
+    //The car position in the frame of: currentWaypoint, currentWaypointS and its track limits;
+    //the steering target in the frame of the track limits beside currentWaypoint
     public Vector3 RelativeWaypointPosition;
     public Vector3 RelativeWaypointPositionSideways;
     public Vector3 RelativeWaypointPositionLeftOnCar;
     public Vector3 RelativeWaypointPositionRightOnCar;
     public Vector3 relativeLWPosition;
     public Vector3 relativeRWPosition;
+    //Room for the AI offsets, left and right of the racing line at currentWaypoint
     public float clampOffsetL;
     public float clampOffsetR;
 
@@ -59,16 +66,352 @@ public class IRDSNavigateTWaypoints : MonoBehaviour
     public List<int> nextTrackPath = new List<int>();
     public Transform CurrentWaypointTransform;
 
+    const float jumpDistance = 10f;         //a car moved farther in one step was placed: look for its waypoint again
+    const float wrongWayDistance = 15f;     //metres against the track before the car goes the wrong way, and back to clear it
+
+    IRDSCarControllerAI carAI;
+    Transform myTransform;
+    float[] segmentDistanceFromStart;
+    float lapLength;
+    bool closedTrack;
+    Vector3 lastPosition;
+    float wrongWayCounter;
+    bool wrongWay;
+    bool behindStartLine;
+    bool raceEnded;
+
+    void Awake()
+    {
+        //a new one for every car, even when the prefab's reference was copied
+        CurrentWaypointTransform = new GameObject(name + "_CurrentWaypoint").transform;
+        Initialize();
+    }
+
+    void OnDestroy()
+    {
+        if (CurrentWaypointTransform != null)
+            Destroy(CurrentWaypointTransform.gameObject);
+    }
+
     public void Initialize()
     {
+        carAI = GetComponent<IRDSCarControllerAI>();
+        myTransform = transform;
+        if (CurrentWaypointTransform == null)
+            CurrentWaypointTransform = new GameObject(name + "_CurrentWaypoint").transform;
+        Lap = 1;
+        onPits = false;
+        GoPits = false;
+        currentWaypointPit = 0;
+        nextTrackPath = new List<int>();
+        raceEnded = false;
+        wrongWayCounter = 0f;
+        if (wrongWay)
+            SetWrongWay(false);
+        currentTrack = 0;
+        BindTrack();
+        if (waypoints.Count < 2)
+            return;
+
+        lastPosition = myTransform.position;
+        currentWaypointLaps = 0;
+        FindNearestWaypoint(lastPosition);
+        FollowTrack(lastPosition);
+        previousWaypoint = currentWaypointB = currentWaypointLaps = currentWaypoint = currentWaypointS;
+        //a car on a grid behind the line crosses it once before its first lap
+        behindStartLine = closedTrack && currentWaypointS >= waypoints.Count / 2;
+        UpdateTrackPosition(lastPosition);
+        //the steering target is on the racing line until the AI steers
+        CurrentWaypointTransform.position = waypoints[currentWaypoint].position;
+        UpdateTrackPosition(lastPosition);
+        UpdateRaceProgress();
     }
 
+    //Moves the car on track (0 the main track), at the given waypoint of that track
     public void SwitchTrack(int track, bool flag, int waypointIndex)
     {
+        currentTrack = track;
+        BindTrack();
+        currentWaypointS = previousWaypoint = currentWaypointB = currentWaypointLaps = Mathf.Clamp(waypointIndex, 0, waypoints.Count - 1);
+        currentWaypoint = currentWaypointS;
+        //the AI keeps a speed per waypoint index, and the indices mean other waypoints now
+        System.Array.Clear(carAI.maxSpeed, 0, carAI.maxSpeed.Length);
+        UpdateTrackPosition(myTransform.position);
     }
 
+    //Distance along the track from the car to the waypoint
     public float GetWaypointDistance(int index)
     {
-        return 0;
+        float distance = segmentDistanceFromStart[index] - (segmentDistanceFromStart[currentWaypointS] + RelativeWaypointPositionSideways.z);
+        if (distance < 0f && closedTrack)
+            distance += lapLength;
+        return distance;
+    }
+
+    void FixedUpdate()
+    {
+        if (waypoints.Count < 2)
+        {
+            //the track was not there when this car woke up
+            Initialize();
+            return;
+        }
+
+        Vector3 position = myTransform.position;
+        if ((position - lastPosition).magnitude > jumpDistance)
+            FindNearestWaypoint(position);
+        else
+            CheckWrongWay(position);
+        lastPosition = position;
+
+        FollowTrack(position);
+        UpdateTrackPosition(position);
+        UpdateRaceProgress();
+
+        if (currentWaypointS == waypoints.Count - 1 && !closedTrack)
+        {
+            if (currentTrack == 0)
+            {
+                //the end of an open track is the finish line
+                if (IRDSStatistics.canRace && !raceEnded)
+                {
+                    CompleteLap();
+                    EndRace();
+                }
+            }
+            else
+            {
+                IRDSManager.IRDSSubTrackData subTrack = IRDSManager.Instance.mainManager[currentTrack - 1];
+                SwitchTrack(subTrack.myMainTrackEnd, false, subTrack.mainTrackEndWaypoint);
+            }
+        }
+    }
+
+    //Takes the data of the current track. The main track's is read from IRDSWPManager's serialized data,
+    //which its Awake copies into its statics: the cars may wake up before it
+    void BindTrack()
+    {
+        if (currentTrack == 0)
+        {
+            IRDSWPManager wpManager = IRDSWPManager.Instance;
+            waypoints = wpManager.waypointsSerialized;
+            waypointsLeft = wpManager.waypointsLeftSerialized;
+            waypointsRight = wpManager.waypointsRightSerialized;
+            radius = wpManager.radius1;
+            radiusHill = wpManager.radiusHill1;
+            bankedAngle = wpManager.bankedAngle1;
+            managerCurrentWaypointLeft = wpManager.currentWaypointLeft1;
+            managerCurrentWaypointRight = wpManager.currentWaypointRight1;
+            segmentDistanceFromStart = wpManager.SegmentDistanceFromStart1;
+            closedTrack = wpManager.AutoClose;
+        }
+        else
+        {
+            IRDSManager.IRDSSubTrackData subTrack = IRDSManager.Instance.mainManager[currentTrack - 1];
+            waypoints = subTrack.waypointsSerialized;
+            waypointsLeft = subTrack.waypointsLeftSerialized;
+            waypointsRight = subTrack.waypointsRightSerialized;
+            radius = subTrack.radius1;
+            radiusHill = subTrack.radiusHill1;
+            bankedAngle = subTrack.bankedAngle1;
+            managerCurrentWaypointLeft = subTrack.currentWaypointLeft1;
+            managerCurrentWaypointRight = subTrack.currentWaypointRight1;
+            segmentDistanceFromStart = subTrack.SegmentDistanceFromStart1;
+            closedTrack = false;
+        }
+        if (waypoints.Count < 2)
+            return;
+
+        int last = waypoints.Count - 1;
+        lapLength = segmentDistanceFromStart[last];
+        if (closedTrack)
+            lapLength += Vector3.Distance(waypoints[last].position, waypoints[0].position);
+    }
+
+    int NextWaypoint(int index)
+    {
+        if (index + 1 < waypoints.Count)
+            return index + 1;
+        return closedTrack ? 0 : -1;
+    }
+
+    int PreviousWaypoint(int index)
+    {
+        if (index > 0)
+            return index - 1;
+        return closedTrack ? waypoints.Count - 1 : -1;
+    }
+
+    //The nearest waypoint to the car, on its level when there is one (bridges)
+    void FindNearestWaypoint(Vector3 position)
+    {
+        float maxHeightDifference = IRDSWPManager.Instance.maxHeightDifference;
+        float nearest = float.MaxValue;
+        float nearestOnLevel = float.MaxValue;
+        int nearestIndex = 0;
+        int nearestOnLevelIndex = -1;
+        for (int i = 0; i < waypoints.Count; i++)
+        {
+            Vector3 toCar = position - waypoints[i].position;
+            float distance = toCar.sqrMagnitude;
+            if (distance < nearest)
+            {
+                nearest = distance;
+                nearestIndex = i;
+            }
+            if (Mathf.Abs(toCar.y) <= maxHeightDifference && distance < nearestOnLevel)
+            {
+                nearestOnLevel = distance;
+                nearestOnLevelIndex = i;
+            }
+        }
+        previousWaypoint = currentWaypointS;
+        currentWaypointS = nearestOnLevelIndex != -1 ? nearestOnLevelIndex : nearestIndex;
+    }
+
+    //Moves currentWaypointS over the waypoints the car passed, forwards or backwards
+    void FollowTrack(Vector3 position)
+    {
+        int count = waypoints.Count;
+        for (int i = 0; i < count; i++)
+        {
+            int next = NextWaypoint(currentWaypointS);
+            if (next == -1 || waypoints[next].InverseTransformPoint(position).z < 0f)
+                break;
+            previousWaypoint = currentWaypointS;
+            currentWaypointS = next;
+            if (next == 0)
+                CrossStartLine();
+            else if (next > currentWaypointLaps && next - currentWaypointLaps < count / 2)
+                currentWaypointLaps = next;
+        }
+        for (int i = 0; i < count && waypoints[currentWaypointS].InverseTransformPoint(position).z < 0f; i++)
+        {
+            int previous = PreviousWaypoint(currentWaypointS);
+            if (previous == -1)
+                break;
+            previousWaypoint = currentWaypointS;
+            currentWaypointS = previous;
+        }
+    }
+
+    //The look-ahead waypoint, the car against the track limits and the room for the AI offsets
+    void UpdateTrackPosition(Vector3 position)
+    {
+        int count = waypoints.Count;
+        RelativeWaypointPositionSideways = waypoints[currentWaypointS].InverseTransformPoint(position);
+
+        //currentWaypoint is the first waypoint at least lookAheadDistance ahead of the car
+        int ahead = currentWaypoint - currentWaypointS;
+        if (closedTrack && ahead < 0)
+            ahead += count;
+        if (ahead < 1 || (closedTrack && ahead >= count / 2))
+        {
+            int next = NextWaypoint(currentWaypointS);
+            currentWaypoint = next == -1 ? currentWaypointS : next;
+        }
+        float lookAhead = carAI.lookAheadDistance;
+        for (int i = 0; i < count; i++)
+        {
+            int previous = PreviousWaypoint(currentWaypoint);
+            if (previous == -1 || previous == currentWaypointS || -waypoints[previous].InverseTransformPoint(position).z < lookAhead)
+                break;
+            currentWaypoint = previous;
+        }
+        for (int i = 0; i < count; i++)
+        {
+            int next = NextWaypoint(currentWaypoint);
+            if (next == -1 || -waypoints[currentWaypoint].InverseTransformPoint(position).z >= lookAhead)
+                break;
+            currentWaypoint = next;
+        }
+        int steer = PreviousWaypoint(currentWaypoint);
+        previousWaypointSteer = steer == -1 ? currentWaypoint : steer;
+        RelativeWaypointPosition = waypoints[currentWaypoint].InverseTransformPoint(position);
+
+        currentWaypointLeftOnCar = managerCurrentWaypointLeft[currentWaypointS];
+        currentWaypointRightOnCar = managerCurrentWaypointRight[currentWaypointS];
+        currentWaypointLeft = managerCurrentWaypointLeft[currentWaypoint];
+        currentWaypointRight = managerCurrentWaypointRight[currentWaypoint];
+        RelativeWaypointPositionLeftOnCar = waypointsLeft[currentWaypointLeftOnCar].InverseTransformPoint(position);
+        RelativeWaypointPositionRightOnCar = waypointsRight[currentWaypointRightOnCar].InverseTransformPoint(position);
+        relativeLWPosition = waypointsLeft[currentWaypointLeft].InverseTransformPoint(CurrentWaypointTransform.position);
+        relativeRWPosition = waypointsRight[currentWaypointRight].InverseTransformPoint(CurrentWaypointTransform.position);
+
+        float margin = carAI.CarWidth / 2f + carAI.sideMargin;
+        Vector3 racingLine = waypoints[currentWaypoint].position;
+        clampOffsetL = Mathf.Max(0f, waypointsLeft[currentWaypointLeft].InverseTransformPoint(racingLine).x - margin);
+        clampOffsetR = Mathf.Max(0f, -waypointsRight[currentWaypointRight].InverseTransformPoint(racingLine).x - margin);
+    }
+
+    //myDistance: what is left of the lap. Position: what is left of the race, the standings key
+    void UpdateRaceProgress()
+    {
+        float covered = Mathf.Clamp(segmentDistanceFromStart[currentWaypointS] + RelativeWaypointPositionSideways.z, 0f, lapLength);
+        carAI.myDistance = lapLength - covered;
+        int lapsLeft = IRDSStatistics.totalLaps - Lap + (behindStartLine ? 1 : 0);
+        carAI.SetPosition(lapsLeft * lapLength + carAI.myDistance);
+    }
+
+    //currentWaypointS went from the last waypoint to the first one
+    void CrossStartLine()
+    {
+        //not a lap when the car had reversed over the line and comes back
+        if (currentWaypointLaps < waypoints.Count / 2)
+            return;
+        currentWaypointLaps = 0;
+        if (behindStartLine)
+        {
+            behindStartLine = false;
+            return;
+        }
+        if (!IRDSStatistics.canRace || raceEnded)
+            return;
+
+        CompleteLap();
+        if (Lap >= IRDSStatistics.totalLaps)
+        {
+            EndRace();
+        }
+        else
+        {
+            Lap++;
+            if (OnLapCompletedValue != null)
+                OnLapCompletedValue(Lap);
+        }
+    }
+
+    void CompleteLap()
+    {
+        carAI.UpdateEllapsedTime();
+        if (carAI.fastestLapTime == 0f || carAI.EllapsedTime < carAI.fastestLapTime)
+            carAI.fastestLapTime = carAI.EllapsedTime;
+        carAI.TimerStart();
+    }
+
+    void EndRace()
+    {
+        raceEnded = true;
+        carAI.SetTotalTime(Time.time - carAI.raceStartTime);
+        if (OnRaceEnded != null)
+            OnRaceEnded();
+    }
+
+    //The car goes the wrong way once it drove wrongWayDistance against the track, and back once it drove as much along it
+    void CheckWrongWay(Vector3 position)
+    {
+        float along = Vector3.Dot(position - lastPosition, waypoints[currentWaypointS].forward);
+        wrongWayCounter = Mathf.Clamp(wrongWayCounter - along, 0f, wrongWayDistance);
+        if (!wrongWay && wrongWayCounter >= wrongWayDistance)
+            SetWrongWay(true);
+        else if (wrongWay && wrongWayCounter <= 0f)
+            SetWrongWay(false);
+    }
+
+    void SetWrongWay(bool value)
+    {
+        wrongWay = value;
+        if (OnWrongWay != null)
+            OnWrongWay(value);
     }
 }
