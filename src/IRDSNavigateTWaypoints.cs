@@ -77,7 +77,6 @@ public class IRDSNavigateTWaypoints : MonoBehaviour
     Vector3 lastPosition;
     float wrongWayCounter;
     bool wrongWay;
-    bool behindStartLine;
     bool raceEnded;
 
     void Awake()
@@ -117,9 +116,9 @@ public class IRDSNavigateTWaypoints : MonoBehaviour
         currentWaypointLaps = 0;
         FindNearestWaypoint(lastPosition);
         FollowTrack(lastPosition);
-        previousWaypoint = currentWaypointB = currentWaypointLaps = currentWaypoint = currentWaypointS;
-        //a car on a grid behind the line crosses it once before its first lap
-        behindStartLine = closedTrack && currentWaypointS >= waypoints.Count / 2;
+        previousWaypoint = currentWaypointB = currentWaypoint = currentWaypointS;
+        //a car on a grid behind the line has not started its lap: it crosses the line once before
+        currentWaypointLaps = BehindStartLine(currentWaypointS, 0) ? 0 : currentWaypointS;
         UpdateTrackPosition(lastPosition);
         //the steering target is on the racing line until the AI steers
         CurrentWaypointTransform.position = waypoints[currentWaypoint].position;
@@ -267,6 +266,7 @@ public class IRDSNavigateTWaypoints : MonoBehaviour
         }
         previousWaypoint = currentWaypointS;
         currentWaypointS = nearestOnLevelIndex != -1 ? nearestOnLevelIndex : nearestIndex;
+        AdvanceLapProgress();
     }
 
     //Moves currentWaypointS over the waypoints the car passed, forwards or backwards
@@ -282,8 +282,8 @@ public class IRDSNavigateTWaypoints : MonoBehaviour
             currentWaypointS = next;
             if (next == 0)
                 CrossStartLine();
-            else if (next > currentWaypointLaps && next - currentWaypointLaps < count / 2)
-                currentWaypointLaps = next;
+            else
+                AdvanceLapProgress();
         }
         for (int i = 0; i < count && waypoints[currentWaypointS].InverseTransformPoint(position).z < 0f; i++)
         {
@@ -344,27 +344,36 @@ public class IRDSNavigateTWaypoints : MonoBehaviour
         clampOffsetR = Mathf.Max(0f, -waypointsRight[currentWaypointRight].InverseTransformPoint(racingLine).x - margin);
     }
 
+    //On a closed track, the car at waypoint s is still behind the line when it did not go round the first half of the lap:
+    //on the grid, or back over the line after reversing
+    bool BehindStartLine(int s, int laps)
+    {
+        return closedTrack && s >= waypoints.Count / 2 && laps < waypoints.Count / 2;
+    }
+
     //myDistance: what is left of the lap. Position: what is left of the race, the standings key
     void UpdateRaceProgress()
     {
         float covered = Mathf.Clamp(segmentDistanceFromStart[currentWaypointS] + RelativeWaypointPositionSideways.z, 0f, lapLength);
         carAI.myDistance = lapLength - covered;
-        int lapsLeft = IRDSStatistics.totalLaps - Lap + (behindStartLine ? 1 : 0);
+        int lapsLeft = IRDSStatistics.totalLaps - Lap + (BehindStartLine(currentWaypointS, currentWaypointLaps) ? 1 : 0);
         carAI.SetPosition(lapsLeft * lapLength + carAI.myDistance);
+    }
+
+    //The lap progress follows the car forwards, not back nor over the line backwards
+    void AdvanceLapProgress()
+    {
+        if (currentWaypointS > currentWaypointLaps && currentWaypointS - currentWaypointLaps < waypoints.Count / 2)
+            currentWaypointLaps = currentWaypointS;
     }
 
     //currentWaypointS went from the last waypoint to the first one
     void CrossStartLine()
     {
-        //not a lap when the car had reversed over the line and comes back
+        //not a lap when the car comes from behind the line: from the grid, or back after reversing over it
         if (currentWaypointLaps < waypoints.Count / 2)
             return;
         currentWaypointLaps = 0;
-        if (behindStartLine)
-        {
-            behindStartLine = false;
-            return;
-        }
         if (!IRDSStatistics.canRace || raceEnded)
             return;
 
