@@ -9,13 +9,15 @@ public class PlayerControlsTests
     readonly ITestOutputHelper output;
     public PlayerControlsTests(ITestOutputHelper output) { this.output = output; }
 
-    // One player-driven car on the first grid slot of the example's track, the AI not driving it.
+    // One player-driven car on the first grid slot of the example's track (with a statistics manager), the AI not driving it.
     static IRDSCarControllInput Spawn(bool automatic, IRDSPlayerControls.ControlType controlType, bool digital)
     {
         GameObject car = null;
         Engine.Load(() =>
         {
-            IRDSWPManager wp = ExampleTrack.Build(new GameObject("IRDS"));
+            GameObject root = new GameObject("IRDS");
+            IRDSWPManager wp = ExampleTrack.Build(root);
+            root.AddComponent<IRDSStatistics>().startCounterTime = 0;
             Transform slot = wp.transform.parent.Find("Grid").Find("Slot1");
             GameObject template = ExampleCar.Build();
             template.GetComponent<IRDSDrivetrain>().automatic = automatic;
@@ -203,6 +205,54 @@ public class PlayerControlsTests
             Assert.True(Engine.RunUntil(() => car.GetCarSpeed() < 0.5f, 10f));
             Assert.Equal(1f, player.Car.Brake);
             Assert.Equal(0f, player.Car.Throttle);
+            Assert.Equal(0, Engine.exceptionCount);
+        }
+        finally { IRDSStatistics.canRace = false; }
+    }
+
+    [Fact]
+    public void WithAutoSteeringTheAISteersWhileTheKeysGiveThrottle()
+    {
+        Engine.Reset();
+        try
+        {
+            IRDSCarControllInput input = Spawn(true, IRDSPlayerControls.ControlType.Keyboard, true);
+            GameObject car = input.gameObject;
+            IRDSStatistics statistics = IRDSStatistics.Instance;
+            var ai = car.GetComponent<IRDSCarControllerAI>();
+            var nav = car.GetComponent<IRDSNavigateTWaypoints>();
+            input.startEngine = true;
+            ai.IsPlayer = true;
+            ai.autoSteering = true;
+            ai.enabled = true;
+            nav.enabled = true;
+            IRDSManager.Instance.OpponentsVar.Add(ai);
+            statistics.InitializeDriverList();
+            IRDSStatistics.totalLaps = 1;
+            Engine.Frame();
+            statistics.StartTheRace();
+
+            // the player holds the left key and gives throttle up to a speed: the AI steers round the lap, on the track
+            bool ended = false;
+            nav.OnRaceEnded += () => ended = true;
+            Input.SetKey(KeyCode.LeftArrow, true);
+            float minLeft = float.MaxValue, minRight = float.MaxValue, maxSteer = -1f, maxSpeed = 0f;
+            while (!ended && Time.time < 150f)
+            {
+                Input.SetKey(KeyCode.UpArrow, input.GetCarSpeed() < 14f);
+                Engine.Frame();
+                maxSteer = Math.Max(maxSteer, input.GetSteerInput());
+                maxSpeed = Math.Max(maxSpeed, input.GetCarSpeed());
+                minLeft = Math.Min(minLeft, nav.RelativeWaypointPositionLeftOnCar.x);
+                minRight = Math.Min(minRight, -nav.RelativeWaypointPositionRightOnCar.x);
+            }
+            output.WriteLine("race ended at " + Time.time + " s: position " + ai.racePosition + " total " + ai.GetTotalTime() + " closest to the limits " + minLeft + " m left, " + minRight + " m right; steer up to " + maxSteer + ", speed up to " + maxSpeed);
+            Assert.True(ended);
+            Assert.True(maxSteer > 0.5f);
+            Assert.InRange(maxSpeed, 13f, 16f);
+            Assert.True(minLeft > -1f && minRight > -1f);   // the car's centre no more than a metre over a limit (the hairpin's apex)
+            Assert.Equal(1, ai.racePosition);
+            Assert.Same(ai, statistics.GetAllDrivers()[0]);
             Assert.Equal(0, Engine.exceptionCount);
         }
         finally { IRDSStatistics.canRace = false; }
