@@ -1,0 +1,69 @@
+using System;
+using UnityEngine;
+
+// The race settings a menu would choose; RaceScene hands them to IRDSLevelLoadVariables.
+public class RaceSettings
+{
+    public int aiCars = 3;                                               // AI-driven cars, the demo car included
+    public int laps = 2;
+    public IRDSManager.RaceModes raceMode = IRDSManager.RaceModes.Circuit;
+    public bool player;                                                  // AIcarDemo off: the first car is the player's
+    public bool arcade;                                                  // the car's arcade physics variant (IRDSSimplePhysics)
+    public int startCounterTime = 3;                                     // seconds of countdown
+}
+
+// The example's race scene, as a Unity race scene holds it: the track with its IRDSManager, IRDSStatistics,
+// IRDSLevelLoadVariables with the race settings, the car prefab, a Camera with IRDSCarCamera, and IRDSPlaceCars
+// created last: its Awake places the cars on the grid; the camera's Start starts the countdown.
+public static class RaceScene
+{
+    public static readonly string[] DriverNames = { "Ana Ruiz", "Ben Okafor", "Chloe Martin", "Dev Patel", "Elena Rossi", "Finn Larsen", "Greta Novak", "Hiro Tanaka" };
+
+    // A new world with the race scene loaded (the engine's statics that src/ keeps between races cleared first);
+    // the race starts with the first frames. Returns the scene's IRDSStatistics.
+    public static IRDSStatistics Load(RaceSettings settings)
+    {
+        Engine.Reset();
+        IRDSStatistics.canRace = false;
+        IRDSStatistics.raceStartTime = 0;
+        IRDSStatistics.racePositionFlag = 0;
+        IRDSStatistics.CurrentCar = null;
+        IRDSStatistics statistics = null;
+        Engine.Load(() => statistics = Build(settings));
+        return statistics;
+    }
+
+    // Builds the scene's objects with their fields set; call it inside Engine.Load.
+    public static IRDSStatistics Build(RaceSettings settings)
+    {
+        GameObject root = new GameObject("IRDS");
+        IRDSWPManager wp = ExampleTrack.Build(root);
+        IRDSStatistics statistics = root.AddComponent<IRDSStatistics>();
+        statistics.startCounterTime = settings.startCounterTime;
+
+        GameObject car = ExampleCar.Build(settings.arcade);                // the prefab: inactive, instantiated by IRDSPlaceCars
+        IRDSLevelLoadVariables race = root.AddComponent<IRDSLevelLoadVariables>();
+        race.CarsForRace = new[] { car };
+        race.AIcarDemo = !settings.player;
+        int cars = Math.Min(settings.aiCars + (settings.player ? 1 : 0), ExampleTrack.GridSlots);
+        race.numberOfAiCars = cars - 1;                                  // IRDSPlaceCars adds the first player's car, AI-driven in the demo
+        race.driversNames = new string[race.numberOfAiCars];
+        Array.Copy(DriverNames, 1, race.driversNames, 0, race.numberOfAiCars);
+        // the AI's cornering speed is the tyre grip it reads from the wheels (1.69 for the example car) times this factor:
+        // the default 1.5-1.6 asks for 2.5 g and the car holds about 1.5 g, so the cars would run wide in every corner
+        race.driverSettings = new[] { new DriversSettings { CorneringSpeedFactorMin = 0.85f, CorneringSpeedFactorMax = 0.95f } };
+        race.firstPlayerSettings = new IRDSPlayerSettings { playerName = settings.player ? "Player" : DriverNames[0], selectedCar = car.name };
+        race.laps = settings.laps;
+        race.raceModes = settings.raceMode;
+        race.initialPreviewOnRace = false;
+
+        GameObject camera = new GameObject("Camera");                     // after IRDSStatistics: its Start starts the countdown
+        camera.AddComponent<Camera>();
+        camera.AddComponent<IRDSCarCamera>();
+
+        GameObject placeCars = new GameObject("PlaceCars");
+        placeCars.transform.parent = root.transform;
+        placeCars.AddComponent<IRDSPlaceCars>().gridPositionsCars = wp.transform.parent.Find("Grid");
+        return statistics;
+    }
+}
