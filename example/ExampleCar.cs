@@ -25,7 +25,7 @@ public static class ExampleCar
         car.AddComponent<MeshFilter>().mesh = BoxMesh(box.center, box.size);
         car.AddComponent<MeshRenderer>();
 
-        Transform centerOfMass = Child(car, "CenterOfMass", new Vector3(0f, 0.5f, 0.13f)).transform;
+        Transform centerOfMass = Child(car, "CenterOfMass", new Vector3(0f, 0.4f, 0.13f)).transform;
         var fuel = Child(car, "FuelTank", new Vector3(0f, 0.35f, -1.0f)).AddComponent<Rigidbody>();
         fuel.mass = 40f;                           // kg of fuel; the tank moves with the car
         fuel.isKinematic = true;
