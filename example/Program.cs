@@ -40,6 +40,8 @@ public static class Program
         Console.WriteLine("IRDS example race: " + settings.aiCars + " AI car(s)" + (settings.player ? " and the player" : "") + ", " + settings.laps + " lap(s), "
             + settings.raceMode + ", " + (settings.arcade ? "arcade" : "full") + " physics, track " + ExampleTrack.LapLength.ToString("0") + " m; time limit " + limit + " s");
         IRDSStatistics statistics = RaceScene.Load(settings);
+        if (settings.player)
+            Input.SetKey(KeyCode.UpArrow, true);                          // the player holds the throttle key
         bool finished = Race(statistics, limit, Console.Out);
         Console.WriteLine(finished ? "Every car has finished." : "Time limit reached (" + limit + " s).");
         PrintStandings(statistics, Console.Out);

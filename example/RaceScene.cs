@@ -52,7 +52,9 @@ public static class RaceScene
         // the AI's cornering speed is the tyre grip it reads from the wheels (1.69 for the example car) times this factor:
         // the default 1.5-1.6 asks for 2.5 g and the car holds about 1.5 g, so the cars would run wide in every corner
         race.driverSettings = new[] { new DriversSettings { CorneringSpeedFactorMin = 0.85f, CorneringSpeedFactorMax = 0.95f } };
-        race.firstPlayerSettings = new IRDSPlayerSettings { playerName = settings.player ? "Player" : DriverNames[0], selectedCar = car.name };
+        // the player drives with the keyboard, the automatic gearbox and the auto-steering aid
+        race.firstPlayerSettings = new IRDSPlayerSettings { playerName = settings.player ? "Player" : DriverNames[0], selectedCar = car.name,
+            controlAsigments = new IRDSControlAsigment(), automaticGearShifting = true, autoSteering = true };
         race.laps = settings.laps;
         race.raceModes = settings.raceMode;
         race.initialPreviewOnRace = false;
