@@ -7,7 +7,8 @@ using UnityEngine;
 public static class Program
 {
     const string Usage = "options: --ai N (AI cars, default 3)  --laps N (default 2)  --mode Circuit|Sprint|... (default Circuit)\n"
-                       + "         --player (the first car is the player's)  --arcade (arcade physics)  --limit S (seconds of race time, default 60 + 60 per lap)";
+                       + "         --player (the first car is the player's)  --arcade (arcade physics)  --limit S (seconds of race time, default 60 + 60 per lap)\n"
+                       + "         --cops N (AI cars that are cops)  --rolling (rolling start)  --open (open track: a sprint to its end)";
 
     public static int Main(string[] args)
     {
@@ -24,6 +25,9 @@ public static class Program
                     case "--mode": settings.raceMode = (IRDSManager.RaceModes)Enum.Parse(typeof(IRDSManager.RaceModes), args[++i], true); break;
                     case "--player": settings.player = true; break;
                     case "--arcade": settings.arcade = true; break;
+                    case "--cops": settings.cops = int.Parse(args[++i]); break;
+                    case "--rolling": settings.rollingStart = true; break;
+                    case "--open": settings.openTrack = true; break;
                     case "--limit": limit = float.Parse(args[++i], System.Globalization.CultureInfo.InvariantCulture); break;
                     default: throw new ArgumentException(args[i]);
                 }
@@ -45,6 +49,7 @@ public static class Program
         bool finished = Race(statistics, limit, Console.Out);
         Console.WriteLine(finished ? "Every car has finished." : "Time limit reached (" + limit + " s).");
         PrintStandings(statistics, Console.Out);
+        RaceModeWatch.PrintResult(statistics, Console.Out);
         return 0;
     }
 
@@ -55,6 +60,7 @@ public static class Program
         IRDSCarControllerAI[] cars = statistics.GetAllDrivers();
         Dictionary<IRDSCarControllerAI, int> positions = new Dictionary<IRDSCarControllerAI, int>();
         output.WriteLine("Grid: " + cars.Length + " cars");
+        new GameObject("RaceModeWatch").AddComponent<RaceModeWatch>().output = output;   // what the race mode does
         Array.Sort(cars, (a, b) => a.myGridPosition.CompareTo(b.myGridPosition));
         foreach (IRDSCarControllerAI car in cars)
         {
@@ -62,7 +68,7 @@ public static class Program
             IRDSNavigateTWaypoints nav = c.NavigateTWaypoints;
             output.WriteLine("  slot " + (c.myGridPosition + 1) + "  #" + c.carNumber + " " + c.GetDriverName() + (c.IsPlayer ? " (player)" : ""));
             nav.OnLapCompletedValue += lap => output.WriteLine(Clock() + "  " + c.GetDriverName() + " completes lap " + (lap - 1) + " in " + Extensions.TimeFormat(c.EllapsedTime));
-            nav.OnRaceEnded += () => output.WriteLine(Clock() + "  " + c.GetDriverName() + " completes lap " + nav.Lap + " in " + Extensions.TimeFormat(c.EllapsedTime) + " and finishes, P" + c.racePosition);
+            nav.OnRaceEnded += () => output.WriteLine(Clock() + "  " + c.GetDriverName() + (RaceModeWatch.RaceEnd(c) ?? " completes lap " + nav.Lap + " in " + Extensions.TimeFormat(c.EllapsedTime) + " and finishes") + ", P" + c.racePosition);
             c.OnPositionChanged += () =>
             {
                 int old;
@@ -88,7 +94,7 @@ public static class Program
         foreach (IRDSCarControllerAI car in statistics.GetAllDrivers())
         {
             int laps = car.GetEndRace() ? car.NavigateTWaypoints.Lap : car.NavigateTWaypoints.Lap - 1;
-            string total = car.GetEndRace() ? Extensions.TimeFormat(car.GetTotalTime()) : "not finished";
+            string total = car.GetEndRace() && car.GetTotalTime() > 0 ? Extensions.TimeFormat(car.GetTotalTime()) : "not finished";   // capture the flag ends the others' race
             string fastest = car.GetFastestLapTime() > 0 ? Extensions.TimeFormat(car.GetFastestLapTime()) : "-";
             output.WriteLine(string.Format("{0,3}  {1,-14}  {2,3}  {3,4}  {4,-12}  {5}", car.racePosition, car.GetDriverName(), "#" + car.carNumber, laps, total, fastest));
         }

@@ -10,6 +10,9 @@ public class RaceSettings
     public bool player;                                                  // AIcarDemo off: the first car is the player's
     public bool arcade;                                                  // the car's arcade physics variant (IRDSSimplePhysics)
     public int startCounterTime = 3;                                     // seconds of countdown
+    public int cops;                                                     // AI cars that are cops chasing the others (activateCopMode)
+    public bool rollingStart;                                            // the cars start rolling, from the rolling start's grid
+    public bool openTrack;                                               // the track is not closed (AutoClose off): a sprint to its end
 }
 
 // The example's race scene, as a Unity race scene holds it: the track with its IRDSManager, IRDSStatistics,
@@ -54,7 +57,7 @@ public static class RaceScene
         race.driverSettings = new[] { new DriversSettings { CorneringSpeedFactorMin = 0.85f, CorneringSpeedFactorMax = 0.95f } };
         // the player drives with the keyboard, the automatic gearbox and the auto-steering aid
         race.firstPlayerSettings = new IRDSPlayerSettings { playerName = settings.player ? "Player" : DriverNames[0], selectedCar = car.name,
-            controlAsigments = new IRDSControlAsigment(), automaticGearShifting = true, autoSteering = true };
+            controlAsigments = new IRDSControlAsigment(), automaticGearShifting = true, autoSteering = settings.player };
         race.laps = settings.laps;
         race.raceModes = settings.raceMode;
         race.initialPreviewOnRace = false;
@@ -65,7 +68,9 @@ public static class RaceScene
 
         GameObject placeCars = new GameObject("PlaceCars");
         placeCars.transform.parent = root.transform;
-        placeCars.AddComponent<IRDSPlaceCars>().gridPositionsCars = wp.transform.parent.Find("Grid");
+        IRDSPlaceCars place = placeCars.AddComponent<IRDSPlaceCars>();
+        place.gridPositionsCars = wp.transform.parent.Find("Grid");
+        RaceModeScene.Add(wp, race, settings, place);                    // checkpoints, flag, cops, rolling start, open track
         return statistics;
     }
 }

@@ -1268,6 +1268,7 @@ public class IRDSCarControllerAI : MonoBehaviour
         copBrakeRange = IRDSMonobehaviorSingleton<IRDSLevelLoadVariables>.Instance.copBrakeRange;
         copPatrolSpeed = IRDSMonobehaviorSingleton<IRDSLevelLoadVariables>.Instance.copPatrolSpeed;
         copLockOnDistance = IRDSMonobehaviorSingleton<IRDSLevelLoadVariables>.Instance.copLockOnDistance;
+        SetCopModeSettings();
     }
 
     public bool SetRollingStartSettings()
@@ -1304,6 +1305,7 @@ public class IRDSCarControllerAI : MonoBehaviour
             respawn = IRDSMonobehaviorSingleton<IRDSLevelLoadVariables>.Instance.respwanActive;
             alwaysRespawn = IRDSMonobehaviorSingleton<IRDSLevelLoadVariables>.Instance.alwaysRespawnPlayers;
             respawnSpeed = IRDSMonobehaviorSingleton<IRDSLevelLoadVariables>.Instance.respawnSpeed;
+            SetCopModeSettings();
             if (!isExternalCarPhysics)
             {
                 carInputs.CarDamage.disableDamage = IRDSMonobehaviorSingleton<IRDSLevelLoadVariables>.Instance.disableDamage;

@@ -166,6 +166,8 @@ public class IRDSNavigateTWaypoints : MonoBehaviour
         FollowTrack(position);
         UpdateTrackPosition(position);
         UpdateRaceProgress();
+        if (IRDSStatistics.canRace && !raceEnded)
+            CheckTimeLeft();
 
         if (currentWaypointS == waypoints.Count - 1 && !closedTrack)
         {
@@ -356,7 +358,8 @@ public class IRDSNavigateTWaypoints : MonoBehaviour
     {
         float covered = Mathf.Clamp(segmentDistanceFromStart[currentWaypointS] + RelativeWaypointPositionSideways.z, 0f, lapLength);
         carAI.myDistance = lapLength - covered;
-        int lapsLeft = IRDSStatistics.totalLaps - Lap + (BehindStartLine(currentWaypointS, currentWaypointLaps) ? 1 : 0);
+        //a car whose race ended has none left: it stays ahead of the cars still on their laps
+        int lapsLeft = IRDSStatistics.totalLaps - Lap + (BehindStartLine(currentWaypointS, currentWaypointLaps) ? 1 : 0) - (raceEnded ? 1 : 0);
         carAI.SetPosition(lapsLeft * lapLength + carAI.myDistance);
     }
 
@@ -378,7 +381,7 @@ public class IRDSNavigateTWaypoints : MonoBehaviour
             return;
 
         CompleteLap();
-        if (Lap >= IRDSStatistics.totalLaps)
+        if (Lap >= IRDSStatistics.totalLaps || LastManOut())
         {
             EndRace();
         }
@@ -396,6 +399,51 @@ public class IRDSNavigateTWaypoints : MonoBehaviour
         if (carAI.fastestLapTime == 0f || carAI.EllapsedTime < carAI.fastestLapTime)
             carAI.fastestLapTime = carAI.EllapsedTime;
         carAI.TimerStart();
+    }
+
+    //Last man standing, by laps: the last car on the road to complete a lap is out (the car left alone on it is not)
+    bool LastManOut()
+    {
+        if (IRDSManager.Instance.raceModes != IRDSManager.RaceModes.LastManStanding || IRDSManager.Instance.lastManStandingIsByTime)
+            return false;
+        int running = 0;
+        foreach (IRDSCarControllerAI car in IRDSStatistics.Instance.GetAllDriversList())
+        {
+            if (car == carAI || car.GetEndRace())
+                continue;
+            if (car.NavigateTWaypoints.Lap <= Lap)
+                return false;
+            running++;
+        }
+        return running > 0;
+    }
+
+    //The race ends when the time runs out: the checkpoints' countdown (the start time and the time won at the checkpoints),
+    //or in the last man standing by time, lastManStandingCounterTime for completing the lap after another car completed it
+    void CheckTimeLeft()
+    {
+        IRDSManager manager = IRDSManager.Instance;
+        if (manager.raceModes == IRDSManager.RaceModes.CheckPoints)
+        {
+            carAI.checkPointTimeLeft = carAI.checkPointTimer - (Time.time - carAI.raceStartTime);
+            if (carAI.checkPointTimeLeft <= 0f)
+                EndRace();
+        }
+        else if (manager.raceModes == IRDSManager.RaceModes.LastManStanding && manager.lastManStandingIsByTime)
+        {
+            carAI.lastManStandingTimeLeft = Lapped() ? carAI.lastManStandingTimeLeft - Time.deltaTime : manager.lastManStandingCounterTime;
+            if (carAI.lastManStandingTimeLeft <= 0f)
+                EndRace();
+        }
+    }
+
+    //Another car completed the lap this car is on
+    bool Lapped()
+    {
+        foreach (IRDSCarControllerAI car in IRDSStatistics.Instance.GetAllDriversList())
+            if (car.NavigateTWaypoints.Lap > Lap)
+                return true;
+        return false;
     }
 
     void EndRace()

@@ -94,12 +94,14 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
         if (IRDSLevelLoadVariables.Instance.raceModes == IRDSManager.RaceModes.CaptureTheFlag)
         {
             IRDSLevelLoadVariables.Instance.activateCopMode = true;
+            IRDSWPManager.Instance.copModeActive = true;
             IRDSLevelLoadVariables.Instance.copCarsFolders = IRDSLevelLoadVariables.Instance.carsFolders;
             IRDSLevelLoadVariables.Instance.copsForRace = IRDSLevelLoadVariables.Instance.CarsForRace;
             IRDSLevelLoadVariables.Instance.preloadedCopsCarsPath = IRDSLevelLoadVariables.Instance.preloadedCarsPath;
             IRDSLevelLoadVariables.Instance.copPatrolSpeed = float.MaxValue;
             IRDSLevelLoadVariables.Instance.dontAddCops = false;
-            copCarsList = aiCarsList;
+            IRDSStatistics.Instance.dontAddCops = false;
+            this.copCarsList = aiCarsList;
             IRDSLevelLoadVariables.Instance.spawnCopsAtRandomPos = false;
             IRDSLevelLoadVariables.Instance.numberOfCops = IRDSLevelLoadVariables.Instance.numberOfAiCars;
             //make all the players cops
