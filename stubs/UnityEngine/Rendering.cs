@@ -12,6 +12,7 @@ namespace UnityEngine
         // Like Unity, the arrays are copied in and out; setting the vertices recomputes the bounds.
         public Vector3[] vertices { get { return (Vector3[])verts.Clone(); } set { verts = (Vector3[])value.Clone(); RecalculateBounds(); } }
         public int[] triangles { get { return (int[])tris.Clone(); } set { tris = (int[])value.Clone(); } }
+        public Color[] colors { get; set; }
 
         public void RecalculateBounds()
         {
@@ -105,6 +106,7 @@ namespace UnityEngine
         public MainModule main { get { return new MainModule(this); } }
         public void Play() { isPlaying = true; }
         public void Stop() { isPlaying = false; }
+        public void Emit(int count) { }
 
         public struct MainModule
         {
