@@ -79,6 +79,7 @@ public static class ExampleCar
 
         car.AddComponent<IRDSCarVisuals>().brakeLightsTransform = new Transform[0];
         var damage = car.AddComponent<IRDSCarDamage>();
+        damage.demolutionRange = 1.5f;             // the placeholder mesh has only its 8 corners: a hit at a face's middle reaches them
         damage.optionalTransformList = new[]
         {
             Child(car, "BumperFront", new Vector3(0f, 0.5f, 2.2f)).transform,

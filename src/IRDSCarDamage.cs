@@ -528,7 +528,7 @@ public class IRDSCarDamage : MonoBehaviour
 		
 		Vector3 localPos = transformMatrix.MultiplyPoint3x4(originPos);
 		
-		Vector3 localForce = transformMatrix.MultiplyPoint3x4(force);		
+		Vector3 localForce = thisTransform.InverseTransformDirection(force);		
 		
 		Vector3 MeshNoise = UnityEngine.Random.onUnitSphere * maxNoiseDeform;
 		

@@ -217,7 +217,7 @@ namespace UnityEngine
                 Object mapped;
                 return value != null && map.TryGetValue((Object)value, out mapped) ? mapped : value;
             }
-            if (type.IsPrimitive || type.IsEnum || type.Assembly == typeof(Object).Assembly) return value;
+            if (type.IsPrimitive || type.IsEnum || type.Assembly == typeof(Object).Assembly && !type.IsArray) return value;
             if (type.IsArray)
             {
                 Type e = type.GetElementType();
