@@ -77,7 +77,9 @@ public static class ExampleCar
         sound.crashLowSpeedSound = Clip("crashLow");
         sound.crashHighSpeedSound = Clip("crashHigh");
 
-        car.AddComponent<IRDSCarVisuals>().brakeLightsTransform = new Transform[0];
+        var visuals = car.AddComponent<IRDSCarVisuals>();
+        visuals.brakeLightsTransform = new Transform[0];
+        visuals.skidEffectsThreshold = 0.25f;      // marks from 3.6 m/s of tyre slip: the ABS-limited slip of hard braking leaves them too
         var damage = car.AddComponent<IRDSCarDamage>();
         damage.demolutionRange = 1.5f;             // the placeholder mesh has only its 8 corners: a hit at a face's middle reaches them
         damage.optionalTransformList = new[]

@@ -38,6 +38,7 @@ public static class RaceScene
     {
         GameObject root = new GameObject("IRDS");
         IRDSWPManager wp = ExampleTrack.Build(root);
+        Skidmarks();
         IRDSStatistics statistics = root.AddComponent<IRDSStatistics>();
         statistics.startCounterTime = settings.startCounterTime;
 
@@ -65,5 +66,26 @@ public static class RaceScene
         placeCars.transform.parent = root.transform;
         placeCars.AddComponent<IRDSPlaceCars>().gridPositionsCars = wp.transform.parent.Find("Grid");
         return statistics;
+    }
+
+    // The scene's one IRDSSkidmarks, with the tyre smoke, smoke and sparks particle systems under it; the ground has no
+    // physic material: the default surface is the track's (skid marks and smoke). Call it inside Engine.Load.
+    public static IRDSSkidmarks Skidmarks()
+    {
+        GameObject go = new GameObject("Skidmarks");
+        go.AddComponent<MeshFilter>();
+        go.AddComponent<MeshRenderer>();
+        IRDSSkidmarks skidmarks = go.AddComponent<IRDSSkidmarks>();
+        skidmarks.defaulNoPhysicMaterial.useTrackParticles = true;
+        skidmarks.trackPhysicMaterial.newParticlesEmitters.Add(new IRDSSkidmarks.ParticlesEmitter { shurikenTire = Particles(go, "TireSmoke"), shuriken = Particles(go, "Smoke") });
+        Particles(go, "Sparks");
+        return skidmarks;
+    }
+
+    static ParticleSystem Particles(GameObject parent, string name)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.parent = parent.transform;
+        return go.AddComponent<ParticleSystem>();
     }
 }

@@ -409,7 +409,7 @@ public class IRDSCarVisuals : MonoBehaviour {
 						
 						if(skidVolume>0){
 							
-							if(currentEmit>Time.fixedDeltaTime){
+							if(currentEmit>=Time.fixedDeltaTime){
 								float min = Mathf.Clamp(Mathf.Abs(Vector3.Dot(wheels[i].wheelVelo.normalized, wheels[i].GetIRDSWheelTransform().forward)), 0.35f, 1f);
 								lastSkid[i] = skid.AddSkidMark(point+lastpos+wheels[i].transform.right*skidMarkOffset[i], normal, skidVolume - skidMarkThreshold, lastSkid[i],width * min);
 								lastEmitTime[i]=Time.time;

@@ -10,6 +10,120 @@ public class PresentationTests
     readonly ITestOutputHelper output;
     public PresentationTests(ITestOutputHelper output) { this.output = output; }
 
+    // The chase view: the camera behind and above the current car through a part of a lap, its field of view growing with speed;
+    // changeView and changeTarget / changeTargetbyPosition switch the view and the car, and the current car follows.
+    [Fact]
+    public void CameraFollowsTheCurrentCarAndChangesViewAndTarget()
+    {
+        IRDSStatistics statistics = RaceScene.Load(new RaceSettings { aiCars = 2, laps = 1, startCounterTime = 1 });
+        IRDSCarCamera camera = UnityEngine.Object.FindObjectOfType<IRDSCarCamera>();
+        Camera view = camera.GetComponent<Camera>();
+        Func<Vector3> relative = () => IRDSStatistics.CurrentCar.transform.InverseTransformPoint(camera.transform.position);
+        float slow = float.MaxValue, slowFov = 0, fast = 0, fastFov = 0;
+        Engine.Run(3f);   // the camera rises from where it stood to its height behind the car
+        while (Time.time < 18f)
+        {
+            Engine.Run(0.5f);
+            Vector3 r = relative();
+            Assert.True(r.z < -5f && r.z > -8f && r.y > 2f && r.y < 6f && Math.Abs(r.x) < 3f, "camera at " + r.x + ", " + r.y + ", " + r.z);
+            float speed = IRDSStatistics.CurrentCar.GetCarInputs().GetCarSpeed();
+            if (speed < slow) { slow = speed; slowFov = view.fieldOfView; }
+            if (speed > fast) { fast = speed; fastFov = view.fieldOfView; }
+        }
+        Assert.True(fast > slow + 15f && fastFov > slowFov + 4f);
+
+        IRDSCarControllerAI first = IRDSStatistics.CurrentCar;
+        Assert.Equal("InteriorView", camera.changeView("InteriorView").name);
+        Engine.Run(0.1f);
+        Assert.True((camera.transform.position - first.transform.Find("InteriorView").position).magnitude < 0.01f);
+        Assert.Equal(first.transform, camera.changeView());   // on to the first view, ExteriorViewFar: the camera looks at the car
+        Engine.Run(1f);
+        Assert.True(relative().z < -5f);
+
+        camera.changeTarget();
+        Assert.NotEqual(first, IRDSStatistics.CurrentCar);
+        Engine.Run(2f);
+        Assert.True(relative().z < -5f && relative().z > -8f);
+        IRDSStatistics.ForceStandingsUpdate();
+        Engine.Frame();
+        IRDSCarControllerAI behind = statistics.GetAllDrivers()[IRDSStatistics.CurrentCar.racePosition % 2];
+        camera.changeTargetbyPosition();
+        Assert.Equal(behind, IRDSStatistics.CurrentCar);
+        Assert.Equal(0, Engine.exceptionCount);
+    }
+
+    // The engine clip's pitch follows the rpm up through the gears of the start and down at each upshift.
+    [Fact]
+    public void EnginePitchRisesWithRpm()
+    {
+        IRDSStatistics statistics = RaceScene.Load(new RaceSettings { aiCars = 1, laps = 1, startCounterTime = 1 });
+        IRDSCarControllerAI car = statistics.GetAllDrivers()[0];
+        IRDSDrivetrain drivetrain = car.GetComponent<IRDSDrivetrain>();
+        Engine.Frame();
+        AudioSource engine = car.GetComponent<IRDSSoundController>().GetEngineSource();
+        float lastRpm = 0, lastPitch = 0;
+        int topGear = 0, frames = 0;
+        while (Time.time < 12f)
+        {
+            Engine.Frame();
+            if (Math.Abs(drivetrain.rpm - lastRpm) > 50f && lastRpm > 0)
+            {
+                Assert.Equal(Math.Sign(drivetrain.rpm - lastRpm), Math.Sign(engine.pitch - lastPitch));
+                frames++;
+            }
+            lastRpm = drivetrain.rpm;
+            lastPitch = engine.pitch;
+            topGear = Math.Max(topGear, drivetrain.gear);
+        }
+        Assert.True(topGear >= 4 && frames > 50);   // up to third gear (gear 1 is neutral)
+        Assert.Equal(0, Engine.exceptionCount);
+    }
+
+    // Skid marks laid next to the car where it brakes hard or slides, none on a straight at constant speed;
+    // the wheel models turning and steering with their wheels.
+    [Fact]
+    public void VisualsLaySkidMarksWhereTheCarSlidesAndTurnTheWheelModels()
+    {
+        IRDSStatistics statistics = RaceScene.Load(new RaceSettings { aiCars = 1, laps = 1, startCounterTime = 1 });
+        Mesh marks = UnityEngine.Object.FindObjectOfType<IRDSSkidmarks>().GetComponent<MeshFilter>().mesh;
+        IRDSCarControllerAI car = statistics.GetAllDrivers()[0];
+        IRDSCarControllInput input = car.GetCarInputs();
+        int braking = 0, sliding = 0, steady = 0, steadyMarks = 0, count = 0;
+        float lastSpeed = 0, steered = 0;
+        while (Time.time < 45f)
+        {
+            Engine.Frame();
+            int added = marks.triangles.Length / 6 - count;
+            count += added;
+            float speed = input.GetCarSpeed(), acceleration = (speed - lastSpeed) / Time.deltaTime;
+            lastSpeed = speed;
+            if (added > 0)
+            {
+                int[] triangles = marks.triangles;
+                Assert.True((marks.vertices[triangles[triangles.Length - 1]] - car.transform.position).magnitude < 3f);
+            }
+            if (input.GetBrakeInput() > 0.5f) braking += added;
+            else if (input.wheels.Max(w => w.slipVelo) > 7f) sliding += added;
+            else if (input.GetBrakeInput() == 0 && speed > 10 && Math.Abs(acceleration) < 1f
+                && IRDSWPManager.waypoints.OrderBy(w => (w.position - car.transform.position).sqrMagnitude).First().CompareTag("STR"))
+            {
+                steady++;
+                steadyMarks += added;
+            }
+            foreach (IRDSWheel w in input.wheels)
+            {
+                Quaternion turned = Quaternion.Euler(w.rotation * Mathf.Rad2Deg, w.maxSteeringAngle * w.steering, 0);
+                Assert.True(Quaternion.Angle(w.model.transform.localRotation, turned) < 0.1f);
+                steered = Math.Max(steered, Quaternion.Angle(w.model.transform.localRotation, Quaternion.Euler(w.rotation * Mathf.Rad2Deg, 0, 0)));
+            }
+        }
+        output.WriteLine("marks " + count + ": braking hard " + braking + ", sliding " + sliding + ", on a straight at constant speed " + steadyMarks + " in " + steady + " frames");
+        Assert.True(braking > 0 && sliding > 0 && steady > 20);
+        Assert.Equal(0, steadyMarks);
+        Assert.True(steered > 10f);   // the front models steered
+        Assert.Equal(0, Engine.exceptionCount);
+    }
+
     // Mean displacement of the body mesh's vertices at one end (front: z > 0) from where they were.
     static float Dent(Vector3[] before, GameObject car, bool front)
     {
@@ -19,7 +133,7 @@ public class PresentationTests
 
     static float Moved(GameObject car, string part, Vector3 from) { return (car.transform.Find(part).localPosition - from).magnitude; }
 
-    // Car a, on a flat ground, driven at full throttle from `gap` metres into the back of car b, which stands still.
+    // Car a, on the example track's start straight, driven at full throttle from `gap` metres into the back of car b, which stands still.
     float[] RearEnd(float gap, bool repair)
     {
         Engine.Reset();
@@ -29,11 +143,11 @@ public class PresentationTests
             GameObject a = null, b = null;
             Engine.Load(() =>
             {
-                new GameObject("Ground").AddComponent<BoxCollider>().size = new Vector3(200, 1, 200);
-                GameObject.Find("Ground").transform.position = new Vector3(0, -0.5f, 0);
+                Vector3 slot = ExampleTrack.Build(new GameObject("IRDS")).transform.parent.Find("Grid").Find("Slot1").position + Vector3.up * 0.05f;
+                RaceScene.Skidmarks();
                 GameObject template = ExampleCar.Build();
-                a = (GameObject)UnityEngine.Object.Instantiate(template, new Vector3(0, 0.05f, 0), Quaternion.identity);
-                b = (GameObject)UnityEngine.Object.Instantiate(template, new Vector3(0, 0.05f, 4.4f + gap), Quaternion.identity);
+                a = (GameObject)UnityEngine.Object.Instantiate(template, slot, Quaternion.identity);
+                b = (GameObject)UnityEngine.Object.Instantiate(template, slot + Vector3.forward * (4.4f + gap), Quaternion.identity);
                 a.SetActive(true);
                 b.SetActive(true);
             });
