@@ -93,8 +93,8 @@ public static class ExampleCar
         sensor.layer = 2;                          // Ignore Raycast: the wheels' rays pass through it
         var sensorBox = sensor.AddComponent<BoxCollider>();
         sensorBox.isTrigger = true;
-        sensorBox.center = new Vector3(0f, 1.0f, 9f);
-        sensorBox.size = new Vector3(5f, 1.0f, 14f);
+        sensorBox.center = new Vector3(0f, 1.0f, 32f);            // 2 to 62 m ahead: the AI sees an obstacle in time to steer round it or brake
+        sensorBox.size = new Vector3(8f, 1.0f, 60f);
         sensor.AddComponent<IRDSObstacleSensor>().obstacleSensor = sensorBox;
 
         if (arcade)

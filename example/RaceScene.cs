@@ -58,6 +58,7 @@ public static class RaceScene
         race.initialPreviewOnRace = false;
 
         GameObject camera = new GameObject("Camera");                     // after IRDSStatistics: its Start starts the countdown
+        camera.transform.parent = root.transform;                          // where IRDSPlaceCars finds it to add and remove its targets
         camera.AddComponent<Camera>();
         camera.AddComponent<IRDSCarCamera>();
 

@@ -2192,6 +2192,7 @@ public class IRDSCarControllerAI : MonoBehaviour
     {
         if (speedOverride > 0 && speedOverride < MAXSPEED)
             MAXSPEED = speedOverride;
+        if (spdLimit > 0 && spdLimit < MAXSPEED && navigateTWaypoint.currentWaypointS >= firstWaypointSpdRest && navigateTWaypoint.currentWaypointS <= lastWaypointSpdRest) MAXSPEED = spdLimit;
         return MAXSPEED;
     }
 
@@ -2281,6 +2282,7 @@ public class IRDSCarControllerAI : MonoBehaviour
         {
             MAXSPEED = speedOverride;
         }
+        if (spdLimit > 0 && spdLimit < MAXSPEED && navigateTWaypoint.currentWaypointB >= firstWaypointSpdRest && navigateTWaypoint.currentWaypointB <= lastWaypointSpdRest) MAXSPEED = spdLimit;
         float mod = isExternalCarPhysics ? 1f : ((tireBrakeForce < c) ? c / tireBrakeForce : 1 / (tireBrakeForce / c));
 
         float distanceToTarget = center.transform.InverseTransformPoint(navigateTWaypoint.waypoints[navigateTWaypoint.currentWaypointB].position).z;
@@ -2332,6 +2334,7 @@ public class IRDSCarControllerAI : MonoBehaviour
             {
                 MAXSPEED = speedOverride;
             }
+            if (spdLimit > 0 && spdLimit < MAXSPEED && navigateTWaypoint.currentWaypointB >= firstWaypointSpdRest && navigateTWaypoint.currentWaypointB <= lastWaypointSpdRest) MAXSPEED = spdLimit;
             if (navigateTWaypoint.GoPits && navigateTWaypoint.currentWaypointB > IRDSWPManager.pitEntrance)
             {
                 if (degreeCounter < IRDSWPManager.waypointsPits.Count)
@@ -4208,7 +4211,7 @@ public class IRDSCarControllerAI : MonoBehaviour
             }
         }
 
-        if (resetTimer > resetTime)
+        if (resetTimer > resetTime || respawnOutOfLimitMaxDistance > 0 && (navigateTWaypoint.RelativeWaypointPositionLeftOnCar.x < -respawnOutOfLimitMaxDistance || navigateTWaypoint.RelativeWaypointPositionRightOnCar.x > respawnOutOfLimitMaxDistance))
         {
             FlipCar();
 
@@ -4272,13 +4275,12 @@ public class IRDSCarControllerAI : MonoBehaviour
             }
         }
 
-        myTransform.position = finalWayPointPosition;
-
         if (carInputs.trailer != null)
         {
             carInputs.trailer.transform.parent = myTransform;
             carInputs.trailer.transform.localRotation = Quaternion.identity;
         }
+        myTransform.position = finalWayPointPosition;
 
         if (navigateTWaypoint != null)
         {
@@ -4364,13 +4366,12 @@ public class IRDSCarControllerAI : MonoBehaviour
             }
         }
 
-        myTransform.position = finalWayPointPosition;
-
         if (carInputs.trailer != null)
         {
             carInputs.trailer.transform.parent = myTransform;
             carInputs.trailer.transform.localRotation = Quaternion.identity;
         }
+        myTransform.position = finalWayPointPosition;
 
         if (navigateTWaypoint != null)
         {

@@ -1561,7 +1561,7 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
             car1.respawn = false;
         }
         var renderer = car1.GetComponentsInChildren<MeshRenderer>();
-        if (specificDriverSetting != null)
+        if (specificDriverSetting != null && specificDriverSetting.Length > 0)
         {
             loadAI(ref car1, driverName, specificDriverSetting);
         }
@@ -1679,7 +1679,7 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
             AI.respawn = false;
         }
         var renderer = AI.GetComponentsInChildren<MeshRenderer>();
-        if (specificDriverSetting != null)
+        if (specificDriverSetting != null && specificDriverSetting.Length > 0)
         {
             loadAI(ref AI, driverName, specificDriverSetting);
         }
@@ -1847,7 +1847,7 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
         {
             if (car.GetInstanceID() != item.GetInstanceID())
             {
-                result = item.OpponentsVar.Remove(car);
+                result |= item.OpponentsVar.Remove(car);
                 item.UpdateOppQuantity();
             }
         }
@@ -1888,7 +1888,7 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
         {
             if (car.GetInstanceID() != item.GetInstanceID())
             {
-                result = item.OpponentsVar.Remove(car);
+                result |= item.OpponentsVar.Remove(car);
                 item.UpdateOppQuantity();
             }
         }

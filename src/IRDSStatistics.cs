@@ -142,9 +142,9 @@ public class IRDSStatistics : IRDSMonobehaviorSingleton <IRDSStatistics>
         
 
         _instance.manager.OpponentsVar.Clear();
+        _instance.manager.OpponentsVar.AddRange(allCars);
         for (int i = 0; i < allCars.Length; i++)
         {
-            _instance.manager.OpponentsVar.Add(allCars[i]);
             allCars[i].Initialize();
         }
 
