@@ -4094,6 +4094,7 @@ public class IRDSCarControllerAI : MonoBehaviour
     void GetOpponents()
     {
         OpponentsVar = new List<IRDSCarControllerAI>();
+        opponentsQty = 0;
         if (IRDSMonobehaviorSingleton<IRDSManager>.Instance.OpponentsVar.Count != 0)
         {
             foreach (IRDSCarControllerAI opponent in IRDSMonobehaviorSingleton<IRDSManager>.Instance.OpponentsVar)

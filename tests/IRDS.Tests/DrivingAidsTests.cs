@@ -56,6 +56,7 @@ public class DrivingAidsTests
             Bounds a = car.GetComponent<Collider>().bounds, b = crate.GetComponent<Collider>().bounds;
             hit |= Mathf.Abs(a.center.x - b.center.x) < (a.size.x + b.size.x) / 2f && Mathf.Abs(a.center.z - b.center.z) < (a.size.z + b.size.z) / 2f;
         });
+        output.WriteLine("crate seen by the sensor " + seen + ", hit " + hit + "; passing it " + sideAtCrate.ToString("F2") + " m off its centre at " + minSpeed.ToString("F1") + " m/s or more; at " + Time.time.ToString("F1") + " s the car is at (" + car.transform.position.x.ToString("F1") + ", " + car.transform.position.z.ToString("F1") + ")");
         Assert.True(seen);
         Assert.False(hit);
         Assert.True(sideAtCrate > 0.75f + car.CarWidth / 2f, "passes beside the crate, " + sideAtCrate + " m off its centre");
@@ -88,6 +89,7 @@ public class DrivingAidsTests
         Assert.True(unstucked > unstuck);
         UnityEngine.Object.Destroy(wall);
         Engine.Run(4f);
+        output.WriteLine("wall removed; 4 s later the car is at z " + car.transform.position.z.ToString("F1") + ", " + car.GetCarSpeed().ToString("F1") + " m/s");
         Assert.True(car.transform.position.z > 210f);
         Assert.Equal(0, Engine.exceptionCount);
     }
@@ -110,10 +112,12 @@ public class DrivingAidsTests
         car.transform.rotation = car.transform.rotation * Quaternion.Euler(0, 0, 180);
         float flipped = Time.time;
         Engine.Run(3.2f);
+        output.WriteLine("flipped at " + flipped.ToString("F2") + " s, OnRespawn at " + respawns[0].ToString("F2") + " s at (" + respawnedAt.x.ToString("F2") + ", " + respawnedAt.y.ToString("F2") + ", " + respawnedAt.z.ToString("F2") + "), its waypoint at (" + waypointAt.x.ToString("F2") + ", " + waypointAt.y.ToString("F2") + ", " + waypointAt.z.ToString("F2") + ")");
         Assert.Single(respawns);
         Assert.InRange(respawns[0] - flipped, 2.9f, 3.2f);
         Assert.Equal(waypointAt + Vector3.up * car.respawnHeight, respawnedAt);
         Engine.Run(1f);
+        output.WriteLine("1 s later: up " + car.transform.up.y.ToString("F3") + ", " + car.GetCarSpeed().ToString("F1") + " m/s");
         Assert.True(Vector3.Dot(car.transform.up, Vector3.up) > 0.98f, "on its wheels");
         Assert.True(car.GetCarSpeed() > 1f);
 
@@ -124,6 +128,7 @@ public class DrivingAidsTests
         car.RespawnAtWaypoint(100, false, true);
         Assert.Equal(car.NavigateTWaypoints.waypoints[100].position + Vector3.up * car.respawnHeight, car.transform.position);
         Engine.Run(3f);
+        output.WriteLine("RespawnAtWaypoint(100): 3 s later at waypoint " + car.NavigateTWaypoints.currentWaypointS + ", " + car.NavigateTWaypoints.RelativeWaypointPositionSideways.x.ToString("F2") + " m off the line, " + car.GetCarSpeed().ToString("F1") + " m/s");
         Assert.InRange(car.NavigateTWaypoints.currentWaypointS, 101, 115);
         Assert.True(Mathf.Abs(car.NavigateTWaypoints.RelativeWaypointPositionSideways.x) < 3f);
         Assert.Equal(0, Engine.exceptionCount);
@@ -140,9 +145,11 @@ public class DrivingAidsTests
         Engine.Run(5f);
         car.transform.position += car.transform.right * (ExampleTrack.HalfWidth + 6f);
         Engine.Run(0.5f);
+        output.WriteLine("6 m outside the right limit: " + respawns + " respawn, now " + (car.NavigateTWaypoints.RelativeWaypointPositionRightOnCar.x).ToString("F1") + " m outside");
         Assert.Equal(0, respawns);
         car.transform.position += car.transform.right * 12f;
         Engine.Run(0.1f);
+        output.WriteLine("moved 12 m farther out: " + respawns + " respawn, now " + car.NavigateTWaypoints.RelativeWaypointPositionSideways.x.ToString("F2") + " m off the line at waypoint " + car.NavigateTWaypoints.currentWaypointS);
         Assert.Equal(1, respawns);
         Assert.True(Mathf.Abs(car.NavigateTWaypoints.RelativeWaypointPositionSideways.x) < 1f);
         Assert.Equal(0, Engine.exceptionCount);
@@ -162,7 +169,7 @@ public class DrivingAidsTests
             if (s >= 30 && s < 40) before = Mathf.Max(before, car.GetCarSpeed());
             if (s > 52 && s < 75) after = Mathf.Max(after, car.GetCarSpeed());
         });
-        output.WriteLine("inside " + inside + " before " + before + " after " + after);
+        output.WriteLine("limit 12 m/s on waypoints 40-52: top speed on waypoints 30-39 " + before.ToString("F1") + ", on 45-52 " + inside.ToString("F1") + ", on 53-74 " + after.ToString("F1") + " m/s");
         Assert.True(inside <= 12.5f, "inside " + inside);
         Assert.True(before > 20f, "before " + before);
         Assert.True(after > 18f, "after " + after);
@@ -267,6 +274,7 @@ public class DrivingAidsTests
             maxSpeed = Mathf.Max(maxSpeed, car.GetCarSpeed());
             if (car.NavigateTWaypoints.currentWaypointS > 60) maxBrake = Mathf.Max(maxBrake, input.brake);
         });
+        output.WriteLine("target gears written " + string.Join(",", gears.OrderBy(g => g)) + "; max steering " + maxSteer.ToString("F2") + ", top speed " + maxSpeed.ToString("F1") + " m/s, max brake before the hairpin " + maxBrake.ToString("F2") + "; now at waypoint " + car.NavigateTWaypoints.currentWaypointS + ", " + car.NavigateTWaypoints.RelativeWaypointPositionSideways.x.ToString("F2") + " m off the line");
         Assert.Subset(gears, new HashSet<int> { 1, 2, 3, 4, 5 });
         Assert.True(maxSteer > 0.05f, "steers right into the first corner");
         Assert.True(maxSpeed > 25f);

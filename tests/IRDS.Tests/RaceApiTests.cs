@@ -108,11 +108,12 @@ public class RaceApiTests
         Assert.Equal(0, Engine.exceptionCount);
     }
 
-    // RestartRaceWithoutDestroyingCars: the same cars, reset (lap 1, every opponent known), held until the new countdown ends; not moved
+    // RestartRaceWithoutDestroyingCars: the same cars, reset (lap 1, every opponent known, player 1 found again for the dynamic
+    // difficulty), held until the new countdown ends; not moved
     [Fact]
     public void RestartWithoutDestroyingResetsTheSameCarsWhereTheyAre()
     {
-        IRDSStatistics statistics = ApiScene.Load(new RaceSettings { aiCars = 3, startCounterTime = 1 });
+        IRDSStatistics statistics = ApiScene.Load(new RaceSettings { aiCars = 3, startCounterTime = 1 }, race => race.enableDAC = true);
         Engine.Run(5f);
         IRDSCarControllerAI[] cars = statistics.GetAllDrivers();
         Vector3[] where = cars.Select(c => c.transform.position).ToArray();
@@ -129,6 +130,7 @@ public class RaceApiTests
             Assert.True(cars[i] != null);
             Assert.Equal(where[i], cars[i].transform.position);
             Assert.Equal(2, cars[i].OpponentsVar.Count);
+            Assert.True(cars[i].playerNumber == 0 ? cars[i].player1IndexDAC == -1 : cars[i].OpponentsVar[cars[i].player1IndexDAC].playerNumber == 0);
             Assert.Equal(1, cars[i].NavigateTWaypoints.Lap);
             Assert.Equal(0f, cars[i].GetTotalTime());
         }
