@@ -38,6 +38,7 @@ public static class RaceScene
     {
         GameObject root = new GameObject("IRDS");
         IRDSWPManager wp = ExampleTrack.Build(root);
+        Skidmarks();
         IRDSStatistics statistics = root.AddComponent<IRDSStatistics>();
         statistics.startCounterTime = settings.startCounterTime;
 
@@ -52,7 +53,9 @@ public static class RaceScene
         // the AI's cornering speed is the tyre grip it reads from the wheels (1.69 for the example car) times this factor:
         // the default 1.5-1.6 asks for 2.5 g and the car holds about 1.5 g, so the cars would run wide in every corner
         race.driverSettings = new[] { new DriversSettings { CorneringSpeedFactorMin = 0.85f, CorneringSpeedFactorMax = 0.95f } };
-        race.firstPlayerSettings = new IRDSPlayerSettings { playerName = settings.player ? "Player" : DriverNames[0], selectedCar = car.name };
+        // the player drives with the keyboard, the automatic gearbox and the auto-steering aid
+        race.firstPlayerSettings = new IRDSPlayerSettings { playerName = settings.player ? "Player" : DriverNames[0], selectedCar = car.name,
+            controlAsigments = new IRDSControlAsigment(), automaticGearShifting = true, autoSteering = true };
         race.laps = settings.laps;
         race.raceModes = settings.raceMode;
         race.initialPreviewOnRace = false;
@@ -66,5 +69,26 @@ public static class RaceScene
         placeCars.transform.parent = root.transform;
         placeCars.AddComponent<IRDSPlaceCars>().gridPositionsCars = wp.transform.parent.Find("Grid");
         return statistics;
+    }
+
+    // The scene's one IRDSSkidmarks, with the tyre smoke, smoke and sparks particle systems under it; the ground has no
+    // physic material: the default surface is the track's (skid marks and smoke). Call it inside Engine.Load.
+    public static IRDSSkidmarks Skidmarks()
+    {
+        GameObject go = new GameObject("Skidmarks");
+        go.AddComponent<MeshFilter>();
+        go.AddComponent<MeshRenderer>();
+        IRDSSkidmarks skidmarks = go.AddComponent<IRDSSkidmarks>();
+        skidmarks.defaulNoPhysicMaterial.useTrackParticles = true;
+        skidmarks.trackPhysicMaterial.newParticlesEmitters.Add(new IRDSSkidmarks.ParticlesEmitter { shurikenTire = Particles(go, "TireSmoke"), shuriken = Particles(go, "Smoke") });
+        Particles(go, "Sparks");
+        return skidmarks;
+    }
+
+    static ParticleSystem Particles(GameObject parent, string name)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.parent = parent.transform;
+        return go.AddComponent<ParticleSystem>();
     }
 }

@@ -1,0 +1,195 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+// The presentation jobs through the real classes: camera, sound, visuals with skid marks, damage.
+public class PresentationTests
+{
+    readonly ITestOutputHelper output;
+    public PresentationTests(ITestOutputHelper output) { this.output = output; }
+
+    // The chase view: the camera behind and above the current car through a part of a lap, its field of view growing with speed;
+    // changeView and changeTarget / changeTargetbyPosition switch the view and the car, and the current car follows.
+    [Fact]
+    public void CameraFollowsTheCurrentCarAndChangesViewAndTarget()
+    {
+        IRDSStatistics statistics = RaceScene.Load(new RaceSettings { aiCars = 2, laps = 1, startCounterTime = 1 });
+        IRDSCarCamera camera = UnityEngine.Object.FindObjectOfType<IRDSCarCamera>();
+        Camera view = camera.GetComponent<Camera>();
+        Func<Vector3> relative = () => IRDSStatistics.CurrentCar.transform.InverseTransformPoint(camera.transform.position);
+        float slow = float.MaxValue, slowFov = 0, fast = 0, fastFov = 0;
+        Engine.Run(3f);   // the camera rises from where it stood to its height behind the car
+        while (Time.time < 18f)
+        {
+            Engine.Run(0.5f);
+            Vector3 r = relative();
+            Assert.True(r.z < -5f && r.z > -8f && r.y > 2f && r.y < 6f && Math.Abs(r.x) < 3f, "camera at " + r.x + ", " + r.y + ", " + r.z);
+            float speed = IRDSStatistics.CurrentCar.GetCarInputs().GetCarSpeed();
+            if (speed < slow) { slow = speed; slowFov = view.fieldOfView; }
+            if (speed > fast) { fast = speed; fastFov = view.fieldOfView; }
+        }
+        Assert.True(fast > slow + 15f && fastFov > slowFov + 4f);
+
+        IRDSCarControllerAI first = IRDSStatistics.CurrentCar;
+        Assert.Equal("InteriorView", camera.changeView("InteriorView").name);
+        Engine.Run(0.1f);
+        Assert.True((camera.transform.position - first.transform.Find("InteriorView").position).magnitude < 0.01f);
+        Assert.Equal(first.transform, camera.changeView());   // on to the first view, ExteriorViewFar: the camera looks at the car
+        Engine.Run(1f);
+        Assert.True(relative().z < -5f);
+
+        camera.changeTarget();
+        Assert.NotEqual(first, IRDSStatistics.CurrentCar);
+        Engine.Run(2f);
+        Assert.True(relative().z < -5f && relative().z > -8f);
+        IRDSStatistics.ForceStandingsUpdate();
+        Engine.Frame();
+        IRDSCarControllerAI behind = statistics.GetAllDrivers()[IRDSStatistics.CurrentCar.racePosition % 2];
+        camera.changeTargetbyPosition();
+        Assert.Equal(behind, IRDSStatistics.CurrentCar);
+        Assert.Equal(0, Engine.exceptionCount);
+    }
+
+    // The engine clip's pitch follows the rpm up through the gears of the start and down at each upshift.
+    [Fact]
+    public void EnginePitchRisesWithRpm()
+    {
+        IRDSStatistics statistics = RaceScene.Load(new RaceSettings { aiCars = 1, laps = 1, startCounterTime = 1 });
+        IRDSCarControllerAI car = statistics.GetAllDrivers()[0];
+        IRDSDrivetrain drivetrain = car.GetComponent<IRDSDrivetrain>();
+        Engine.Frame();
+        AudioSource engine = car.GetComponent<IRDSSoundController>().GetEngineSource();
+        float lastRpm = 0, lastPitch = 0;
+        int topGear = 0, frames = 0;
+        while (Time.time < 12f)
+        {
+            Engine.Frame();
+            if (Math.Abs(drivetrain.rpm - lastRpm) > 50f && lastRpm > 0)
+            {
+                Assert.Equal(Math.Sign(drivetrain.rpm - lastRpm), Math.Sign(engine.pitch - lastPitch));
+                frames++;
+            }
+            lastRpm = drivetrain.rpm;
+            lastPitch = engine.pitch;
+            topGear = Math.Max(topGear, drivetrain.gear);
+        }
+        Assert.True(topGear >= 4 && frames > 50);   // up to third gear (gear 1 is neutral)
+        Assert.Equal(0, Engine.exceptionCount);
+    }
+
+    // Skid marks laid next to the car where it brakes hard or slides, none on a straight at constant speed;
+    // the wheel models turning and steering with their wheels.
+    [Fact]
+    public void VisualsLaySkidMarksWhereTheCarSlidesAndTurnTheWheelModels()
+    {
+        IRDSStatistics statistics = RaceScene.Load(new RaceSettings { aiCars = 1, laps = 1, startCounterTime = 1 });
+        Mesh marks = UnityEngine.Object.FindObjectOfType<IRDSSkidmarks>().GetComponent<MeshFilter>().mesh;
+        IRDSCarControllerAI car = statistics.GetAllDrivers()[0];
+        IRDSCarControllInput input = car.GetCarInputs();
+        int braking = 0, sliding = 0, steady = 0, steadyMarks = 0, count = 0;
+        float lastSpeed = 0, steered = 0;
+        while (Time.time < 45f)
+        {
+            Engine.Frame();
+            int added = marks.triangles.Length / 6 - count;
+            count += added;
+            float speed = input.GetCarSpeed(), acceleration = (speed - lastSpeed) / Time.deltaTime;
+            lastSpeed = speed;
+            if (added > 0)
+            {
+                int[] triangles = marks.triangles;
+                Assert.True((marks.vertices[triangles[triangles.Length - 1]] - car.transform.position).magnitude < 3f);
+            }
+            if (input.GetBrakeInput() > 0.5f) braking += added;
+            else if (input.wheels.Max(w => w.slipVelo) > 7f) sliding += added;
+            else if (input.GetBrakeInput() == 0 && speed > 10 && Math.Abs(acceleration) < 1f
+                && IRDSWPManager.waypoints.OrderBy(w => (w.position - car.transform.position).sqrMagnitude).First().CompareTag("STR"))
+            {
+                steady++;
+                steadyMarks += added;
+            }
+            foreach (IRDSWheel w in input.wheels)
+            {
+                Quaternion turned = Quaternion.Euler(w.rotation * Mathf.Rad2Deg, w.maxSteeringAngle * w.steering, 0);
+                Assert.True(Quaternion.Angle(w.model.transform.localRotation, turned) < 0.1f);
+                steered = Math.Max(steered, Quaternion.Angle(w.model.transform.localRotation, Quaternion.Euler(w.rotation * Mathf.Rad2Deg, 0, 0)));
+            }
+        }
+        output.WriteLine("marks " + count + ": braking hard " + braking + ", sliding " + sliding + ", on a straight at constant speed " + steadyMarks + " in " + steady + " frames");
+        Assert.True(braking > 0 && sliding > 0 && steady > 20);
+        Assert.Equal(0, steadyMarks);
+        Assert.True(steered > 10f);   // the front models steered
+        Assert.Equal(0, Engine.exceptionCount);
+    }
+
+    // Mean displacement of the body mesh's vertices at one end (front: z > 0) from where they were.
+    static float Dent(Vector3[] before, GameObject car, bool front)
+    {
+        Vector3[] after = car.GetComponent<MeshFilter>().mesh.vertices;
+        return Enumerable.Range(0, before.Length).Where(i => before[i].z > 0 == front).Average(i => (after[i] - before[i]).magnitude);
+    }
+
+    static float Moved(GameObject car, string part, Vector3 from) { return (car.transform.Find(part).localPosition - from).magnitude; }
+
+    // Car a, on the example track's start straight, driven at full throttle from `gap` metres into the back of car b, which stands still.
+    float[] RearEnd(float gap, bool repair)
+    {
+        Engine.Reset();
+        IRDSStatistics.canRace = true;   // the automatic gearbox shifts once the race runs
+        try
+        {
+            GameObject a = null, b = null;
+            Engine.Load(() =>
+            {
+                Vector3 slot = ExampleTrack.Build(new GameObject("IRDS")).transform.parent.Find("Grid").Find("Slot1").position + Vector3.up * 0.05f;
+                RaceScene.Skidmarks();
+                GameObject template = ExampleCar.Build();
+                a = (GameObject)UnityEngine.Object.Instantiate(template, slot, Quaternion.identity);
+                b = (GameObject)UnityEngine.Object.Instantiate(template, slot + Vector3.forward * (4.4f + gap), Quaternion.identity);
+                a.SetActive(true);
+                b.SetActive(true);
+            });
+            Engine.Run(1f);
+            Vector3[] meshA = a.GetComponent<MeshFilter>().mesh.vertices, meshB = b.GetComponent<MeshFilter>().mesh.vertices;
+            Vector3 bumperFront = a.transform.Find("BumperFront").localPosition, bumperRear = a.transform.Find("BumperRear").localPosition;
+            var input = a.GetComponent<IRDSCarControllInput>();
+            IRDSCarDamage damageA = a.GetComponent<IRDSCarDamage>(), damageB = b.GetComponent<IRDSCarDamage>();
+            input.StartEngine();
+            Engine.Run(1.5f);
+            input.setThrottleInput(1f);
+            float speed = 0;
+            Assert.True(Engine.RunUntil(() => { speed = Math.Max(speed, input.GetCarSpeed()); return damageA.totalDamage > 0; }, 10f));
+            input.setThrottleInput(0f);
+            input.setBrakeInput(1f);
+            Engine.Run(0.5f);
+            float[] dents = { Dent(meshA, a, true), Dent(meshB, b, false), Dent(meshA, a, false), Dent(meshB, b, true),
+                Moved(a, "BumperFront", bumperFront), Moved(b, "BumperRear", bumperRear), Moved(a, "BumperRear", bumperRear), Moved(b, "BumperFront", bumperFront) };
+            output.WriteLine("hit at " + speed + " m/s: damage " + damageA.totalDamage + " / " + damageB.totalDamage + "; dents (a front, b rear, a rear, b front, bumpers likewise) " + string.Join(", ", dents.Select(d => d.ToString("F3"))));
+            if (repair)
+            {
+                damageA.repair = true;
+                Engine.Run(3f);
+                Assert.Equal(0f, Dent(meshA, a, true));
+                Assert.Equal(0f, Moved(a, "BumperFront", bumperFront));
+                Assert.False(damageA.repair);
+            }
+            Assert.Equal(0, Engine.exceptionCount);
+            return dents;
+        }
+        finally { IRDSStatistics.canRace = false; }
+    }
+
+    [Fact]
+    public void DamageDentsTheCarsNearTheContactHarderHitsMoreAndRepairs()
+    {
+        float[] soft = RearEnd(3f, false), hard = RearEnd(20f, true);
+        foreach (float[] d in new[] { soft, hard })
+        {
+            Assert.True(d[0] > 0.1f && d[1] > 0.1f && d[4] > 0.05f && d[5] > 0.05f);   // a's front and b's rear, where they touched
+            Assert.True(d[2] == 0f && d[3] == 0f && d[6] == 0f && d[7] == 0f);          // the far ends untouched
+        }
+        Assert.True(hard[0] > soft[0] + 0.1f && hard[1] > soft[1] + 0.1f && hard[4] > soft[4] && hard[5] > soft[5]);
+    }
+}
