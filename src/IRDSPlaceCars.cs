@@ -1563,7 +1563,7 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
             car1.respawn = false;
         }
         var renderer = car1.GetComponentsInChildren<MeshRenderer>();
-        if (specificDriverSetting != null)
+        if (specificDriverSetting != null && specificDriverSetting.Length > 0)
         {
             loadAI(ref car1, driverName, specificDriverSetting);
         }
@@ -1681,7 +1681,7 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
             AI.respawn = false;
         }
         var renderer = AI.GetComponentsInChildren<MeshRenderer>();
-        if (specificDriverSetting != null)
+        if (specificDriverSetting != null && specificDriverSetting.Length > 0)
         {
             loadAI(ref AI, driverName, specificDriverSetting);
         }
@@ -1849,7 +1849,7 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
         {
             if (car.GetInstanceID() != item.GetInstanceID())
             {
-                result = item.OpponentsVar.Remove(car);
+                result |= item.OpponentsVar.Remove(car);
                 item.UpdateOppQuantity();
             }
         }
@@ -1890,7 +1890,7 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
         {
             if (car.GetInstanceID() != item.GetInstanceID())
             {
-                result = item.OpponentsVar.Remove(car);
+                result |= item.OpponentsVar.Remove(car);
                 item.UpdateOppQuantity();
             }
         }
