@@ -6,7 +6,8 @@ using UnityEngine;
 // and the open track of a sprint (AutoClose off, the grid after the start line: the race ends at the last waypoint).
 public static class RaceModeScene
 {
-    public static readonly float[] CheckPoints = { 40, 275, 610, 840 };   // metres from the start line, one on each straight
+    public static readonly float[] CheckPoints = { 70, 275, 610, 840 };   // metres from the start line, one on each straight, the first out of
+                                                                          // reach of the obstacle sensors of the cars on the grid (62 m ahead)
 
     // Call from RaceScene.Build, inside Engine.Load, with the scene's track, race settings and IRDSPlaceCars.
     public static void Add(IRDSWPManager wp, IRDSLevelLoadVariables race, RaceSettings settings, IRDSPlaceCars placeCars)

@@ -129,6 +129,7 @@ public class RaceModeTests
         Input.SetKey(KeyCode.UpArrow, true);
         Engine.Run(1.1f);
         Assert.True(IRDSStatistics.canRace);
+        Assert.Equal(0, player.currentCheckPoint);
 
         Assert.True(Engine.RunUntil(() => ai.GetEndRace(), 7));
         Assert.Equal(6, Time.time - IRDSStatistics.raceStartTime, 1);
