@@ -1469,7 +1469,6 @@ public class IRDSCarControllerAI : MonoBehaviour
                 if (!copMode || (copMode && copCurrentTarget == null) || (copMode && copCurrentTarget != null && copCurrentTarget.OnTrack))
                 {
                     copTrail.Clear();
-                    copCurrentTarget = null;
                     a = GetSteer(navigateTWaypoint.waypoints[navigateTWaypoint.currentWaypoint].position, navigateTWaypoint.waypoints[navigateTWaypoint.previousWaypointSteer].position, o, true);
                 }
                 else
