@@ -7,7 +7,8 @@ using UnityEngine;
 public static class Program
 {
     const string Usage = "options: --ai N (AI cars, default 3)  --laps N (default 2)  --mode Circuit|Sprint|... (default Circuit)\n"
-                       + "         --player (the first car is the player's)  --arcade (arcade physics)  --limit S (seconds of race time, default 60 + 60 per lap)";
+                       + "         --player (the first car is the player's)  --arcade (arcade physics)  --limit S (seconds of race time, default 60 + 60 per lap)\n"
+                       + "         --fuel KG (fuel in every car at the start, default 40: under 7.5-19 kg the AI stops in the pits)  --shortcut (the small track with a shortcut)";
 
     public static int Main(string[] args)
     {
@@ -25,6 +26,8 @@ public static class Program
                     case "--player": settings.player = true; break;
                     case "--arcade": settings.arcade = true; break;
                     case "--limit": limit = float.Parse(args[++i], System.Globalization.CultureInfo.InvariantCulture); break;
+                    case "--fuel": settings.fuel = float.Parse(args[++i], System.Globalization.CultureInfo.InvariantCulture); break;
+                    case "--shortcut": settings.shortcut = true; break;
                     default: throw new ArgumentException(args[i]);
                 }
             }
@@ -38,7 +41,8 @@ public static class Program
             limit = 60 + 60 * settings.laps;
 
         Console.WriteLine("IRDS example race: " + settings.aiCars + " AI car(s)" + (settings.player ? " and the player" : "") + ", " + settings.laps + " lap(s), "
-            + settings.raceMode + ", " + (settings.arcade ? "arcade" : "full") + " physics, track " + ExampleTrack.LapLength.ToString("0") + " m; time limit " + limit + " s");
+            + settings.raceMode + ", " + (settings.arcade ? "arcade" : "full") + " physics, track " + (settings.shortcut ? ExampleTrack.Length(ShortcutTrack.Pieces).ToString("0") + " m with a shortcut" : ExampleTrack.LapLength.ToString("0") + " m")
+            + (settings.fuel > 0 ? ", " + settings.fuel + " kg of fuel" : "") + "; time limit " + limit + " s");
         IRDSStatistics statistics = RaceScene.Load(settings);
         bool finished = Race(statistics, limit, Console.Out);
         Console.WriteLine(finished ? "Every car has finished." : "Time limit reached (" + limit + " s).");
@@ -61,6 +65,7 @@ public static class Program
             output.WriteLine("  slot " + (c.myGridPosition + 1) + "  #" + c.carNumber + " " + c.GetDriverName() + (c.IsPlayer ? " (player)" : ""));
             nav.OnLapCompletedValue += lap => output.WriteLine(Clock() + "  " + c.GetDriverName() + " completes lap " + (lap - 1) + " in " + Extensions.TimeFormat(c.EllapsedTime));
             nav.OnRaceEnded += () => output.WriteLine(Clock() + "  " + c.GetDriverName() + " completes lap " + nav.Lap + " in " + Extensions.TimeFormat(c.EllapsedTime) + " and finishes, P" + c.racePosition);
+            nav.OnOverrideMaxSpeed += pitLane => output.WriteLine(Clock() + "  " + c.GetDriverName() + (pitLane ? " enters the pit lane" : " leaves the pit lane, " + c.GetComponent<IRDSDrivetrain>().fuelTankBody.mass.ToString("0") + " kg of fuel"));
             c.OnPositionChanged += () =>
             {
                 int old;

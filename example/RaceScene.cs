@@ -10,6 +10,8 @@ public class RaceSettings
     public bool player;                                                  // AIcarDemo off: the first car is the player's
     public bool arcade;                                                  // the car's arcade physics variant (IRDSSimplePhysics)
     public int startCounterTime = 3;                                     // seconds of countdown
+    public bool shortcut;                                                // the small track with a shortcut (a sub-track) instead of the circuit
+    public float fuel;                                                   // kg of fuel in every car at the start (0: the car's own 40 kg)
 }
 
 // The example's race scene, as a Unity race scene holds it: the track with its IRDSManager, IRDSStatistics,
@@ -37,15 +39,17 @@ public static class RaceScene
     public static IRDSStatistics Build(RaceSettings settings)
     {
         GameObject root = new GameObject("IRDS");
-        IRDSWPManager wp = ExampleTrack.Build(root);
+        IRDSWPManager wp = settings.shortcut ? ShortcutTrack.Build(root) : ExampleTrack.Build(root);
         IRDSStatistics statistics = root.AddComponent<IRDSStatistics>();
         statistics.startCounterTime = settings.startCounterTime;
 
         GameObject car = ExampleCar.Build(settings.arcade);                // the prefab: inactive, instantiated by IRDSPlaceCars
+        if (settings.fuel > 0)
+            car.GetComponent<IRDSDrivetrain>().fuelTankBody.mass = settings.fuel;   // below the driver's reserve the AI stops in the pits
         IRDSLevelLoadVariables race = root.AddComponent<IRDSLevelLoadVariables>();
         race.CarsForRace = new[] { car };
         race.AIcarDemo = !settings.player;
-        int cars = Math.Min(settings.aiCars + (settings.player ? 1 : 0), ExampleTrack.GridSlots);
+        int cars = Math.Min(settings.aiCars + (settings.player ? 1 : 0), settings.shortcut ? ShortcutTrack.GridSlots : ExampleTrack.GridSlots);
         race.numberOfAiCars = cars - 1;                                  // IRDSPlaceCars adds the first player's car, AI-driven in the demo
         race.driversNames = new string[race.numberOfAiCars];
         Array.Copy(DriverNames, 1, race.driversNames, 0, race.numberOfAiCars);

@@ -534,7 +534,7 @@ public class IRDSCarCamera : MonoBehaviour
                                 useWaypointRotation = true;
                                 if(IRDSStatistics.GetCurrentCar().NavigateTWaypoints.onPits)
                                 {
-                                    wantedRotationAngle = Mathf.LerpAngle(lastRotation, IRDSWPManager.waypointsPits[IRDSStatistics.GetCurrentCar().CurrentWaypointS].eulerAngles.y, rotationDamping * Time.deltaTime * currentDampingSpeedMultiplier);
+                                    wantedRotationAngle = Mathf.LerpAngle(lastRotation, IRDSWPManager.waypointsPits[IRDSStatistics.GetCurrentCar().NavigateTWaypoints.currentWaypointPit].eulerAngles.y, rotationDamping * Time.deltaTime * currentDampingSpeedMultiplier);
                                 }
                                 else
                                 {
@@ -587,7 +587,7 @@ public class IRDSCarCamera : MonoBehaviour
                                 {
                                     if (IRDSStatistics.GetCurrentCar().NavigateTWaypoints.onPits)
                                     {
-                                        target.eulerAngles = IRDSWPManager.waypointsPits[IRDSStatistics.GetCurrentCar().CurrentWaypointS].eulerAngles;
+                                        target.eulerAngles = IRDSWPManager.waypointsPits[IRDSStatistics.GetCurrentCar().NavigateTWaypoints.currentWaypointPit].eulerAngles;
                                     }
                                     else
                                     {

@@ -1526,7 +1526,7 @@ public class IRDSCarControllerAI : MonoBehaviour
         {
             if (!alreadyPit)
             {
-                if ((Quaternion.Angle(myTransform.localRotation, IRDSWPManager.waypointsPits[MyPit].localRotation) < 3f || isPitting || navigateTWaypoint.currentWaypointS > MyPit) && Pitting())
+                if ((Quaternion.Angle(myTransform.localRotation, IRDSWPManager.waypointsPits[MyPit].localRotation) < 3f || isPitting || navigateTWaypoint.currentWaypointPit > MyPit) && Pitting())
                 {
                     isPitting = true;
                     maxSpeedPit = 0;
@@ -2516,7 +2516,7 @@ public class IRDSCarControllerAI : MonoBehaviour
 
         }
         else
-            Point = Vector3.Lerp(prev, Point, (1.0f - (Mathf.Abs(lookAheadDistance + navigateTWaypoint.RelativeWaypointPosition.z) / (IRDSWPManager.SegmentDistanceFromStart[navigateTWaypoint.currentWaypoint] - IRDSWPManager.SegmentDistanceFromStart[(navigateTWaypoint.currentWaypoint - 1) >= 0 ? (navigateTWaypoint.currentWaypoint - 1) : (navigateTWaypoint.waypoints.Count - 1)]))));
+            Point = Vector3.Lerp(prev, Point, (1.0f - (Mathf.Abs(lookAheadDistance + navigateTWaypoint.RelativeWaypointPosition.z) / (navigateTWaypoint.SegmentDistanceFromStart[navigateTWaypoint.currentWaypoint] - navigateTWaypoint.SegmentDistanceFromStart[(navigateTWaypoint.currentWaypoint - 1) >= 0 ? (navigateTWaypoint.currentWaypoint - 1) : (navigateTWaypoint.waypoints.Count - 1)]))));
 
         Vector3 relativePos = wheelsCenter.transform.InverseTransformPoint(Point.x, wheelsCenter.transform.position.y, Point.z);// We need something to steer without the steer wheels to make another transformation
 
@@ -2543,7 +2543,7 @@ public class IRDSCarControllerAI : MonoBehaviour
             offTrackOffsetX = 0;
         }
 
-        Vector3 steerDirection = navigateTWaypoint.onPits ? IRDSWPManager.waypointsPits[navigateTWaypoint.currentWaypointPit].transform.right : IRDSWPManager.waypoints[navigateTWaypoint.currentWaypoint].transform.right;
+        Vector3 steerDirection = navigateTWaypoint.onPits ? IRDSWPManager.waypointsPits[navigateTWaypoint.currentWaypointPit].transform.right : navigateTWaypoint.waypoints[navigateTWaypoint.currentWaypoint].transform.right;
         return steerDirection * Xoffset;
     }
     float GetSteerCorrection()
@@ -3023,7 +3023,7 @@ public class IRDSCarControllerAI : MonoBehaviour
         {
             float relativeSpace = -OpponentsVar[i].myDistance + myDistance;
             //loop around case
-            float absoluteSpace = -myDistance + (IRDSWPManager.SegmentDistanceFromStart[NavigateTWaypoints.waypoints.Count - 1] + OpponentsVar[i].myDistance);
+            float absoluteSpace = -myDistance + (NavigateTWaypoints.SegmentDistanceFromStart[NavigateTWaypoints.waypoints.Count - 1] + OpponentsVar[i].myDistance);
             if (absoluteSpace < relativeSpace)
             {
                 frontDistance[i] = -absoluteSpace;
@@ -3035,7 +3035,7 @@ public class IRDSCarControllerAI : MonoBehaviour
         }
         else
         {
-            float relativeSpace = IRDSWPManager.SegmentDistanceFromStart[NavigateTWaypoints.waypoints.Count - 1] + myDistance - OpponentsVar[i].myDistance;
+            float relativeSpace = NavigateTWaypoints.SegmentDistanceFromStart[NavigateTWaypoints.waypoints.Count - 1] + myDistance - OpponentsVar[i].myDistance;
             //loop around case
             float absoluteSpace = -myDistance + OpponentsVar[i].myDistance;
             if (absoluteSpace < relativeSpace)

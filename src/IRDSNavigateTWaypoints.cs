@@ -65,6 +65,8 @@ public class IRDSNavigateTWaypoints : MonoBehaviour
     public SubTrackChooseModes subTrackChoosedMode = SubTrackChooseModes.Fastest;
     public List<int> nextTrackPath = new List<int>();
     public Transform CurrentWaypointTransform;
+    //Distance from waypoint 0 of the current track to each of its waypoints
+    public float[] SegmentDistanceFromStart { get { return segmentDistanceFromStart; } }
 
     const float jumpDistance = 10f;         //a car moved farther in one step was placed: look for its waypoint again
     const float wrongWayDistance = 15f;     //metres against the track before the car goes the wrong way, and back to clear it
@@ -78,6 +80,7 @@ public class IRDSNavigateTWaypoints : MonoBehaviour
     float wrongWayCounter;
     bool wrongWay;
     bool raceEnded;
+    int pitWaypoint;                        //the pit waypoint the car passed last
 
     void Awake()
     {
@@ -167,6 +170,28 @@ public class IRDSNavigateTWaypoints : MonoBehaviour
         UpdateTrackPosition(position);
         UpdateRaceProgress();
 
+        //the pit lane runs beside the racing line, which the car keeps following for its laps
+        if (!onPits && GoPits && currentTrack == 0 && currentWaypointS == IRDSWPManager.pitEntrance && IRDSWPManager.Instance.pitsActive)
+            EnterPits();
+        if (onPits)
+            FollowPitLane(position);
+        else
+            currentWaypointPit = 0;
+
+        //a sub-track is taken as its branch point comes into the look-ahead or the stopping distance (1 g), so that the car
+        //steers and brakes for it; not before the start line, which counts the lap
+        float ahead = Mathf.Max(carAI.lookAheadDistance, carAI.GetCarSpeed() * carAI.GetCarSpeed() / (2f * -Physics.gravity.y));
+        for (int k = 1; k <= IRDSManager.Instance.mainManager.Count && !onPits; k++)
+        {
+            IRDSManager.IRDSSubTrackData subTrack = IRDSManager.Instance.mainManager[k - 1];
+            float toBranch = subTrack.myMainTrackInitial == currentTrack && currentWaypointS <= subTrack.mainTrackInitialWaypoint ? GetWaypointDistance(subTrack.mainTrackInitialWaypoint) : -1f;
+            if (toBranch >= 0f && toBranch <= ahead && TakeSubTrack(k, subTrack))
+            {
+                SwitchTrack(k, false, 0);
+                break;
+            }
+        }
+
         if (currentWaypointS == waypoints.Count - 1 && !closedTrack)
         {
             if (currentTrack == 0)
@@ -184,6 +209,90 @@ public class IRDSNavigateTWaypoints : MonoBehaviour
                 SwitchTrack(subTrack.myMainTrackEnd, false, subTrack.mainTrackEndWaypoint);
             }
         }
+    }
+
+    //A sub-track queued in nextTrackPath, or for a car the AI steers the one its subTrackChoosedMode chooses
+    bool TakeSubTrack(int track, IRDSManager.IRDSSubTrackData subTrack)
+    {
+        if (nextTrackPath.RemoveAll(queued => queued == track) > 0)
+            return true;
+        if (carAI.GetCarInputs().carPilot && !carAI.autoSteering)
+            return false;
+        //Fastest: the route the car drives in less time, at the speeds its corners allow
+        return DrivingTime(subTrack.waypointsSerialized, subTrack.radius1, 0, subTrack.waypointsSerialized.Count - 1) <
+            DrivingTime(waypoints, radius, subTrack.mainTrackInitialWaypoint, subTrack.mainTrackEndWaypoint);
+    }
+
+    //Seconds from waypoint `from` to waypoint `to` of a track at the corner speed of each waypoint, up to the car's top speed
+    float DrivingTime(List<Transform> line, float[] radius, int from, int to)
+    {
+        float time = 0f;
+        for (int i = from; i != to; i = (i + 1) % line.Count)
+            time += Vector3.Distance(line[i].position, line[(i + 1) % line.Count].position) / Mathf.Min(Mathf.Sqrt(-Physics.gravity.y * radius[i]), carAI.GetTopSpeed());
+        return time;
+    }
+
+    //GoPits takes the car into the pit lane at the pit entrance. The whole lane is the speed limit zone.
+    //A player's car stops in its pit box: its trigger, parked out of reach by IRDSCarControllerAI, is put in place
+    void EnterPits()
+    {
+        onPits = true;
+        pitWaypoint = 0;
+        if (OnOverrideMaxSpeed != null)
+            OnOverrideMaxSpeed(true);
+        if (carAI.GetCarInputs().carPilot)
+            IRDSWPManager.waypointsPits[carAI.MyPit].GetComponent<BoxCollider>().center = new Vector3(IRDSWPManager.pitoffset, 0f, 0f);
+    }
+
+    //currentWaypointPit is the look-ahead on the pit lane, as the AI steers there: lookAheadDistance ahead, and a nearer
+    //point by its own box (IRDSCarControllerAI.SteeringCalculation)
+    void FollowPitLane(Vector3 position)
+    {
+        List<Transform> pits = IRDSWPManager.waypointsPits;
+        while (pitWaypoint + 1 < pits.Count && pits[pitWaypoint + 1].InverseTransformPoint(position).z >= 0f)
+            pitWaypoint++;
+        if (pitWaypoint == pits.Count - 1)
+        {
+            ExitPits();
+            return;
+        }
+        currentWaypointPit = PitLookAhead(pits, position, Mathf.Clamp(carAI.lookAheadDistance / 3f, carAI.CarDepth / 2f, carAI.CarDepth * 3f));
+        if (carAI.driveThroughPits || currentWaypointPit + IRDSWPManager.pitStopSector < carAI.MyPit || currentWaypointPit > carAI.MyPit + IRDSWPManager.pitStopSector * 2)
+            currentWaypointPit = PitLookAhead(pits, position, carAI.lookAheadDistance);
+        RelativeWaypointPosition = pits[currentWaypointPit].InverseTransformPoint(position);
+        //the track limits are the racing line's: no room for the AI's side offsets, the car keeps to the pit line and its box
+        clampOffsetL = clampOffsetR = 0f;
+    }
+
+    //The first pit waypoint at least `ahead` metres ahead of the car
+    int PitLookAhead(List<Transform> pits, Vector3 position, float ahead)
+    {
+        int i = pitWaypoint + 1;
+        while (i + 1 < pits.Count && -pits[i].InverseTransformPoint(position).z < ahead)
+            i++;
+        return i;
+    }
+
+    //Past the last pit waypoint the car is back on the racing line, and may stop again
+    void ExitPits()
+    {
+        onPits = false;
+        GoPits = false;
+        currentWaypointPit = 0;
+        if (carAI.isPitting)
+            carAI.FinishPitting();
+        carAI.alreadyPit = false;
+        if (OnOverrideMaxSpeed != null)
+            OnOverrideMaxSpeed(false);
+    }
+
+    //A player's car arrived in its pit box: in its trigger, the car's centre at the box (its sensors reach the trigger
+    //before it). The AI pits the cars it drives itself (IRDSCarControllerAI.Pitting)
+    void OnTriggerStay(Collider other)
+    {
+        if (onPits && !carAI.isPitting && !carAI.alreadyPit && carAI.GetCarInputs().carPilot && !carAI.autoSteering && !carAI.autoThrottle
+            && other.name == IRDSWPManager.waypointsPits[carAI.MyPit].name && other.transform.InverseTransformPoint(myTransform.position).z >= 0f && OnPitsStop != null)
+            OnPitsStop();
     }
 
     //Takes the data of the current track. The main track's is read from IRDSWPManager's serialized data,
@@ -351,13 +460,24 @@ public class IRDSNavigateTWaypoints : MonoBehaviour
         return closedTrack && s >= waypoints.Count / 2 && laps < waypoints.Count / 2;
     }
 
-    //myDistance: what is left of the lap. Position: what is left of the race, the standings key
+    //myDistance: what is left of the lap (of the sub-track). Position: what is left of the race, the standings key
     void UpdateRaceProgress()
     {
         float covered = Mathf.Clamp(segmentDistanceFromStart[currentWaypointS] + RelativeWaypointPositionSideways.z, 0f, lapLength);
         carAI.myDistance = lapLength - covered;
         int lapsLeft = IRDSStatistics.totalLaps - Lap + (BehindStartLine(currentWaypointS, currentWaypointLaps) ? 1 : 0);
-        carAI.SetPosition(lapsLeft * lapLength + carAI.myDistance);
+        float lap = lapLength, left = carAI.myDistance;
+        if (currentTrack != 0)
+        {
+            //on a sub-track the car is as far along the main track's part it bypasses as it is along the sub-track
+            //(it may switch a few metres before the sub-track's first waypoint)
+            IRDSManager.IRDSSubTrackData subTrack = IRDSManager.Instance.mainManager[currentTrack - 1];
+            float[] main = IRDSWPManager.Instance.SegmentDistanceFromStart1;
+            lap = main[main.Length - 1];
+            float along = segmentDistanceFromStart[currentWaypointS] + RelativeWaypointPositionSideways.z;
+            left = lap - main[subTrack.mainTrackInitialWaypoint] - Mathf.Min(along, 0f) - Mathf.Max(along, 0f) * (main[subTrack.mainTrackEndWaypoint] - main[subTrack.mainTrackInitialWaypoint]) / lapLength;
+        }
+        carAI.SetPosition(lapsLeft * lap + left);
     }
 
     //The lap progress follows the car forwards, not back nor over the line backwards
