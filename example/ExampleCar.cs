@@ -25,7 +25,7 @@ public static class ExampleCar
         car.AddComponent<MeshFilter>().mesh = BoxMesh(box.center, box.size);
         car.AddComponent<MeshRenderer>();
 
-        Transform centerOfMass = Child(car, "CenterOfMass", new Vector3(0f, 0.5f, 0.13f)).transform;
+        Transform centerOfMass = Child(car, "CenterOfMass", new Vector3(0f, 0.4f, 0.13f)).transform;
         var fuel = Child(car, "FuelTank", new Vector3(0f, 0.35f, -1.0f)).AddComponent<Rigidbody>();
         fuel.mass = 40f;                           // kg of fuel; the tank moves with the car
         fuel.isKinematic = true;
@@ -77,8 +77,11 @@ public static class ExampleCar
         sound.crashLowSpeedSound = Clip("crashLow");
         sound.crashHighSpeedSound = Clip("crashHigh");
 
-        car.AddComponent<IRDSCarVisuals>().brakeLightsTransform = new Transform[0];
+        var visuals = car.AddComponent<IRDSCarVisuals>();
+        visuals.brakeLightsTransform = new Transform[0];
+        visuals.skidEffectsThreshold = 0.25f;      // marks from 3.6 m/s of tyre slip: the ABS-limited slip of hard braking leaves them too
         var damage = car.AddComponent<IRDSCarDamage>();
+        damage.demolutionRange = 1.5f;             // the placeholder mesh has only its 8 corners: a hit at a face's middle reaches them
         damage.optionalTransformList = new[]
         {
             Child(car, "BumperFront", new Vector3(0f, 0.5f, 2.2f)).transform,

@@ -44,6 +44,8 @@ public static class Program
             + settings.raceMode + ", " + (settings.arcade ? "arcade" : "full") + " physics, track " + (settings.shortcut ? ExampleTrack.Length(ShortcutTrack.Pieces).ToString("0") + " m with a shortcut" : ExampleTrack.LapLength.ToString("0") + " m")
             + (settings.fuel > 0 ? ", " + settings.fuel + " kg of fuel" : "") + "; time limit " + limit + " s");
         IRDSStatistics statistics = RaceScene.Load(settings);
+        if (settings.player)
+            Input.SetKey(KeyCode.UpArrow, true);                          // the player holds the throttle key
         bool finished = Race(statistics, limit, Console.Out);
         Console.WriteLine(finished ? "Every car has finished." : "Time limit reached (" + limit + " s).");
         PrintStandings(statistics, Console.Out);

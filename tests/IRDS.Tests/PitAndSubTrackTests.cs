@@ -10,7 +10,7 @@ public class PitAndSubTrackTests
     readonly ITestOutputHelper output;
     public PitAndSubTrackTests(ITestOutputHelper output) { this.output = output; }
 
-    // The example's race with the player's car first on the grid: automatic gearbox, at the wheel through the analogue axes, engine started
+    // The example's race loaded, with the player's car first on the grid, at the wheel through the analogue axes (no steering aid)
     static IRDSCarControllerAI LoadRace(RaceSettings settings, out IRDSCarControllerAI[] cars)
     {
         settings.player = true;
@@ -19,11 +19,16 @@ public class PitAndSubTrackTests
         IRDSCarControllerAI player = Array.Find(cars, c => c.IsPlayer);
         player.GetCarInputs().PlayerControls.controlType = IRDSPlayerControls.ControlType.Analogue;
         player.GetCarInputs().controllerInputDigital = false;
-        player.GetCarInputs().Drivetrain.automatic = true;
+        player.autoSteering = false;
+        return player;
+    }
+
+    // The countdown runs, the player starts the engine
+    static void StartEngine()
+    {
         Input.SetButton("StartEngine", true);
         Engine.Run(0.5f);
         Input.SetButton("StartEngine", false);
-        return player;
     }
 
     // The player at the wheel: steers for the target and keeps to the speed
@@ -47,7 +52,7 @@ public class PitAndSubTrackTests
 
     class Stop
     {
-        public float entered, stopped = -1, left, maxSpeed, fuel, grip;
+        public float entered, stopped = -1, left, maxSpeed, maxSpeedLane, fuel, grip;
         public Vector3 at;
         public int pitStops, entrance, exit;
     }
@@ -67,6 +72,7 @@ public class PitAndSubTrackTests
         // the camera follows the player, turned as the waypoints are: on the pit lane, the pit waypoints
         foreach (IRDSCameraPosition view in player.GetComponentsInChildren<IRDSCameraPosition>())
             view.getRotationFromWaypoints = true;
+        StartEngine();
 
         Dictionary<IRDSCarControllerAI, Stop> stops = new Dictionary<IRDSCarControllerAI, Stop>();
         foreach (IRDSCarControllerAI car in cars)
@@ -92,6 +98,7 @@ public class PitAndSubTrackTests
         IRDSWPManager wp = IRDSWPManager.Instance;
         List<Transform> pits = IRDSWPManager.waypointsPits;
         Vector3 playerBox = pits[player.MyPit].position + pits[player.MyPit].right * IRDSWPManager.pitoffset;
+        Transform lane = pits[(int)(30 / ExampleTrack.PitSpacing)];   // 30 m in, past the entry's S-bend
         Assert.True(Engine.RunUntil(() =>
         {
             // the player slows for the pit entrance, drives down the lane into its box, and on after the stop
@@ -115,6 +122,8 @@ public class PitAndSubTrackTests
                 Stop stop = stops[car];
                 if (car.NavigateTWaypoints.onPits)
                     stop.maxSpeed = Math.Max(stop.maxSpeed, car.GetCarSpeed());
+                if (car.NavigateTWaypoints.onPits && lane.InverseTransformPoint(car.transform.position).z > 0f)
+                    stop.maxSpeedLane = Math.Max(stop.maxSpeedLane, car.GetCarSpeed());
                 if (car.isPitting && stop.stopped < 0)
                 {
                     stop.stopped = Time.time;
@@ -132,12 +141,13 @@ public class PitAndSubTrackTests
             IRDSNavigateTWaypoints nav = car.NavigateTWaypoints;
             Vector3 box = pits[car.MyPit].position + pits[car.MyPit].right * IRDSWPManager.pitoffset;
             output.WriteLine(car.GetDriverName() + ": pit lane " + stop.entered + " - " + stop.left + " s, stopped at " + stop.stopped + " s " + (stop.at - box).magnitude + " m from its box, up to "
-                + stop.maxSpeed + " m/s; out at waypoint " + stop.exit + "; fuel " + stop.fuel + " -> " + car.GetComponent<IRDSDrivetrain>().fuelTankBody.mass + " kg, grip " + stop.grip + " -> " + car.GetCarInputs().wheels[0].b[2]
+                + stop.maxSpeed + " m/s, " + stop.maxSpeedLane + " past the entry; out at waypoint " + stop.exit + "; fuel " + stop.fuel + " -> " + car.GetComponent<IRDSDrivetrain>().fuelTankBody.mass + " kg, grip " + stop.grip + " -> " + car.GetCarInputs().wheels[0].b[2]
                 + "; now lap " + nav.Lap + " waypoint " + nav.currentWaypointS + " at " + car.GetCarSpeed() + " m/s");
             // in at the entrance and out at the exit, the pit speed limit kept, stopped in its own box
             Assert.True(stop.entered > 0 && stop.left > stop.stopped && stop.stopped > stop.entered);
             Assert.Equal(wp.pitEntrance1, stop.entrance);
-            Assert.InRange(stop.maxSpeed, 1f, IRDSWPManager.pitMaxSpeed * 1.05f);
+            Assert.InRange(stop.maxSpeed, 1f, IRDSWPManager.pitMaxSpeed * 1.1f);   // braking into the entry's bends
+            Assert.InRange(stop.maxSpeedLane, 1f, IRDSWPManager.pitMaxSpeed);
             Assert.InRange((stop.at - box).magnitude, 0f, 1.5f);
             // back on the racing line after the exit, the lap counted in the pit lane, ready for another stop
             Assert.False(nav.onPits || nav.GoPits || car.alreadyPit || car.isPitting);
@@ -158,6 +168,7 @@ public class PitAndSubTrackTests
     {
         IRDSCarControllerAI[] cars;
         IRDSCarControllerAI player = LoadRace(new RaceSettings { shortcut = true, aiCars = 1, laps = 2 }, out cars);
+        StartEngine();
         IRDSCarControllerAI ai = Array.Find(cars, c => c != player);
         IRDSManager.IRDSSubTrackData shortcut = IRDSManager.Instance.mainManager[0];
         Transform branch = IRDSWPManager.Instance.waypointsSerialized[shortcut.mainTrackInitialWaypoint];
