@@ -8,6 +8,7 @@ public static class Program
 {
     const string Usage = "options: --ai N (AI cars, default 3)  --laps N (default 2)  --mode Circuit|Sprint|... (default Circuit)\n"
                        + "         --player (the first car is the player's)  --arcade (arcade physics)  --limit S (seconds of race time, default 60 + 60 per lap)\n"
+                       + "         --cops N (AI cars that are cops)  --rolling (rolling start)  --open (open track: a sprint to its end)\n"
                        + "         --fuel KG (fuel in every car at the start, default 40: under 7.5-19 kg the AI stops in the pits)  --shortcut (the small track with a shortcut)";
 
     public static int Main(string[] args)
@@ -25,6 +26,9 @@ public static class Program
                     case "--mode": settings.raceMode = (IRDSManager.RaceModes)Enum.Parse(typeof(IRDSManager.RaceModes), args[++i], true); break;
                     case "--player": settings.player = true; break;
                     case "--arcade": settings.arcade = true; break;
+                    case "--cops": settings.cops = int.Parse(args[++i]); break;
+                    case "--rolling": settings.rollingStart = true; break;
+                    case "--open": settings.openTrack = true; break;
                     case "--limit": limit = float.Parse(args[++i], System.Globalization.CultureInfo.InvariantCulture); break;
                     case "--fuel": settings.fuel = float.Parse(args[++i], System.Globalization.CultureInfo.InvariantCulture); break;
                     case "--shortcut": settings.shortcut = true; break;
@@ -49,6 +53,7 @@ public static class Program
         bool finished = Race(statistics, limit, Console.Out);
         Console.WriteLine(finished ? "Every car has finished." : "Time limit reached (" + limit + " s).");
         PrintStandings(statistics, Console.Out);
+        RaceModeWatch.PrintResult(statistics, Console.Out);
         return 0;
     }
 
@@ -59,6 +64,7 @@ public static class Program
         IRDSCarControllerAI[] cars = statistics.GetAllDrivers();
         Dictionary<IRDSCarControllerAI, int> positions = new Dictionary<IRDSCarControllerAI, int>();
         output.WriteLine("Grid: " + cars.Length + " cars");
+        new GameObject("RaceModeWatch").AddComponent<RaceModeWatch>().output = output;   // what the race mode does
         Array.Sort(cars, (a, b) => a.myGridPosition.CompareTo(b.myGridPosition));
         foreach (IRDSCarControllerAI car in cars)
         {
@@ -66,7 +72,7 @@ public static class Program
             IRDSNavigateTWaypoints nav = c.NavigateTWaypoints;
             output.WriteLine("  slot " + (c.myGridPosition + 1) + "  #" + c.carNumber + " " + c.GetDriverName() + (c.IsPlayer ? " (player)" : ""));
             nav.OnLapCompletedValue += lap => output.WriteLine(Clock() + "  " + c.GetDriverName() + " completes lap " + (lap - 1) + " in " + Extensions.TimeFormat(c.EllapsedTime));
-            nav.OnRaceEnded += () => output.WriteLine(Clock() + "  " + c.GetDriverName() + " completes lap " + nav.Lap + " in " + Extensions.TimeFormat(c.EllapsedTime) + " and finishes, P" + c.racePosition);
+            nav.OnRaceEnded += () => output.WriteLine(Clock() + "  " + c.GetDriverName() + (RaceModeWatch.RaceEnd(c) ?? " completes lap " + nav.Lap + " in " + Extensions.TimeFormat(c.EllapsedTime) + " and finishes") + ", P" + c.racePosition);
             nav.OnOverrideMaxSpeed += pitLane => output.WriteLine(Clock() + "  " + c.GetDriverName() + (pitLane ? " enters the pit lane" : " leaves the pit lane, " + c.GetComponent<IRDSDrivetrain>().fuelTankBody.mass.ToString("0") + " kg of fuel"));
             c.OnPositionChanged += () =>
             {
@@ -93,7 +99,7 @@ public static class Program
         foreach (IRDSCarControllerAI car in statistics.GetAllDrivers())
         {
             int laps = car.GetEndRace() ? car.NavigateTWaypoints.Lap : car.NavigateTWaypoints.Lap - 1;
-            string total = car.GetEndRace() ? Extensions.TimeFormat(car.GetTotalTime()) : "not finished";
+            string total = car.GetEndRace() && car.GetTotalTime() > 0 ? Extensions.TimeFormat(car.GetTotalTime()) : "not finished";   // capture the flag ends the others' race
             string fastest = car.GetFastestLapTime() > 0 ? Extensions.TimeFormat(car.GetFastestLapTime()) : "-";
             output.WriteLine(string.Format("{0,3}  {1,-14}  {2,3}  {3,4}  {4,-12}  {5}", car.racePosition, car.GetDriverName(), "#" + car.carNumber, laps, total, fastest));
         }

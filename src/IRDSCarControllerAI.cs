@@ -1268,6 +1268,7 @@ public class IRDSCarControllerAI : MonoBehaviour
         copBrakeRange = IRDSMonobehaviorSingleton<IRDSLevelLoadVariables>.Instance.copBrakeRange;
         copPatrolSpeed = IRDSMonobehaviorSingleton<IRDSLevelLoadVariables>.Instance.copPatrolSpeed;
         copLockOnDistance = IRDSMonobehaviorSingleton<IRDSLevelLoadVariables>.Instance.copLockOnDistance;
+        SetCopModeSettings();
     }
 
     public bool SetRollingStartSettings()
@@ -1304,6 +1305,7 @@ public class IRDSCarControllerAI : MonoBehaviour
             respawn = IRDSMonobehaviorSingleton<IRDSLevelLoadVariables>.Instance.respwanActive;
             alwaysRespawn = IRDSMonobehaviorSingleton<IRDSLevelLoadVariables>.Instance.alwaysRespawnPlayers;
             respawnSpeed = IRDSMonobehaviorSingleton<IRDSLevelLoadVariables>.Instance.respawnSpeed;
+            SetCopModeSettings();
             if (!isExternalCarPhysics)
             {
                 carInputs.CarDamage.disableDamage = IRDSMonobehaviorSingleton<IRDSLevelLoadVariables>.Instance.disableDamage;
@@ -2192,6 +2194,7 @@ public class IRDSCarControllerAI : MonoBehaviour
     {
         if (speedOverride > 0 && speedOverride < MAXSPEED)
             MAXSPEED = speedOverride;
+        if (spdLimit > 0 && spdLimit < MAXSPEED && navigateTWaypoint.currentWaypointS >= firstWaypointSpdRest && navigateTWaypoint.currentWaypointS <= lastWaypointSpdRest) MAXSPEED = spdLimit;
         return MAXSPEED;
     }
 
@@ -2281,6 +2284,7 @@ public class IRDSCarControllerAI : MonoBehaviour
         {
             MAXSPEED = speedOverride;
         }
+        if (spdLimit > 0 && spdLimit < MAXSPEED && navigateTWaypoint.currentWaypointB >= firstWaypointSpdRest && navigateTWaypoint.currentWaypointB <= lastWaypointSpdRest) MAXSPEED = spdLimit;
         float mod = isExternalCarPhysics ? 1f : ((tireBrakeForce < c) ? c / tireBrakeForce : 1 / (tireBrakeForce / c));
 
         float distanceToTarget = center.transform.InverseTransformPoint(navigateTWaypoint.waypoints[navigateTWaypoint.currentWaypointB].position).z;
@@ -2332,6 +2336,7 @@ public class IRDSCarControllerAI : MonoBehaviour
             {
                 MAXSPEED = speedOverride;
             }
+            if (spdLimit > 0 && spdLimit < MAXSPEED && navigateTWaypoint.currentWaypointB >= firstWaypointSpdRest && navigateTWaypoint.currentWaypointB <= lastWaypointSpdRest) MAXSPEED = spdLimit;
             if (navigateTWaypoint.GoPits && navigateTWaypoint.currentWaypointB > IRDSWPManager.pitEntrance)
             {
                 if (degreeCounter < IRDSWPManager.waypointsPits.Count)
@@ -4091,6 +4096,7 @@ public class IRDSCarControllerAI : MonoBehaviour
     void GetOpponents()
     {
         OpponentsVar = new List<IRDSCarControllerAI>();
+        opponentsQty = 0;
         if (IRDSMonobehaviorSingleton<IRDSManager>.Instance.OpponentsVar.Count != 0)
         {
             foreach (IRDSCarControllerAI opponent in IRDSMonobehaviorSingleton<IRDSManager>.Instance.OpponentsVar)
@@ -4208,7 +4214,7 @@ public class IRDSCarControllerAI : MonoBehaviour
             }
         }
 
-        if (resetTimer > resetTime)
+        if (resetTimer > resetTime || respawnOutOfLimitMaxDistance > 0 && (navigateTWaypoint.RelativeWaypointPositionLeftOnCar.x < -respawnOutOfLimitMaxDistance || navigateTWaypoint.RelativeWaypointPositionRightOnCar.x > respawnOutOfLimitMaxDistance))
         {
             FlipCar();
 
@@ -4272,13 +4278,12 @@ public class IRDSCarControllerAI : MonoBehaviour
             }
         }
 
-        myTransform.position = finalWayPointPosition;
-
         if (carInputs.trailer != null)
         {
             carInputs.trailer.transform.parent = myTransform;
             carInputs.trailer.transform.localRotation = Quaternion.identity;
         }
+        myTransform.position = finalWayPointPosition;
 
         if (navigateTWaypoint != null)
         {
@@ -4364,13 +4369,12 @@ public class IRDSCarControllerAI : MonoBehaviour
             }
         }
 
-        myTransform.position = finalWayPointPosition;
-
         if (carInputs.trailer != null)
         {
             carInputs.trailer.transform.parent = myTransform;
             carInputs.trailer.transform.localRotation = Quaternion.identity;
         }
+        myTransform.position = finalWayPointPosition;
 
         if (navigateTWaypoint != null)
         {

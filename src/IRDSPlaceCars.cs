@@ -94,12 +94,14 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
         if (IRDSLevelLoadVariables.Instance.raceModes == IRDSManager.RaceModes.CaptureTheFlag)
         {
             IRDSLevelLoadVariables.Instance.activateCopMode = true;
+            IRDSWPManager.Instance.copModeActive = true;
             IRDSLevelLoadVariables.Instance.copCarsFolders = IRDSLevelLoadVariables.Instance.carsFolders;
             IRDSLevelLoadVariables.Instance.copsForRace = IRDSLevelLoadVariables.Instance.CarsForRace;
             IRDSLevelLoadVariables.Instance.preloadedCopsCarsPath = IRDSLevelLoadVariables.Instance.preloadedCarsPath;
             IRDSLevelLoadVariables.Instance.copPatrolSpeed = float.MaxValue;
             IRDSLevelLoadVariables.Instance.dontAddCops = false;
-            copCarsList = aiCarsList;
+            IRDSStatistics.Instance.dontAddCops = false;
+            this.copCarsList = aiCarsList;
             IRDSLevelLoadVariables.Instance.spawnCopsAtRandomPos = false;
             IRDSLevelLoadVariables.Instance.numberOfCops = IRDSLevelLoadVariables.Instance.numberOfAiCars;
             //make all the players cops
@@ -1561,7 +1563,7 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
             car1.respawn = false;
         }
         var renderer = car1.GetComponentsInChildren<MeshRenderer>();
-        if (specificDriverSetting != null)
+        if (specificDriverSetting != null && specificDriverSetting.Length > 0)
         {
             loadAI(ref car1, driverName, specificDriverSetting);
         }
@@ -1679,7 +1681,7 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
             AI.respawn = false;
         }
         var renderer = AI.GetComponentsInChildren<MeshRenderer>();
-        if (specificDriverSetting != null)
+        if (specificDriverSetting != null && specificDriverSetting.Length > 0)
         {
             loadAI(ref AI, driverName, specificDriverSetting);
         }
@@ -1847,7 +1849,7 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
         {
             if (car.GetInstanceID() != item.GetInstanceID())
             {
-                result = item.OpponentsVar.Remove(car);
+                result |= item.OpponentsVar.Remove(car);
                 item.UpdateOppQuantity();
             }
         }
@@ -1888,7 +1890,7 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
         {
             if (car.GetInstanceID() != item.GetInstanceID())
             {
-                result = item.OpponentsVar.Remove(car);
+                result |= item.OpponentsVar.Remove(car);
                 item.UpdateOppQuantity();
             }
         }
