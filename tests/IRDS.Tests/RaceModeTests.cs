@@ -242,7 +242,7 @@ public class RaceModeTests
         Assert.All(cops, c => Assert.NotNull(c.currentTrail));        // SetCopModeSettings
         foreach (IRDSCarControllerAI car in cars)
             car.gameObject.AddComponent<Contacts>();
-        bool chase = false, siren = false, brakeCheck = false, ram = false;
+        bool chase = false, siren = false, brakeCheck = false, ram = false, trail = false, offTrack = false;
         Assert.True(Engine.RunUntil(() =>
         {
             foreach (IRDSCarControllerAI cop in cops)
@@ -252,9 +252,15 @@ public class RaceModeTests
                 siren |= cop.GetCarInputs().activatePoliceSiren;
                 brakeCheck |= cop.copHitBrakes;
                 ram |= target != null && target.GetComponent<Contacts>().by.Contains(cop);
+                trail |= cop.copTrail.Count > 1;                          // following an off-track target's trail
+                if (ram && !offTrack && target != null)
+                {
+                    target.transform.position += target.transform.right * 20f;   // the target leaves the track
+                    offTrack = true;
+                }
             }
-            return chase && siren && brakeCheck && ram;
-        }, 45), "chase " + chase + " siren " + siren + " brake check " + brakeCheck + " ram " + ram);
+            return chase && siren && brakeCheck && ram && trail;
+        }, 45), "chase " + chase + " siren " + siren + " brake check " + brakeCheck + " ram " + ram + " trail " + trail);
         Assert.Equal(0, Engine.exceptionCount);
     }
 
