@@ -98,6 +98,8 @@ namespace UnityEngine
         // A new empty world: objects dropped without messages; time, input, resources, coroutines and counters cleared.
         public static void Reset()
         {
+            foreach (GameObject go in s_objects.ToArray())   // the scene unloads: OnDisable and OnDestroy, as Unity sends them
+                if (go.m_transform.m_parent == null) DestroyNow(go);
             foreach (GameObject go in s_objects)
             {
                 go.m_destroyed = true;
@@ -115,6 +117,7 @@ namespace UnityEngine
             Time.Reset();
             Input.Reset();
             Resources.Reset();
+            Random.Reset();
             Object.ResetStatics();
             s_messages.Clear();
             Physics.Reset();                     // the stand-in physics (Physics.cs)

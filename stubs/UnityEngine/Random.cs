@@ -3,7 +3,10 @@ namespace UnityEngine
 {
     public static class Random
     {
-        static readonly System.Random generator = new System.Random(12345);
+        static System.Random generator = new System.Random(12345);
+
+        // A new world starts the same sequence again, whatever the worlds before it drew.
+        internal static void Reset() { generator = new System.Random(12345); }
 
         // 0..1, both ends included.
         static float Unit() { return generator.Next(0x1000001) / (float)0x1000000; }

@@ -10,8 +10,6 @@ static class ApiScene
 {
     public static IRDSStatistics Load(RaceSettings settings, Action<IRDSLevelLoadVariables> configure = null)
     {
-        // the static restart event still holds the cameras of earlier worlds (a new world drops objects without messages)
-        typeof(IRDSStatistics).GetField("onRaceRestarted", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
         Engine.Reset();
         IRDSStatistics.canRace = false;
         IRDSStatistics.raceStartTime = 0;

@@ -253,7 +253,7 @@ public class RaceModeTests
                 brakeCheck |= cop.copHitBrakes;
                 ram |= target != null && target.GetComponent<Contacts>().by.Contains(cop);
                 trail |= cop.copTrail.Count > 1;                          // following an off-track target's trail
-                if (ram && !offTrack && target != null)
+                if (chase && siren && brakeCheck && ram && !offTrack && target != null)
                 {
                     target.transform.position += target.transform.right * 20f;   // the target leaves the track
                     offTrack = true;
