@@ -24,9 +24,9 @@ public static class RaceScene
 {
     public static readonly string[] DriverNames = { "Ana Ruiz", "Ben Okafor", "Chloe Martin", "Dev Patel", "Elena Rossi", "Finn Larsen", "Greta Novak", "Hiro Tanaka" };
 
-    // A new world with the race scene loaded (the engine's statics that src/ keeps between races cleared first);
-    // the race starts with the first frames. Returns the scene's IRDSStatistics.
-    public static IRDSStatistics Load(RaceSettings settings)
+    // A new world with the race scene loaded (the engine's statics that src/ keeps between races cleared first), its race
+    // settings changed by configure if given, as a menu would; the race starts with the first frames. Returns the scene's IRDSStatistics.
+    public static IRDSStatistics Load(RaceSettings settings, Action<IRDSLevelLoadVariables> configure = null)
     {
         Engine.Reset();
         IRDSStatistics.canRace = false;
@@ -34,7 +34,12 @@ public static class RaceScene
         IRDSStatistics.racePositionFlag = 0;
         IRDSStatistics.CurrentCar = null;
         IRDSStatistics statistics = null;
-        Engine.Load(() => statistics = Build(settings));
+        Engine.Load(() =>
+        {
+            statistics = Build(settings);
+            if (configure != null)
+                configure(statistics.GetComponent<IRDSLevelLoadVariables>());
+        });
         return statistics;
     }
 

@@ -12,7 +12,7 @@ public class DrivingAidsTests
     public DrivingAidsTests(Xunit.Abstractions.ITestOutputHelper output) { this.output = output; }
     static IRDSCarControllerAI OneCar(Action<IRDSLevelLoadVariables> configure = null)
     {
-        return ApiScene.Load(new RaceSettings { aiCars = 1, startCounterTime = 1 }, configure).GetAllDrivers()[0];
+        return RaceScene.Load(new RaceSettings { aiCars = 1, startCounterTime = 1 }, configure).GetAllDrivers()[0];
     }
 
     static GameObject Box(string tag, Vector3 position, Vector3 size)
@@ -182,7 +182,7 @@ public class DrivingAidsTests
     [Fact]
     public void DynamicDifficultyFollowsTheGapToPlayerOne()
     {
-        IRDSStatistics statistics = ApiScene.Load(new RaceSettings { aiCars = 3, startCounterTime = 1 }, race =>
+        IRDSStatistics statistics = RaceScene.Load(new RaceSettings { aiCars = 3, startCounterTime = 1 }, race =>
         {
             race.enableDAC = true;
             race.driverSettings[0].trgtDistFromPlayerMin = race.driverSettings[0].trgtDistFromPlayerMax = 15f;   // each AI aims 15 m behind player 1

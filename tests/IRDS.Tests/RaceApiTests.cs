@@ -4,40 +4,9 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// The example's race scene for the game-script API and the driving aids: RaceScene with its settings changed as a menu would
-// (IRDSLevelLoadVariables, before IRDSPlaceCars places the cars), after clearing what src/ keeps in statics between races.
+// What the game-script API and the driving aids tests read back from the example's race scene.
 static class ApiScene
 {
-    public static IRDSStatistics Load(RaceSettings settings, Action<IRDSLevelLoadVariables> configure = null)
-    {
-        Engine.Reset();
-        IRDSStatistics.canRace = false;
-        IRDSStatistics.raceStartTime = 0;
-        IRDSStatistics.racePositionFlag = 0;
-        IRDSStatistics.CurrentCar = null;
-        IRDSStatistics statistics = null;
-        Engine.Load(() =>
-        {
-            statistics = RaceScene.Build(settings);
-            // drivers of one skill (each Min/Max range of the driver settings at its middle): the random draws in IRDSPlaceCars.loadAI
-            // then give every run the same AI, whatever the tests before took from the engine's one random sequence
-            foreach (DriversSettings driver in statistics.GetComponent<IRDSLevelLoadVariables>().driverSettings)
-                foreach (System.Reflection.FieldInfo min in typeof(DriversSettings).GetFields())
-                {
-                    System.Reflection.FieldInfo max = min.Name.EndsWith("Min") ? typeof(DriversSettings).GetField(min.Name.Substring(0, min.Name.Length - 3) + "Max") : null;
-                    if (max != null && min.FieldType == typeof(float))
-                    {
-                        float middle = ((float)min.GetValue(driver) + (float)max.GetValue(driver)) / 2f;
-                        min.SetValue(driver, middle);
-                        max.SetValue(driver, middle);
-                    }
-                }
-            if (configure != null)
-                configure(statistics.GetComponent<IRDSLevelLoadVariables>());
-        });
-        return statistics;
-    }
-
     // The cars the camera can follow, as its user finds them: changeTarget through the list
     public static List<IRDSCarControllerAI> CameraTargets()
     {
@@ -68,7 +37,7 @@ public class RaceApiTests
     [Fact]
     public void RestartOnGridDestroysTheCarsAndPlacesNewOnesForANewCountdown()
     {
-        IRDSStatistics statistics = ApiScene.Load(new RaceSettings { aiCars = 3, startCounterTime = 1 });
+        IRDSStatistics statistics = RaceScene.Load(new RaceSettings { aiCars = 3, startCounterTime = 1 });
         Engine.Run(5f);
         IRDSCarControllerAI[] before = statistics.GetAllDrivers();
         Dictionary<string, int> grid = before.ToDictionary(c => c.GetDriverName(), c => c.myGridPosition);
@@ -111,7 +80,7 @@ public class RaceApiTests
     [Fact]
     public void RestartWithoutDestroyingResetsTheSameCarsWhereTheyAre()
     {
-        IRDSStatistics statistics = ApiScene.Load(new RaceSettings { aiCars = 3, startCounterTime = 1 }, race => race.enableDAC = true);
+        IRDSStatistics statistics = RaceScene.Load(new RaceSettings { aiCars = 3, startCounterTime = 1 }, race => race.enableDAC = true);
         Engine.Run(5f);
         IRDSCarControllerAI[] cars = statistics.GetAllDrivers();
         Vector3[] where = cars.Select(c => c.transform.position).ToArray();
@@ -149,7 +118,7 @@ public class RaceApiTests
     [Fact]
     public void AnAICarAddedDuringTheRaceRacesAndARemovedOneIsGoneFromEveryList()
     {
-        IRDSStatistics statistics = ApiScene.Load(new RaceSettings { aiCars = 2, startCounterTime = 1 });
+        IRDSStatistics statistics = RaceScene.Load(new RaceSettings { aiCars = 2, startCounterTime = 1 });
         Engine.Run(4f);
         GameObject prefab = IRDSLevelLoadVariables.Instance.CarsForRace[0];
 
@@ -185,7 +154,7 @@ public class RaceApiTests
     [Fact]
     public void CarsAddedOnTheGridAndRegisteredJoinEveryListAndLeaveItOnRemoval()
     {
-        IRDSStatistics statistics = ApiScene.Load(new RaceSettings { aiCars = 2, startCounterTime = 1 });
+        IRDSStatistics statistics = RaceScene.Load(new RaceSettings { aiCars = 2, startCounterTime = 1 });
         Engine.Run(3f);
         IRDSCarControllerAI[] racing = statistics.GetAllDrivers();
         GameObject prefab = IRDSLevelLoadVariables.Instance.CarsForRace[0];

@@ -211,16 +211,12 @@ public class RaceModeTests
     [Fact]
     public void CaptureTheFlagTurnsTheAICarsIntoCopsFromTheAICarsList()
     {
-        Engine.Reset();
-        GameObject car = ExampleCar.Build(), police = ExampleCar.Build();
-        police.name = "PoliceCar";
-        Resources.Add("Cars/ExampleCar", car);
-        Resources.Add("Cops/PoliceCar", police);
-        IRDSStatistics.canRace = false;
-        Engine.Load(() =>
+        RaceScene.Load(new RaceSettings { aiCars = 3, raceMode = IRDSManager.RaceModes.CaptureTheFlag }, race =>
         {
-            RaceScene.Build(new RaceSettings { aiCars = 3, raceMode = IRDSManager.RaceModes.CaptureTheFlag });
-            IRDSLevelLoadVariables race = IRDSLevelLoadVariables.Instance;
+            GameObject car = ExampleCar.Build(), police = ExampleCar.Build();
+            police.name = "PoliceCar";
+            Resources.Add("Cars/ExampleCar", car);
+            Resources.Add("Cops/PoliceCar", police);
             race.CarsForRace = new GameObject[0];
             race.preloadCarsEnabled = true;
             race.preloadedCarsPath.Add(new IRDSLevelLoadVariables.IRDSCarsPaths { preloadedCarsPath = new List<string> { "Cars/ExampleCar" } });
