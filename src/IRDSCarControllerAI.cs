@@ -805,7 +805,6 @@ public class IRDSCarControllerAI : MonoBehaviour
 
     void Awake()
     {
-        copLockOnDistance *= copLockOnDistance;
         GetComponentsReferences();
         InitializeMaxSpeeds();
         InitializeWheels();
@@ -1472,7 +1471,7 @@ public class IRDSCarControllerAI : MonoBehaviour
                     a = GetSteer(navigateTWaypoint.waypoints[navigateTWaypoint.currentWaypoint].position, navigateTWaypoint.waypoints[navigateTWaypoint.previousWaypointSteer].position, o, true);
                 }
                 else
-                    if (copTargetDist > copLockOnDistance)
+                    if (copTargetDist > copLockOnDistance * copLockOnDistance)
                 {
                     if (copTrail.Count <= 1)
                     {
@@ -1501,7 +1500,7 @@ public class IRDSCarControllerAI : MonoBehaviour
                     }
 
                 }
-                else if (copTargetDist <= copLockOnDistance)
+                else if (copTargetDist <= copLockOnDistance * copLockOnDistance)
                 {
                     a = GetSteer(copCurrentTarget.transform.position, o, false);
                     oppSideCollisionOffsetX = 0;
@@ -2335,7 +2334,12 @@ public class IRDSCarControllerAI : MonoBehaviour
             {
                 MAXSPEED = speedOverride;
             }
-            if (spdLimit > 0 && spdLimit < MAXSPEED && navigateTWaypoint.currentWaypointB >= firstWaypointSpdRest && navigateTWaypoint.currentWaypointB <= lastWaypointSpdRest) MAXSPEED = spdLimit;
+            if (spdLimit > 0 && spdLimit < MAXSPEED && navigateTWaypoint.currentWaypointB >= firstWaypointSpdRest && navigateTWaypoint.currentWaypointB <= lastWaypointSpdRest)
+            {
+                MAXSPEED = spdLimit;
+                //brake for the zone's first waypoint, not for the step of the look-ahead into the zone
+                if (navigateTWaypoint.currentWaypointB - 5 < firstWaypointSpdRest) navigateTWaypoint.currentWaypointB = firstWaypointSpdRest;
+            }
             if (navigateTWaypoint.GoPits && navigateTWaypoint.currentWaypointB > IRDSWPManager.pitEntrance)
             {
                 if (degreeCounter < IRDSWPManager.waypointsPits.Count)

@@ -483,7 +483,7 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
                     //Sets the player/ai car to the exact spawn setup positon if the ai car are not made random (cops dont count)
                     if (!IRDSLevelLoadVariables.Instance.spawnCopsAtRandomPos)
                     {
-                        usedGridPosition[randomPos[playerCounts + nonCopCounter]] = true;
+                        usedGridPosition[randomPos[IRDSLevelLoadVariables.Instance.otherPlayers.Length + 1 + nonCopWithSpecificDrivers]] = true;
                     }
 
                     GameObject tempObj;
@@ -1529,7 +1529,6 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
         }
         carInput.carPilot = false;
         car1.IsPlayer = false;
-        car1.GetComponent<IRDSCarDamage>().disableDamage = IRDSLevelLoadVariables.Instance.disableDamage;
         car1.enabled = true;
         car1.threeWideStyle = IRDSLevelLoadVariables.Instance.threeWideStyle;
         car1.pitsAutopilot = false;
@@ -1539,6 +1538,7 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
         if (!car1.isExternalCarPhysics)
         {
             carInput.Drivetrain.fuelConsumptionMultiplier = IRDSLevelLoadVariables.Instance.fuelComsumptionMultiplier;
+            car1.GetComponent<IRDSCarDamage>().disableDamage = IRDSLevelLoadVariables.Instance.disableDamage;
             carInput.Drivetrain.SetGear(2);
             carInput.Drivetrain.gearWanted = 2;
         }
@@ -1777,6 +1777,7 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
         //gridPositions which is the static transform position
         Transform[] gridPositions = gridPositionsCars.GetComponentsInChildren<Transform>();
         var Cars = IRDSManager.Instance.OpponentsVar.ToArray();
+        lastGridPosition = usedGridPosition.Length;   //no free slot: past the grid, no car is placed
         for (int i = 0; i < usedGridPosition.Length; i++)
         {
             if (!usedGridPosition[i])

@@ -131,6 +131,7 @@ public class IRDSStatistics : IRDSMonobehaviorSingleton <IRDSStatistics>
     public void StartTheRace()
     {
         startRaceManually = false;
+        StopAllCoroutines();
         StartCoroutine(StartRaceCounter());
     }
     //This function restarts the race properly, but without destroying cars of the scene.

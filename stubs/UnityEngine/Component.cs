@@ -93,5 +93,10 @@ namespace UnityEngine
             c.Advance();
             return c;
         }
+
+        public void StopAllCoroutines()
+        {
+            Engine.StopCoroutines(this);
+        }
     }
 }

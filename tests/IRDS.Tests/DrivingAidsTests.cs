@@ -155,21 +155,21 @@ public class DrivingAidsTests
         Assert.Equal(0, Engine.exceptionCount);
     }
 
-    // EnableSpeedRestriction on waypoints 40-52 of the long straight: at most the limit inside the zone, faster before and after it
+    // EnableSpeedRestriction on waypoints 40-52 of the long straight: at most the limit inside the zone from its first waypoint, faster before and after it
     [Fact]
     public void TheSpeedRestrictionHoldsInsideItsZoneOnly()
     {
         IRDSCarControllerAI car = OneCar();
         car.EnableSpeedRestriction(40, 52, false, 12f);
         float inside = 0, before = 0, after = 0;
-        Run(20f, () =>
+        Run(22f, () =>
         {
             int s = car.NavigateTWaypoints.currentWaypointS;
-            if (s >= 45 && s <= 52) inside = Mathf.Max(inside, car.GetCarSpeed());
+            if (s >= 40 && s <= 52) inside = Mathf.Max(inside, car.GetCarSpeed());
             if (s >= 30 && s < 40) before = Mathf.Max(before, car.GetCarSpeed());
             if (s > 52 && s < 75) after = Mathf.Max(after, car.GetCarSpeed());
         });
-        output.WriteLine("limit 12 m/s on waypoints 40-52: top speed on waypoints 30-39 " + before.ToString("F1") + ", on 45-52 " + inside.ToString("F1") + ", on 53-74 " + after.ToString("F1") + " m/s");
+        output.WriteLine("limit 12 m/s on waypoints 40-52: top speed on waypoints 30-39 " + before.ToString("F1") + ", on 40-52 " + inside.ToString("F1") + ", on 53-74 " + after.ToString("F1") + " m/s");
         Assert.True(inside <= 12.5f, "inside " + inside);
         Assert.True(before > 20f, "before " + before);
         Assert.True(after > 18f, "after " + after);
@@ -281,6 +281,7 @@ public class DrivingAidsTests
         Assert.True(maxBrake > 0.5f, "brakes for the hairpin");
         Assert.True(car.NavigateTWaypoints.currentWaypointS > 70);
         Assert.True(Mathf.Abs(car.NavigateTWaypoints.RelativeWaypointPositionSideways.x) < ExampleTrack.HalfWidth);
+        Assert.NotNull(IRDSPlaceCars.Instance.AddNewAICar(IRDSLevelLoadVariables.Instance.CarsForRace[0], Color.red, "Added Kart"));
         Assert.Equal(0, Engine.exceptionCount);
     }
 }

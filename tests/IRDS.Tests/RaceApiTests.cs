@@ -103,6 +103,9 @@ public class RaceApiTests
         }
         Engine.Run(0.9f);
         Assert.Equal(new[] { 1 }, counts);
+        IRDSStatistics.RestartRaceWithoutDestroyingCars();             // again during the countdown: it starts anew
+        Engine.Run(0.9f);
+        Assert.Equal(new[] { 1, 1 }, counts);
         Assert.False(IRDSStatistics.canRace);
         Assert.All(cars, c => Assert.True(c.GetCarSpeed() < 20f));   // braking from about 24 m/s to wait for the start
         output.WriteLine("held: " + string.Join(", ", cars.Select(c => c.GetDriverName() + " " + c.GetCarSpeed().ToString("F1") + " m/s")));
@@ -151,10 +154,11 @@ public class RaceApiTests
 
     // AddNewCar and AddNewPlayerCar take free grid slots, RegisterNewCar lists a car the game made itself (a network car):
     // each joins the standings, the camera's targets and the racing cars' opponents; RemoveCar(car, false) keeps the object
+    // and frees its slot, which the next car takes; then the grid (of 4 on the shortcut track) is full
     [Fact]
     public void CarsAddedOnTheGridAndRegisteredJoinEveryListAndLeaveItOnRemoval()
     {
-        IRDSStatistics statistics = RaceScene.Load(new RaceSettings { aiCars = 2, startCounterTime = 1 });
+        IRDSStatistics statistics = RaceScene.Load(new RaceSettings { aiCars = 2, startCounterTime = 1, shortcut = true });
         Engine.Run(3f);
         IRDSCarControllerAI[] racing = statistics.GetAllDrivers();
         GameObject prefab = IRDSLevelLoadVariables.Instance.CarsForRace[0];
@@ -172,6 +176,7 @@ public class RaceApiTests
         Assert.True((car.transform.position - slots[car.myGridPosition + 1].position).magnitude < 0.5f);
         Assert.True((player.transform.position - slots[player.myGridPosition + 1].position).magnitude < 0.5f);
         Assert.NotEqual(car.myGridPosition, player.myGridPosition);
+        Assert.All(racing, r => Assert.NotEqual(r.myGridPosition, car.myGridPosition));
         Assert.True(player.IsPlayer && player.GetCarInputs().carPilot && player.enabled);
         Assert.True(network.isNetworkCar);
         IRDSCarControllerAI[] added = { car, player, network };
@@ -190,6 +195,8 @@ public class RaceApiTests
         Assert.DoesNotContain(racing[0], ApiScene.CameraTargets());
         Assert.DoesNotContain(racing[0], racing[1].OpponentsVar);
         Assert.DoesNotContain(racing[0], player.OpponentsVar);
+        Assert.Equal(racing[0].myGridPosition, IRDSPlaceCars.Instance.AddNewCar(prefab, true).myGridPosition);
+        Assert.Null(IRDSPlaceCars.Instance.AddNewCar(prefab, true));
         Assert.Equal(0, Engine.exceptionCount);
     }
 }
