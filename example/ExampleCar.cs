@@ -141,7 +141,7 @@ public static class ExampleCar
         wheel.cCoefficients = new float[0];        // the wheel makes its default aligning-torque coefficients
         wheel.model = Child(go, "Tyre", Vector3.zero);
         wheel.modelCalliper = Child(go, "Caliper", Vector3.zero);
-        wheel.layers = ~(1 << 2);                  // ground rays skip Ignore Raycast (the obstacle sensors)
+        wheel.layers = ~(1 << 2 | 1 << ExampleTrack.TriggerLayer);   // ground rays skip Ignore Raycast (the obstacle sensors) and the track's triggers
         // oldSuspension = false: IRDSWheel's own spring, about mid travel at rest under a quarter of the car
         wheel.newSuspensionSpring = 200000f;
         wheel.newSuspensionBounce = 5000f;

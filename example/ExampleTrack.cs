@@ -13,6 +13,7 @@ public static class ExampleTrack
     public static readonly Vector3 StartLine = new Vector3(0, 0, 130); // waypoint 0, facing +z
     public const float HalfWidth = 6, Spacing = 5;
     public const int GridSlots = 8;
+    public const int TriggerLayer = 9;        // the checkpoints and the sub-track entrances: the cars' bodies enter them, not their obstacle sensors
 
     // The pit line, 158 m from the racing line 5 m after the last corner: an S-bend to 12 m right of the main straight,
     // the boxes along it, an S-bend back onto the racing line and 10 m on it (the pre-processing measures a corner over the next

@@ -6,8 +6,7 @@ using UnityEngine;
 // and the open track of a sprint (AutoClose off, the grid after the start line: the race ends at the last waypoint).
 public static class RaceModeScene
 {
-    public static readonly float[] CheckPoints = { 70, 275, 610, 840 };   // metres from the start line, one on each straight, the first out of
-                                                                          // reach of the obstacle sensors of the cars on the grid (62 m ahead)
+    public static readonly float[] CheckPoints = { 40, 275, 610, 840 };   // metres from the start line, one on each straight
 
     // Call from RaceScene.Build, inside Engine.Load, with the scene's track, race settings and IRDSPlaceCars.
     public static void Add(IRDSWPManager wp, IRDSLevelLoadVariables race, RaceSettings settings, IRDSPlaceCars placeCars)
@@ -51,7 +50,7 @@ public static class RaceModeScene
     }
 
     // Checkpoints across the track at racing-line waypoints, in driving order, listed on the IRDSWPManager as the editor lists them;
-    // each a trigger box on the Ignore Raycast layer (the wheels' rays pass through it) named as IRDSCarControllerAI looks for it.
+    // each a trigger box on the track's trigger layer (the wheels' rays pass through it) named as IRDSCarControllerAI looks for it.
     static void AddCheckPoints(IRDSWPManager wp)
     {
         Transform container = new GameObject("CheckPoints").transform;
@@ -62,7 +61,7 @@ public static class RaceModeScene
         {
             int i = (int)(CheckPoints[k] / ExampleTrack.LapLength * (n - 1));
             GameObject go = new GameObject("CheckPoint" + k);
-            go.layer = 2;
+            go.layer = ExampleTrack.TriggerLayer;
             go.transform.parent = container;
             go.transform.position = wp.waypointsSerialized[i].position;
             go.transform.rotation = wp.waypointsSerialized[i].rotation;

@@ -48,6 +48,7 @@ public static class RaceScene
     {
         GameObject root = new GameObject("IRDS");
         IRDSWPManager wp = settings.shortcut ? ShortcutTrack.Build(root) : ExampleTrack.Build(root);
+        Physics.IgnoreLayerCollision(2, ExampleTrack.TriggerLayer);       // as the physics settings: the obstacle sensors (Ignore Raycast) do not touch the checkpoints and entrances
         Skidmarks();
         IRDSStatistics statistics = root.AddComponent<IRDSStatistics>();
         statistics.startCounterTime = settings.startCounterTime;

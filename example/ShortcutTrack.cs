@@ -48,6 +48,7 @@ public static class ShortcutTrack
         // a gate across the shortcut: a player passing it is switched onto the sub-track
         Transform gate = subTrack.waypointsSerialized[EntranceWaypoint];
         BoxCollider entrance = ExampleTrack.Child(container, "myEntrance", gate.position, gate.rotation).AddComponent<BoxCollider>();
+        entrance.gameObject.layer = ExampleTrack.TriggerLayer;
         entrance.isTrigger = true;
         entrance.center = new Vector3(0, 1, 0);
         entrance.size = new Vector3(2 * ExampleTrack.HalfWidth, 2, 1);

@@ -30,6 +30,12 @@ namespace UnityEngine
             return PhysicsWorld.CastAll(origin, direction, maxDistance, DefaultRaycastLayers, radius);
         }
 
+        // The layer collision matrix: colliders of two ignored layers neither touch nor trigger.
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            PhysicsWorld.s_ignore[layer1, layer2] = PhysicsWorld.s_ignore[layer2, layer1] = ignore;
+        }
+
         // Host hooks, called by the engine loop: one fixed step, and a new world.
         internal static void Step(float dt) { PhysicsWorld.Step(dt); }
         internal static void Reset() { gravity = new Vector3(0f, -9.81f, 0f); PhysicsWorld.Reset(); }

@@ -32,6 +32,7 @@ namespace UnityEngine
         static readonly List<Collider> s_sorted = new List<Collider>();
         static readonly Comparison<Collider> s_byMinX = (p, q) => p.m_shape.min.x.CompareTo(q.m_shape.min.x);
         static int s_epoch, s_activeVersion = -1, s_step;
+        internal static readonly bool[,] s_ignore = new bool[32, 32];         // the layer pairs that do not collide (Physics.IgnoreLayerCollision)
 
         internal static void Add(Collider c) { s_colliders.Add(c); }
         internal static void Add(Rigidbody b) { s_bodies.Add(b); }
@@ -40,6 +41,7 @@ namespace UnityEngine
         {
             s_colliders.Clear(); s_bodies.Clear(); s_active.Clear(); s_wheels.Clear(); s_activeBodies.Clear(); s_sorted.Clear();
             s_pairs.Clear(); s_cn = 0; s_epoch++; s_activeVersion = -1; s_step = 0;
+            Array.Clear(s_ignore, 0, s_ignore.Length);
         }
 
         static bool Live(Component c)
@@ -455,6 +457,7 @@ namespace UnityEngine
                     if (sb.min.x > sa.max.x) break;
                     if (sb.min.y > sa.max.y || sa.min.y > sb.max.y || sb.min.z > sa.max.z || sa.min.z > sb.max.z) continue;
                     if (ReferenceEquals(sa.body, sb.body)) continue;   // one body, or two static colliders
+                    if (s_ignore[a.m_go.m_layer, b.m_go.m_layer]) continue;
                     Rigidbody da = sa.body != null && !sa.body.isKinematic ? sa.body : null;
                     Rigidbody db = sb.body != null && !sb.body.isKinematic ? sb.body : null;
                     if (a.isTrigger || b.isTrigger)

@@ -11,7 +11,7 @@ public class PitAndSubTrackTests
     public PitAndSubTrackTests(ITestOutputHelper output) { this.output = output; }
 
     // The example's race loaded, with the player's car first on the grid, at the wheel through the analogue axes (no steering aid)
-    static IRDSCarControllerAI LoadRace(RaceSettings settings, out IRDSCarControllerAI[] cars)
+    internal static IRDSCarControllerAI LoadRace(RaceSettings settings, out IRDSCarControllerAI[] cars)
     {
         settings.player = true;
         settings.startCounterTime = 1;
@@ -24,7 +24,7 @@ public class PitAndSubTrackTests
     }
 
     // The countdown runs, the player starts the engine
-    static void StartEngine()
+    internal static void StartEngine()
     {
         Input.SetButton("StartEngine", true);
         Engine.Run(0.5f);
@@ -41,7 +41,7 @@ public class PitAndSubTrackTests
     }
 
     // The player follows the racing line of its track at 0.6 g in the tightest corner of the next 40 m, up to 25 m/s
-    static void DriveOn(IRDSCarControllerAI car)
+    internal static void DriveOn(IRDSCarControllerAI car)
     {
         IRDSNavigateTWaypoints nav = car.NavigateTWaypoints;
         float radius = float.MaxValue;

@@ -145,6 +145,26 @@ public class RaceModeTests
         Assert.False(player.enabled);
         Assert.False(player.GetCarInputs().carPilot);
         Assert.Equal(0, Engine.exceptionCount);
+
+        // a lap at the wheel: each checkpoint's time is gained as the car's body reaches it (its front at the checkpoint,
+        // its centre about 2.5 m before), not as its obstacle sensor, 2 to 62 m ahead, does
+        player = PitAndSubTrackTests.LoadRace(new RaceSettings { aiCars = 0, raceMode = IRDSManager.RaceModes.CheckPoints }, out cars);
+        PitAndSubTrackTests.StartEngine();
+        List<float> before = new List<float>();
+        float clock = IRDSManager.Instance.checkPointStartTime;
+        Engine.RunUntil(() =>
+        {
+            PitAndSubTrackTests.DriveOn(player);
+            if (player.checkPointTimer > clock)
+            {
+                clock = player.checkPointTimer;
+                before.Add(-IRDSWPManager.Instance.checkPoints[before.Count].transform.InverseTransformPoint(player.transform.position).z);
+            }
+            return before.Count == RaceModeScene.CheckPoints.Length;
+        }, 60);
+        Assert.Equal(RaceModeScene.CheckPoints.Length, before.Count);
+        Assert.All(before, d => Assert.InRange(d, 2f, 5f));
+        Assert.Equal(0, Engine.exceptionCount);
     }
 
     [Fact]
