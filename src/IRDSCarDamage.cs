@@ -655,10 +655,10 @@ public class IRDSCarDamage : MonoBehaviour
 		}
 		
 		thisTransform.localPosition = Vector3.Slerp(thisTransform.localPosition, orgTransformPosition, repairDelta);
-		thisTransform.localEulerAngles = Vector3.Slerp(localAngle, orgTransformAngle, repairDelta);
+		thisTransform.localEulerAngles = localAngle = Vector3.Slerp(localAngle, orgTransformAngle, repairDelta);
 		
 		Vector3 localPosDiff = thisTransform.localPosition - orgTransformPosition;
-		Vector3 localAngleDiff = thisTransform.localEulerAngles - orgTransformAngle;
+		Vector3 localAngleDiff = localAngle - orgTransformAngle;
 		
 		if (localPosDiff.magnitude > repairDelta || localAngleDiff.magnitude > repairDelta)
 		{
