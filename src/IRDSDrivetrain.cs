@@ -578,6 +578,7 @@ public class IRDSDrivetrain : MonoBehaviour
                     float differentialTorque = (averageWheelVelocity - this.poweredIRDSWheels[k].angularVelocity) * this.differentialLockCoefficient * this.poweredIRDSWheels[k].GetInertia();
                     this.poweredIRDSWheels[k].drivetrainInertia = reflectedInertia * wheelShare * clutch;
                     this.poweredIRDSWheels[k].driveFrictionTorque = frictionTorque * totalRatio * wheelShare * clutch * (1f - this.throttle);
+                    this.poweredIRDSWheels[k].driveTorque = this.engineTorque * totalRatio * wheelShare;
                     this.poweredIRDSWheels[k].angularVelocity += (this.engineTorque * totalRatio * wheelShare + differentialTorque - this.poweredIRDSWheels[k].driveFrictionTorque) * this.clutchInput * UnityEngine.Time.deltaTime / (this.poweredIRDSWheels[k].GetInertia() + this.poweredIRDSWheels[k].drivetrainInertia);
                     this.slipRatio += this.poweredIRDSWheels[k].slipRatio * wheelShare;
                     wheelsAngularVelocity += this.poweredIRDSWheels[k].angularVelocity * wheelShare;
