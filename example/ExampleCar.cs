@@ -48,7 +48,7 @@ public static class ExampleCar
         drivetrain.torqueRPM = 4200f;
         drivetrain.maxPower = 150000f;             // W
         drivetrain.powerRPM = 6000f;
-        drivetrain.PSI = 0f;                       // no turbo
+        drivetrain.PSI = 3f;                       // a small turbo: up to 1.2 x maxPower at full boost
         drivetrain.engineInertia = 0.2f;
         drivetrain.differentialLockCoefficient = 10f;
         drivetrain.gear = 1;                       // neutral
@@ -76,9 +76,20 @@ public static class ExampleCar
         sound.startEngine = Clip("startEngine");
         sound.crashLowSpeedSound = Clip("crashLow");
         sound.crashHighSpeedSound = Clip("crashHigh");
+        sound.breakSound = Clip("brake");
+        sound.turbo = Clip("turbo");
+        sound.blowOffValve = Clip("blowOff");
+        sound.backFire = Clip("backFire");
 
         var visuals = car.AddComponent<IRDSCarVisuals>();
-        visuals.brakeLightsTransform = new Transform[0];
+        var brakeLights = Child(car, "BrakeLights", new Vector3(0f, 0.9f, -2.2f)).AddComponent<MeshRenderer>();
+        brakeLights.sharedMaterials = new[] { new Material() };   // one material for every car, as a prefab's
+        visuals.brakeLightsTransform = new[] { brakeLights.transform };
+        GameObject exhaust = Child(car, "Exhaust", new Vector3(0.5f, 0.3f, -2.25f));
+        exhaust.AddComponent<IRDSBackFireFinder>();
+        visuals.backfireSystem = Child(exhaust, "BackFire", Vector3.zero).AddComponent<ParticleSystem>();
+        visuals.nitroParticleSystem = Child(exhaust, "Nitro", Vector3.zero).AddComponent<ParticleSystem>();
+        visuals.useBackFireForNitro = false;       // the nitro's own particles
         visuals.skidEffectsThreshold = 0.25f;      // marks from 3.6 m/s of tyre slip: the ABS-limited slip of hard braking leaves them too
         var damage = car.AddComponent<IRDSCarDamage>();
         damage.demolutionRange = 1.5f;             // the placeholder mesh has only its 8 corners: a hit at a face's middle reaches them

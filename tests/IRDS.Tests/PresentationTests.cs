@@ -185,7 +185,7 @@ public class PresentationTests
     public void DamageDentsTheCarsNearTheContactHarderHitsMoreAndRepairs()
     {
         float[] soft = RearEnd(3f, false), hard = RearEnd(20f, true);
-        RearEnd(24f, true);   // at 16 m/s the front bumper comes back from below 0 degrees: its repair ends too
+        RearEnd(38f, true);   // at 19 m/s the front bumper comes back from below 0 degrees: its repair ends too
         foreach (float[] d in new[] { soft, hard })
         {
             Assert.True(d[0] > 0.1f && d[1] > 0.1f && d[4] > 0.05f && d[5] > 0.05f);   // a's front and b's rear, where they touched
