@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: audio, inert (sources keep what is set and play nothing).
+// Stand-in for the Unity engine: audio, inert (sources keep what is set, the volume within 0..1 as Unity does, and play nothing).
 namespace UnityEngine
 {
     public enum AudioRolloffMode { Linear = 1 }
@@ -25,7 +25,8 @@ namespace UnityEngine
         public AudioRolloffMode rolloffMode { get; set; }
         public float spatialBlend { get; set; }
         public float spread { get; set; }
-        public float volume { get; set; } = 1f;
+        public float volume { get { return vol; } set { vol = Mathf.Clamp01(value); } }
+        float vol = 1f;
 
         public void Play() { isPlaying = true; }
         public void Stop() { isPlaying = false; }

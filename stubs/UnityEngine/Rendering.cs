@@ -44,12 +44,19 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
+        bool owned;
         [field: SerializeField] public bool enabled { get; set; } = true;
         [field: SerializeField] public Material[] sharedMaterials { get; set; } = new Material[0];
-        public Material[] materials { get { return sharedMaterials; } set { sharedMaterials = value; } }
+
+        // Like Unity, reading `materials` or `material` gives this renderer its own copies of the shared materials.
+        public Material[] materials
+        {
+            get { if (!owned) { sharedMaterials = Array.ConvertAll(sharedMaterials, m => m ? Instantiate(m) : m); owned = true; } return sharedMaterials; }
+            set { sharedMaterials = value; }
+        }
         public Material material
         {
-            get { return sharedMaterials.Length > 0 ? sharedMaterials[0] : null; }
+            get { return materials.Length > 0 ? materials[0] : null; }
             set { if (sharedMaterials.Length == 0) sharedMaterials = new Material[1]; sharedMaterials[0] = value; }
         }
 

@@ -122,6 +122,22 @@ public class PresentationTests
         Assert.Equal(0, steadyMarks);
         Assert.True(steered > 10f);   // the front models steered
         Assert.Equal(0, Engine.exceptionCount);
+
+        // Two cars' brake lights (the prefab's one material, its colour set): each lit while its own car brakes, dark 30 frames after.
+        IRDSCarControllerAI[] cars = RaceScene.Load(new RaceSettings { aiCars = 2, laps = 1, startCounterTime = 1 }).GetAllDrivers();
+        IRDSCarVisuals[] visuals = cars.Select(c => c.GetComponent<IRDSCarVisuals>()).ToArray();
+        foreach (IRDSCarVisuals v in visuals) { v.shaderParameterType = IRDSCarVisuals.ShaderParameterType.Color; v.propertyName = "_Color"; }
+        int[] since = { 99, 99 };
+        while (Time.time < 30f)
+        {
+            Engine.Frame();
+            for (int k = 0; k < 2; k++)
+            {
+                since[k] = cars[k].GetCarInputs().GetBrakeInput() > 0 ? 0 : since[k] + 1;
+                bool lit = !visuals[k].brakeLightRenderers[0].material.color.Equals(visuals[k].brakeOffColor);
+                Assert.True(since[k] == 0 ? lit : since[k] <= 30 || !lit, "car " + k + ", " + since[k] + " frames after its braking, lit " + lit);
+            }
+        }
     }
 
     // Mean displacement of the body mesh's vertices at one end (front: z > 0) from where they were.
