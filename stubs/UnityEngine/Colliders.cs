@@ -65,22 +65,7 @@ namespace UnityEngine
         internal override Vector3 localSize { get { return size; } }
     }
 
-    public class CapsuleCollider : Collider
-    {
-        // Unity's defaults; direction 0, 1, 2 = the capsule's axis X, Y, Z.
-        [SerializeField] internal Vector3 center;
-        [SerializeField] internal float radius = 0.5f, height = 2f;
-        [SerializeField] internal int direction = 1;
-        internal override Vector3 localCenter { get { return center; } }
-        internal override Vector3 localSize
-        {
-            get
-            {
-                float d = 2f * radius, h = Math.Max(height, d);
-                return new Vector3(direction == 0 ? h : d, direction == 1 ? h : d, direction == 2 ? h : d);
-            }
-        }
-    }
+    public class CapsuleCollider : Collider { }
 
     public class MeshCollider : Collider
     {

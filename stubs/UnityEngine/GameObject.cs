@@ -31,8 +31,6 @@ namespace UnityEngine
         public string tag { get { return m_tag; } set { m_tag = value; } }
         public bool CompareTag(string tag) { return m_tag == tag; }
 
-        public bool activeSelf { get { return m_activeSelf; } }
-
         public bool activeInHierarchy
         {
             get

@@ -5,16 +5,8 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Delete = 127,
-        Keypad0 = 256, Keypad1, Keypad2, Keypad3, Keypad4, Keypad5, Keypad6, Keypad7, Keypad8, Keypad9,
-        KeypadPeriod, KeypadDivide, KeypadMultiply, KeypadMinus, KeypadPlus, KeypadEnter,
-        UpArrow = 273, DownArrow, RightArrow, LeftArrow, Insert, Home, End, PageUp, PageDown,
-        F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
-        RightShift = 303, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt,
-        Mouse0 = 323, Mouse1, Mouse2
+        Space = 32, A = 97, E = 101, Q = 113, S = 115, Z = 122,
+        UpArrow = 273, DownArrow, RightArrow, LeftArrow, LeftShift = 304, LeftControl = 306
     }
 
     public static class Input
@@ -30,7 +22,6 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key) { return s_frameKeys.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return s_frameKeys.Contains(key) && !s_prevKeys.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return !s_frameKeys.Contains(key) && s_prevKeys.Contains(key); }
 
         public static bool GetButton(string buttonName) { return s_frameButtons.Contains(buttonName); }
         public static bool GetButtonDown(string buttonName) { return s_frameButtons.Contains(buttonName) && !s_prevButtons.Contains(buttonName); }
@@ -38,7 +29,6 @@ namespace UnityEngine
 
         // An axis the host never set reads 0.
         public static float GetAxis(string axisName) { float v; return s_axes.TryGetValue(axisName, out v) ? v : 0f; }
-        public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
 
         public static bool anyKey { get { return s_frameKeys.Count > 0 || s_frameButtons.Count > 0; } }
 

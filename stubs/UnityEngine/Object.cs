@@ -72,28 +72,7 @@ namespace UnityEngine
             return (Object[])result;
         }
 
-        // For the physics: every component of type T on active scene objects (a shared list, rebuilt when the scene changes; do not modify).
-        static readonly Dictionary<Type, KeyValuePair<int, IList>> s_findAll = new Dictionary<Type, KeyValuePair<int, IList>>();
-
-        internal static List<T> FindAll<T>() where T : Component
-        {
-            KeyValuePair<int, IList> cached;
-            if (s_findAll.TryGetValue(typeof(T), out cached) && cached.Key == Engine.s_version) return (List<T>)cached.Value;
-            var list = new List<T>();
-            foreach (GameObject go in Engine.s_objects)
-            {
-                if (go.m_destroyed || go.m_asset || !go.activeInHierarchy) continue;
-                foreach (Component c in go.m_components)
-                {
-                    T t = c as T;
-                    if (t != null) list.Add(t);
-                }
-            }
-            s_findAll[typeof(T)] = new KeyValuePair<int, IList>(Engine.s_version, list);
-            return list;
-        }
-
-        internal static void ResetStatics() { s_findAll.Clear(); s_fields.Clear(); }
+        internal static void ResetStatics() { s_fields.Clear(); }
 
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Clone(original, true, position, rotation); }
 

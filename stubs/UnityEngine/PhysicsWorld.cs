@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: the physics simulation behind Physics, Rigidbody and the colliders.
-// Plain, not PhysX: every collider is an oriented box for contacts (a capsule is a capsule for rays, a mesh its bounds),
+// Plain, not PhysX: every collider is an oriented box for contacts (a mesh its bounds),
 // contacts take the separating axis of least overlap as normal and the box corners as points, with impulses and no friction;
 // a WheelCollider is a raycast spring.
 using System;
@@ -14,9 +14,6 @@ namespace UnityEngine
         internal Rigidbody body;                 // the attached rigidbody, null for a static collider
         internal Vector3 c, ax, ay, az, h;       // center, unit axes, half extents
         internal Vector3 min, max;               // world AABB
-        internal bool capsule;
-        internal Vector3 p0, p1;                 // capsule segment
-        internal float r;                        // capsule radius
     }
 
     internal static class PhysicsWorld
@@ -64,18 +61,6 @@ namespace UnityEngine
             s.az = q * Vector3.forward;
             s.c = t.position + q * Vector3.Scale(lc, sc);
             s.h = new Vector3(Math.Abs(ls.x * sc.x), Math.Abs(ls.y * sc.y), Math.Abs(ls.z * sc.z)) * 0.5f;
-            CapsuleCollider cap = c as CapsuleCollider;
-            s.capsule = cap != null;
-            if (cap != null)
-            {
-                Vector3 axis = cap.direction == 0 ? s.ax : cap.direction == 2 ? s.az : s.ay;
-                float along = Math.Abs(cap.direction == 0 ? sc.x : cap.direction == 2 ? sc.z : sc.y);
-                float across = Math.Max(Math.Abs(cap.direction == 0 ? sc.y : sc.x), Math.Abs(cap.direction == 2 ? sc.y : sc.z));
-                s.r = cap.radius * across;
-                float half = Math.Max(0f, cap.height * along * 0.5f - s.r);
-                s.p0 = s.c - axis * half;
-                s.p1 = s.c + axis * half;
-            }
             Vector3 e = new Vector3(
                 Math.Abs(s.ax.x) * s.h.x + Math.Abs(s.ay.x) * s.h.y + Math.Abs(s.az.x) * s.h.z,
                 Math.Abs(s.ax.y) * s.h.x + Math.Abs(s.ay.y) * s.h.y + Math.Abs(s.az.y) * s.h.z,
@@ -238,7 +223,6 @@ namespace UnityEngine
             float t0 = 0f, t1 = maxT;
             if (!Slab(o.x, d.x, lo.x, hi.x, ref t0, ref t1) || !Slab(o.y, d.y, lo.y, hi.y, ref t0, ref t1) || !Slab(o.z, d.z, lo.z, hi.z, ref t0, ref t1))
                 return false;
-            if (s.capsule) return RayCapsule(s.p0, s.p1, s.r + radius, o, d, maxT, insideHits, out t, out n);
             return RayBox(s, radius, o, d, maxT, insideHits, out t, out n);
         }
 
@@ -279,46 +263,6 @@ namespace UnityEngine
             if (a > enter) { enter = a; axis = index; }
             if (b < exit) exit = b;
             return enter <= exit;
-        }
-
-        static bool RayCapsule(Vector3 p0, Vector3 p1, float r, Vector3 o, Vector3 d, float maxT, bool insideHits, out float t, out Vector3 n)
-        {
-            t = 0f;
-            n = -d;
-            Vector3 ab = p1 - p0, ao = o - p0;
-            float ab2 = Vector3.Dot(ab, ab);
-            float s0 = ab2 > 1e-12f ? Mathf.Clamp01(Vector3.Dot(ao, ab) / ab2) : 0f;
-            if ((o - (p0 + ab * s0)).sqrMagnitude <= r * r) return insideHits;
-            float best = float.PositiveInfinity;
-            if (ab2 > 1e-12f)
-            {
-                Vector3 dp = d - ab * (Vector3.Dot(d, ab) / ab2), op = ao - ab * (Vector3.Dot(ao, ab) / ab2);
-                float a = Vector3.Dot(dp, dp), b = 2f * Vector3.Dot(dp, op), c = Vector3.Dot(op, op) - r * r;
-                float disc = b * b - 4f * a * c;
-                if (a > 1e-12f && disc >= 0f)
-                {
-                    float tc = (-b - (float)Math.Sqrt(disc)) / (2f * a);
-                    float sc = Vector3.Dot(ao + d * tc, ab) / ab2;
-                    if (tc >= 0f && sc >= 0f && sc <= 1f) { best = tc; n = (o + d * tc - (p0 + ab * sc)).normalized; }
-                }
-            }
-            Sphere(p0, r, o, d, ref best, ref n);
-            Sphere(p1, r, o, d, ref best, ref n);
-            if (best > maxT) return false;
-            t = best;
-            return true;
-        }
-
-        static void Sphere(Vector3 center, float r, Vector3 o, Vector3 d, ref float best, ref Vector3 n)
-        {
-            Vector3 m = o - center;
-            float b = Vector3.Dot(m, d), c = Vector3.Dot(m, m) - r * r;
-            float disc = b * b - c;
-            if (disc < 0f) return;
-            float t = -b - (float)Math.Sqrt(disc);
-            if (t < 0f || t >= best) return;
-            best = t;
-            n = (o + d * t - center).normalized;
         }
 
         // ---- the step
