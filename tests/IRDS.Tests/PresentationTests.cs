@@ -122,6 +122,22 @@ public class PresentationTests
         Assert.Equal(0, steadyMarks);
         Assert.True(steered > 10f);   // the front models steered
         Assert.Equal(0, Engine.exceptionCount);
+
+        // Two cars' brake lights (the prefab's one material, its colour set): each lit while its own car brakes, dark 30 frames after.
+        IRDSCarControllerAI[] cars = RaceScene.Load(new RaceSettings { aiCars = 2, laps = 1, startCounterTime = 1 }).GetAllDrivers();
+        IRDSCarVisuals[] visuals = cars.Select(c => c.GetComponent<IRDSCarVisuals>()).ToArray();
+        foreach (IRDSCarVisuals v in visuals) { v.shaderParameterType = IRDSCarVisuals.ShaderParameterType.Color; v.propertyName = "_Color"; }
+        int[] since = { 99, 99 };
+        while (Time.time < 30f)
+        {
+            Engine.Frame();
+            for (int k = 0; k < 2; k++)
+            {
+                since[k] = cars[k].GetCarInputs().GetBrakeInput() > 0 ? 0 : since[k] + 1;
+                bool lit = !visuals[k].brakeLightRenderers[0].material.color.Equals(visuals[k].brakeOffColor);
+                Assert.True(since[k] == 0 ? lit : since[k] <= 30 || !lit, "car " + k + ", " + since[k] + " frames after its braking, lit " + lit);
+            }
+        }
     }
 
     // Mean displacement of the body mesh's vertices at one end (front: z > 0) from where they were.
@@ -185,6 +201,7 @@ public class PresentationTests
     public void DamageDentsTheCarsNearTheContactHarderHitsMoreAndRepairs()
     {
         float[] soft = RearEnd(3f, false), hard = RearEnd(20f, true);
+        RearEnd(38f, true);   // at 19 m/s the front bumper comes back from below 0 degrees: its repair ends too
         foreach (float[] d in new[] { soft, hard })
         {
             Assert.True(d[0] > 0.1f && d[1] > 0.1f && d[4] > 0.05f && d[5] > 0.05f);   // a's front and b's rear, where they touched
