@@ -33,7 +33,8 @@ public class RaceApiTests
         output.WriteLine(title + " (" + Time.time.ToString("F2") + " s): standings " + string.Join(", ", statistics.GetAllDrivers().Select(c => "P" + c.racePosition + " " + c.GetDriverName()))
             + "; camera targets " + string.Join(", ", ApiScene.CameraTargets().Select(c => c.GetDriverName())));
     }
-    // RestartRaceAutoPositionCarsOnGrid during a race: the cars are destroyed, new ones stand on the same grid, the countdown runs again
+    // RestartRaceAutoPositionCarsOnGrid during a race: the cars are destroyed, new ones stand on the same grid, the countdown runs again; once more
+    // during that countdown: one countdown, from the last restart
     [Fact]
     public void RestartOnGridDestroysTheCarsAndPlacesNewOnesForANewCountdown()
     {
@@ -68,6 +69,11 @@ public class RaceApiTests
         Assert.False(IRDSStatistics.canRace);
         Assert.All(after, c => Assert.True(c.GetCarSpeed() < 0.5f));
         Assert.All(after, c => Assert.Equal(2, c.OpponentsVar.Count));
+        IRDSPlaceCars.Instance.RestartRaceAutoPositionCarsOnGrid();      // again during the countdown: it starts anew
+        after = statistics.GetAllDrivers();
+        Engine.Run(0.9f);
+        Assert.Equal(new[] { 1, 1 }, counts);
+        Assert.False(IRDSStatistics.canRace);
         Engine.Run(3f);
         output.WriteLine("3 s later: " + string.Join(", ", after.Select(c => c.GetDriverName() + " " + c.GetCarSpeed().ToString("F1") + " m/s")));
         Assert.True(IRDSStatistics.canRace);
@@ -103,9 +109,6 @@ public class RaceApiTests
         }
         Engine.Run(0.9f);
         Assert.Equal(new[] { 1 }, counts);
-        IRDSStatistics.RestartRaceWithoutDestroyingCars();             // again during the countdown: it starts anew
-        Engine.Run(0.9f);
-        Assert.Equal(new[] { 1, 1 }, counts);
         Assert.False(IRDSStatistics.canRace);
         Assert.All(cars, c => Assert.True(c.GetCarSpeed() < 20f));   // braking from about 24 m/s to wait for the start
         output.WriteLine("held: " + string.Join(", ", cars.Select(c => c.GetDriverName() + " " + c.GetCarSpeed().ToString("F1") + " m/s")));
