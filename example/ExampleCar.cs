@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 // The example's car prefab, built in code as a Unity prefab holds it: an inactive template to instantiate.
-// A front-engined, rear-wheel-drive road car of about 1250 kg and 150 kW; the arcade variant drives on IRDSSimplePhysics.
+// A front-engined, rear-wheel-drive road car of about 1250 kg and 150 kW (180 kW at the turbo's full boost); the arcade variant drives on IRDSSimplePhysics.
 public static class ExampleCar
 {
     public const int CarLayer = 8;                 // the cars' own layer: the ground stays on Default (0)
