@@ -787,6 +787,7 @@ public class IRDSCarControllInput : MonoBehaviour
             onTrack = false;
             if (!useSimplePhysics)
             {
+                slipVelo = 0;
                 for (var i = 0; i < wheels.Length; i++)
                 {
                     wheels[i].brake = brake;
@@ -867,6 +868,7 @@ public class IRDSCarControllInput : MonoBehaviour
             onTrack = false;
             if (!useSimplePhysics)
             {
+                slipVelo = 0;
                 for (var i = 0; i < wheels.Length; i++)
                 {
                     wheels[i].brake = brake;

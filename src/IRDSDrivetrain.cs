@@ -458,7 +458,7 @@ public class IRDSDrivetrain : MonoBehaviour
         this.gearWanted = this.gear;
         if (this.fuelTank == null) {
             this.fuelTank = this.transform.Find("FuelTank");
-            fuelTankBody = this.fuelTank.GetComponent<Rigidbody>();
+            fuelTankBody = this.fuelTank != null ? this.fuelTank.GetComponent<Rigidbody>() : null;
         }
         this.InitGearSpeed();
         this.body = this.GetComponent<Rigidbody>();
@@ -745,7 +745,6 @@ public class IRDSDrivetrain : MonoBehaviour
             }
             else if ((double)(UnityEngine.Time.time - this.lastTimeShifted) > (double)shiftSpeed && 
                      (this.automaticClucth || (double)this.clutchInput < 0.3)) {
-                this.gear = this.gearWanted;
                 if (!this.isShiftting) {
                     this.isShiftting = true;
                     this.shiftingSoundSignal = true;
@@ -758,6 +757,7 @@ public class IRDSDrivetrain : MonoBehaviour
                         this.shiftingUp = true;
                     }
                 }
+                this.gear = this.gearWanted;
                 this.lastTimeShifted = UnityEngine.Time.time;
             }
         }

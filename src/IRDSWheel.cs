@@ -837,7 +837,7 @@ public class IRDSWheel : MonoBehaviour
                 wheelCollider = gameObject.AddComponent<WheelCollider>();
             }
         }
-        else
+        else if (!oldSuspension)
         {
             Destroy(wheelCollider);
         }
@@ -1666,7 +1666,7 @@ public class IRDSWheel : MonoBehaviour
         if ((oldSuspension && wheelCollider.isGrounded) || (!oldSuspension && GetOnGround()))
         {
             float Fv = normalForce * 0.001f;
-            float A = slipAngle * 57.295776f;
+            float A = slipAngle;
 
             float Fz0_prime, C, D, BCD, Br, E, B, Sh, a, b, c, G, t, temnormalFrictionForce;
 
@@ -1742,7 +1742,7 @@ public class IRDSWheel : MonoBehaviour
         slipA = 0.001f;
 
         //lateral
-        while (true)
+        while (slipA < Mathf.PI / 2)
         {
             newFy = CalcLateralForce(Fz, slipA * Mathf.Rad2Deg, CamberAngle);
 
@@ -1958,11 +1958,11 @@ public class IRDSWheel : MonoBehaviour
             {
                 maxSlip = Mathf.Lerp(slipR[index],
                                      slipR[index + 1],
-                                     ((normalForce) - (index * fullCompressionSpringForce) / slipA.Length) / (((index + 1) * fullCompressionSpringForce) / slipA.Length));
+                                     ((normalForce) - (index * fullCompressionSpringForce) / slipA.Length) / (fullCompressionSpringForce / slipA.Length));
 
                 maxAngle = Mathf.Lerp(slipA[index],
                                       slipA[index + 1],
-                                     ((normalForce) - (index * fullCompressionSpringForce) / slipA.Length) / (((index + 1) * fullCompressionSpringForce) / slipA.Length));
+                                     ((normalForce) - (index * fullCompressionSpringForce) / slipA.Length) / (fullCompressionSpringForce / slipA.Length));
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 using Xunit.Abstractions;
@@ -9,8 +10,8 @@ public class CarPhysicsTests
     readonly ITestOutputHelper output;
     public CarPhysicsTests(ITestOutputHelper output) { this.output = output; }
 
-    // The example's track with one car on its first grid slot, facing the start line along +z.
-    static GameObject Spawn(bool arcade, bool oldSuspension)
+    // The example's track with one car on its first grid slot, facing the start line along +z (its wheels with their WheelColliders, as a prefab may hold them).
+    static GameObject Spawn(bool arcade, bool oldSuspension, bool wheelColliders = false)
     {
         GameObject car = null;
         Engine.Load(() =>
@@ -20,7 +21,31 @@ public class CarPhysicsTests
             GameObject template = ExampleCar.Build(arcade);
             if (!oldSuspension)
                 foreach (IRDSWheel w in template.GetComponent<IRDSCarControllInput>().wheels) w.oldSuspension = false;
+            if (wheelColliders)
+                foreach (IRDSWheel w in template.GetComponent<IRDSCarControllInput>().wheels) w.gameObject.AddComponent<WheelCollider>();
             car = (GameObject)UnityEngine.Object.Instantiate(template, slot.position + Vector3.up * 0.05f, slot.rotation);
+            car.SetActive(true);
+        });
+        return car;
+    }
+
+    // A car built without a fuel tank, parked on the second grid slot on a frictionless patch that the scene's skid marks list.
+    static GameObject ParkOnIce()
+    {
+        GameObject car = null;
+        Engine.Load(() =>
+        {
+            var ice = new PhysicMaterial { dynamicFriction = 0f };
+            RaceScene.Skidmarks().physicsMaterials.Add(new IRDSSkidmarks.PhysicMaterialSettings { physicsMaterials = ice });
+            var patch = new GameObject("Ice").AddComponent<BoxCollider>();
+            patch.transform.position = new Vector3(3f, -0.04f, 120f);
+            patch.size = new Vector3(3f, 0.1f, 6f);
+            patch.sharedMaterial = ice;
+            GameObject template = ExampleCar.Build();
+            UnityEngine.Object.DestroyImmediate(template.transform.Find("FuelTank").gameObject);
+            template.GetComponent<IRDSDrivetrain>().fuelTank = null;
+            template.GetComponent<IRDSDrivetrain>().fuelTankBody = null;
+            car = (GameObject)UnityEngine.Object.Instantiate(template, new Vector3(3f, 0.06f, 120f), Quaternion.identity);
             car.SetActive(true);
         });
         return car;
@@ -33,15 +58,17 @@ public class CarPhysicsTests
     static float Heading(GameObject car) { Vector3 f = car.transform.forward; return Mathf.Atan2(f.x, f.z) * Mathf.Rad2Deg; }
 
     [Theory]
-    [InlineData(true)]
-    [InlineData(false)]
-    public void FullPhysicsCarSettlesAcceleratesShiftsBrakesAndTurns(bool oldSuspension)
+    [InlineData(true, false)]
+    [InlineData(true, true)]
+    [InlineData(false, false)]
+    public void FullPhysicsCarSettlesAcceleratesShiftsBrakesAndTurns(bool oldSuspension, bool wheelColliders)
     {
         Engine.Reset();
         IRDSStatistics.canRace = true;   // the automatic gearbox shifts once the race runs
         try
         {
-            GameObject car = Spawn(false, oldSuspension);
+            GameObject car = Spawn(false, oldSuspension, wheelColliders);
+            IRDSWheel parked = ParkOnIce().GetComponent<IRDSCarControllInput>().wheels[0];
             var input = car.GetComponent<IRDSCarControllInput>();
             var drivetrain = car.GetComponent<IRDSDrivetrain>();
             var body = car.GetComponent<Rigidbody>();
@@ -52,6 +79,9 @@ public class CarPhysicsTests
                 output.WriteLine(w.wheelPosition + " compression " + w.compression + " normal " + w.GetNormalForce());
                 Assert.InRange(w.compression, 0.1f, 0.9f);
             }
+            Assert.Equal(0, Engine.exceptionCount);   // the parked car woke without its fuel tank
+            Assert.InRange(parked.compression, 0.1f, 0.9f);
+            Assert.True(Task.Run(() => parked.SetDampingRatio(parked.GetDampingRatio())).Wait(5000));   // its suspension set up anew on the ice
             output.WriteLine("rest y " + car.transform.position.y + " v " + body.velocity.magnitude + " pos " + V(car.transform.position));
             Assert.True(body.velocity.magnitude < 0.05f);
             Vector3 start = car.transform.position;
