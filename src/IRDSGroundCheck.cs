@@ -24,7 +24,7 @@ public class IRDSGroundCheck : MonoBehaviour
     }
 
     private void OnTriggerStay(Collider collision) {
-        if (this.simplePhysics.contactMaterial != collision.sharedMaterial)
+        if (((1 << collision.gameObject.layer) & (int)this.groundLayers) > 0 && this.simplePhysics.contactMaterial != collision.sharedMaterial)
         {
             this.simplePhysics.contactMaterial = collision.sharedMaterial;
         }

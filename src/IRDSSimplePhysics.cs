@@ -107,8 +107,8 @@ public class IRDSSimplePhysics : MonoBehaviour
         // What the ground dictates:
         float wheelGroundSpeed = Mathf.Max(localspeed.z, 1) / wheelRadius;
 
-		if (float.IsInfinity (wheelGroundSpeed)) {
-			wheelGroundSpeed = 0;	
+		if (float.IsInfinity (wheelSpinSpeed) || float.IsNaN (wheelSpinSpeed)) {
+			wheelSpinSpeed = wheelGroundSpeed;	
 		}
         engineWheelSpeedDiff = (wheelSpinSpeed - wheelGroundSpeed) / Mathf.Max(wheelSpinSpeed, 1);
 		longSlip += engineWheelSpeedDiff;

@@ -150,10 +150,18 @@ public class CarPhysicsTests
             var simple = car.GetComponent<IRDSSimplePhysics>();
             var drivetrain = car.GetComponent<IRDSDrivetrain>();
             var body = car.GetComponent<Rigidbody>();
+            var road = new PhysicMaterial { dynamicFriction = 1f };
+            GameObject.Find("Ground").GetComponent<BoxCollider>().sharedMaterial = road;
+            var checkPoint = new GameObject("CheckPoint").AddComponent<BoxCollider>();   // a trigger across the track on the track's trigger layer, where the car stands
+            checkPoint.gameObject.layer = ExampleTrack.TriggerLayer;
+            checkPoint.isTrigger = true;
+            checkPoint.transform.position = car.transform.position;
+            checkPoint.size = new Vector3(20f, 3f, 1f);
 
             Engine.Run(2f);
             output.WriteLine("rest " + V(car.transform.position) + " onGround " + simple.onGround + " v " + body.velocity.magnitude);
             Assert.True(simple.onGround);
+            Assert.Same(road, simple.contactMaterial);   // the road's surface, not the trigger's
             Assert.True(body.velocity.magnitude < 0.05f);
             Assert.InRange(car.transform.position.y, -0.25f, -0.15f);   // the body's box on the ground
 
