@@ -195,8 +195,8 @@ public class IRDSCarVisuals : MonoBehaviour {
 
 		if(skid != null){
 			for(int y1 = 0; y1 < skid.physicsMaterials.Count; y1++){
+				lastPosition.Add(new List<Vector3[]>());
 				for(int y2 = 0; y2 < skid.physicsMaterials[y1].newParticlesEmitters.Count; y2++){
-					lastPosition.Add(new List<Vector3[]>());
 					lastPosition[y1].Add(new Vector3[carController.wheels.Length]);
 				}
 			}
@@ -418,7 +418,7 @@ public class IRDSCarVisuals : MonoBehaviour {
 								smokeOn = true;
 								Vector3 worldPos = wheels[i].model.transform.position - wheels[i].model.transform.up*wheels[i].radius + wheels[i].model.transform.right * UnityEngine.Random.Range(-width/2, width/2);
 								
-								if(tireSmoke[i].isStopped){
+								if(useTireSmoke && tireSmoke[i].isStopped){
 									if(wheels[i].driveTorque > 0){
 										if(carController.GetCarSpeed() <= 12){
 											tireSmoke[i].Play();
@@ -584,7 +584,7 @@ public class IRDSCarVisuals : MonoBehaviour {
 					
 					float width = wheels[i].isFront? frontTiresSkidmarksWidth * transform.lossyScale.x: rearTiresSkidmarksWidth * transform.lossyScale.x;
 					
-					if((skid.defaulNoPhysicMaterial.useTrackParticles || (contactMaterial.dynamicFriction >= 1.0f))){
+					if(((contactMaterial == null && skid.defaulNoPhysicMaterial.useTrackParticles) || (contactMaterial != null && contactMaterial.dynamicFriction >= 1.0f))){
 						if(skid.trackPhysicMaterial.physicsMaterials == null && contactMaterial.dynamicFriction >= 1.0f){
 							skid.trackPhysicMaterial.physicsMaterials = contactMaterial;
 							return;
@@ -603,7 +603,7 @@ public class IRDSCarVisuals : MonoBehaviour {
 							if(slipAmount > 0){
 								Vector3 worldPos = wheels[i].model.transform.position - wheels[i].model.transform.up*wheels[i].radius + wheels[i].model.transform.right * UnityEngine.Random.Range(-width/2, width/2);
 								
-								if(tireSmoke[i].isStopped){
+								if(useTireSmoke && tireSmoke[i].isStopped){
 									if(wheels[i].driveTorque > 0){
 										if(carController.GetCarSpeed() <= 12){
 											tireSmoke[i].Play();
@@ -675,7 +675,9 @@ public class IRDSCarVisuals : MonoBehaviour {
 			float stAng = wheels[i].maxSteeringAngle * simplePhysics.steering;
 			if(wheels[i].model != null){
 				wheels[i].model.transform.localEulerAngles = new Vector3(57.29578f* simplePhysics.rotation, stAng, 0f);
-				wheels[i].modelCalliper.transform.localPosition = Vector3.up * Mathf.Lerp(wheels[i].modelCalliper.transform.localPosition.y, (simplePhysics.onGround? 0: -1) * wheels[i].suspensionTravel, Time.deltaTime * 20f);
+				if(wheels[i].modelCalliper != null){
+					wheels[i].modelCalliper.transform.localPosition = Vector3.up * Mathf.Lerp(wheels[i].modelCalliper.transform.localPosition.y, (simplePhysics.onGround? 0: -1) * wheels[i].suspensionTravel, Time.deltaTime * 20f);
+				}
 			}
 			
 			if(wheels[i].modelCalliper != null){
@@ -698,17 +700,19 @@ public class IRDSCarVisuals : MonoBehaviour {
 		}
 
 		LensFlare[,] brakeFlares;
-		if(brakeLightsTransform[0] != null){
-			brakeFlares = new LensFlare[brakeLightsTransform.Length,brakeLightsTransform[0].GetComponentsInChildren<LensFlare>().Length];
-		}else{
-			brakeFlares = new LensFlare[0,0];
+		int maxFlares = 0;
+		foreach(Transform brakeLigthT in brakeLightsTransform){
+			if(brakeLigthT != null){
+				maxFlares = Mathf.Max(maxFlares, brakeLigthT.GetComponentsInChildren<LensFlare>().Length);
+			}
 		}
+		brakeFlares = new LensFlare[brakeLightsTransform.Length,maxFlares];
 
 		foreach(Transform brakeLigthT in brakeLightsTransform){
 			if(brakeLigthT != null){
 				brakeLightRenderers[contador1] = brakeLigthT.GetComponent<Renderer>();
 				LensFlare[] flareComponents = brakeLigthT.GetComponentsInChildren<LensFlare>();
-				contador2 = flareComponents.Length;
+				contador2 += flareComponents.Length;
 				for(int i2 = 0; i2 < flareComponents.Length; i2++){
 					brakeFlares[contador1, contador] = flareComponents[i2];
 					contador++;
@@ -718,14 +722,16 @@ public class IRDSCarVisuals : MonoBehaviour {
 			contador1++;
 		}
 
-		this.brakeLightsFlare = new LensFlare[brakeFlares.Length];
+		this.brakeLightsFlare = new LensFlare[contador2];
 
 		int brakeFlaresIndex = 0;
 
 		for(int y = 0; y < brakeLightsTransform.Length; y++){
-			for(int z = 0; z < contador2; z++){
-				this.brakeLightsFlare[brakeFlaresIndex] = brakeFlares[y,z];
-				brakeFlaresIndex++;
+			for(int z = 0; z < maxFlares; z++){
+				if(brakeFlares[y,z] != null){
+					this.brakeLightsFlare[brakeFlaresIndex] = brakeFlares[y,z];
+					brakeFlaresIndex++;
+				}
 			}
 		}
 

@@ -331,7 +331,7 @@ public class IRDSSoundController : MonoBehaviour {
         obj.GetComponent<AudioSource>().loop = loop;
         obj.GetComponent<AudioSource>().volume = volume;
 
-        if (Application.unityVersion.StartsWith("5"))
+        if (int.Parse(Application.unityVersion.Split('.')[0]) >= 5)
             obj.GetComponent<AudioSource>().spatialBlend = 1;
 
         if (play)
@@ -541,6 +541,16 @@ public class IRDSSoundController : MonoBehaviour {
             windSource.volume = 0f;
         if (scratchSource)
             scratchSource.volume = 0f;
+        if (policeSirenSource)
+            policeSirenSource.volume = 0f;
+        if (startEngineSource)
+            startEngineSource.volume = 0f;
+        foreach (AudioSource bumpSource in tireBumpSource)
+            if (bumpSource)
+                bumpSource.volume = 0f;
+        foreach (IRDSAudioClips iAudioClip in extraAudioClips)
+            if (iAudioClip.source)
+                iAudioClip.source.volume = 0f;
     }
 
     //creates each tire's audio source during start
@@ -616,10 +626,7 @@ public class IRDSSoundController : MonoBehaviour {
                 }
             }
 
-            if (!car.GetOnGround())
-            {
-                i++;    //index for last wheel
-            }
+            i++;    //index for next wheel
         }
 
         _tiresForce /= car.wheels.Length;
@@ -833,6 +840,9 @@ public class IRDSSoundController : MonoBehaviour {
     {
         for (int i = 0; i < extraAudioClips.Count; i++)
         {
+            if (!extraAudioClips[i].source)   //no main clip, no source
+                continue;
+
             switch (extraAudioClips[i].pitchOpt)
             {
                 case IRDSAudioPitchOptions.None:
@@ -846,7 +856,8 @@ public class IRDSSoundController : MonoBehaviour {
                     extraAudioClips[i].source.pitch = extraAudioClips[i].minPitch + extraAudioClips[i].maxPitch * (car.GetCarSpeed() / car.GetTopSpeed());
                     break;
                 case IRDSAudioPitchOptions.ThrottleDependent:
-                    extraAudioClips[i].source.pitch = extraAudioClips[i].minPitch + extraAudioClips[i].maxPitch * (drivetrain.EngineLoad);
+                    if (drivetrain)
+                        extraAudioClips[i].source.pitch = extraAudioClips[i].minPitch + extraAudioClips[i].maxPitch * (drivetrain.EngineLoad);
                     break;
                 case IRDSAudioPitchOptions.Randomized:
                     extraAudioClips[i].source.pitch = Random.Range(extraAudioClips[i].minPitch, extraAudioClips[i].maxPitch);
@@ -865,18 +876,19 @@ public class IRDSSoundController : MonoBehaviour {
                     break;
                 case IRDSAudioVolumeOptions.RpmDependent:
                     if (drivetrain)
-                        extraAudioClips[i].source.volume = masterVolume * extraAudioClips[i].minVol + extraAudioClips[i].maxVol * drivetrain.rpm / drivetrain.maxRPM;
+                        extraAudioClips[i].source.volume = masterVolume * (extraAudioClips[i].minVol + extraAudioClips[i].maxVol * drivetrain.rpm / drivetrain.maxRPM);
                     break;
                 case IRDSAudioVolumeOptions.SpeedDependent:
                     //Minimum speed to make sound
                     if (car.GetCarSpeed() > extraAudioClips[i].volMinSpeed)
-                        extraAudioClips[i].source.volume = masterVolume * extraAudioClips[i].minVol + extraAudioClips[i].maxVol * (car.GetCarSpeed() / extraAudioClips[i].volMaxSpeed);
+                        extraAudioClips[i].source.volume = masterVolume * (extraAudioClips[i].minVol + extraAudioClips[i].maxVol * (car.GetCarSpeed() / extraAudioClips[i].volMaxSpeed));
                     else
                         extraAudioClips[i].source.volume = 0f;
 
                     break;
                 case IRDSAudioVolumeOptions.ThrottleDependent:
-                    extraAudioClips[i].source.volume = masterVolume * (extraAudioClips[i].minVol + extraAudioClips[i].maxVol * drivetrain.EngineLoad);
+                    if (drivetrain)
+                        extraAudioClips[i].source.volume = masterVolume * (extraAudioClips[i].minVol + extraAudioClips[i].maxVol * drivetrain.EngineLoad);
                     break;
                 case IRDSAudioVolumeOptions.Tire_Grip_n_Force:
                     extraAudioClips[i].source.volume = extraAudioClips[i].gripSpeedVol.Evaluate(Mathf.Abs(car.GetSlipVelo()) / 20);
@@ -1053,7 +1065,7 @@ public class IRDSSoundController : MonoBehaviour {
                             break;
                         case IRDSAudioEvents.shiftingUp:
 
-                            if (car.Drivetrain.shiftingUpSoundSignal)
+                            if (car.Drivetrain != null && car.Drivetrain.shiftingUpSoundSignal)
                             {
                                 PlaySoundByEvent(extraAudioClips[i]);
                             }
@@ -1065,7 +1077,7 @@ public class IRDSSoundController : MonoBehaviour {
                             break;
                         case IRDSAudioEvents.shiftingDown:
 
-                            if (car.Drivetrain.shiftingDownSoundSignal)
+                            if (car.Drivetrain != null && car.Drivetrain.shiftingDownSoundSignal)
                             {
                                 PlaySoundByEvent(extraAudioClips[i]);
                             }
@@ -1188,7 +1200,7 @@ public class IRDSSoundController : MonoBehaviour {
                 }
             }
 
-            if (extraAudioClips[i].useCurves && extraAudioClips[i].engineDependent)
+            if (extraAudioClips[i].useCurves && extraAudioClips[i].engineDependent && drivetrain)
             {
                 extraAudioClips[i].source.volume *= Mathf.Clamp01(extraAudioClips[i].rpmVol.Evaluate(drivetrain.rpm) * extraAudioClips[i].throttleVol.Evaluate(drivetrain.EngineLoad));
                 extraAudioClips[i].source.pitch = Mathf.Clamp(extraAudioClips[i].rpmPitch.Evaluate(drivetrain.rpm), -3, 3);
@@ -1198,7 +1210,8 @@ public class IRDSSoundController : MonoBehaviour {
             }
         }
         backfire = braking = collision = scratching = startingEngine = turboBlowingOff = currentCar = false;
-        car.Drivetrain.shiftingDownSoundSignal = car.Drivetrain.shiftingUpSoundSignal = false;
+        if (car.Drivetrain != null)
+            car.Drivetrain.shiftingDownSoundSignal = car.Drivetrain.shiftingUpSoundSignal = false;
     }
 
     /* ---------------------------------------------------------- */

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -77,6 +78,29 @@ public class PresentationTests
         }
         Assert.True(topGear >= 4 && frames > 50);   // up to third gear (gear 1 is neutral)
         Assert.Equal(0, Engine.exceptionCount);
+
+        // Each wheel's bumps from its own source; an extra clip entry without its clip; the master volume over an rpm-dependent extra clip.
+        car = RaceScene.Load(new RaceSettings { aiCars = 1, laps = 1, startCounterTime = 1 }).GetAllDrivers()[0];
+        IRDSSoundController sound = car.GetComponent<IRDSSoundController>();
+        sound.tireBump = new AudioClip { name = "tireBump", length = 0.2f };
+        GameObject kerb = new GameObject("Kerb");   // 5 cm high, across the track 15 m ahead of the car
+        kerb.transform.position = car.transform.position + car.transform.forward * 15f;
+        kerb.transform.rotation = car.transform.rotation;
+        kerb.AddComponent<BoxCollider>().size = new Vector3(12f, 0.1f, 0.4f);
+        sound.masterVolume = 0.25f;
+        var rpmClip = new IRDSSoundController.IRDSAudioClips { audio = sound.engine, audioName = "rpm", loop = true, play = true,
+            volOpt = IRDSSoundController.IRDSAudioVolumeOptions.RpmDependent, minVol = 0.2f, maxVol = 0.8f, events = new List<IRDSSoundController.IRDSAudioEvents>() };
+        sound.extraAudioClips.Add(new IRDSSoundController.IRDSAudioClips { audioName = "noClip", events = new List<IRDSSoundController.IRDSAudioEvents>() });
+        sound.extraAudioClips.Add(rpmClip);
+        float loudest = 0;
+        while (Time.time < 10f)
+        {
+            Engine.Frame();
+            loudest = Math.Max(loudest, rpmClip.source.volume);
+        }
+        Assert.All(sound.GetTireBumpSource(), source => Assert.True(source.volume > 0f));
+        Assert.True(loudest > 0.2f && loudest < 0.3f, "rpm clip at " + loudest);   // a quarter of 0.2 + 0.8 x the rpm's share of maxRPM (at most a little over 1)
+        Assert.Equal(0, Engine.exceptionCount);
     }
 
     // Skid marks laid next to the car where it brakes hard or slides, none on a straight at constant speed;
@@ -138,6 +162,46 @@ public class PresentationTests
                 Assert.True(since[k] == 0 ? lit : since[k] <= 30 || !lit, "car " + k + ", " + since[k] + " frames after its braking, lit " + lit);
             }
         }
+
+        // The track's emitter without tyre smoke; a surface without particles listed before one with; a second brake light
+        // with a lens flare, the first with none: the flare lit while braking.
+        car = RaceScene.Load(new RaceSettings { aiCars = 1, laps = 1, startCounterTime = 1 }).GetAllDrivers()[0];
+        IRDSSkidmarks skidmarks = UnityEngine.Object.FindObjectOfType<IRDSSkidmarks>();
+        skidmarks.trackPhysicMaterial.newParticlesEmitters[0].shurikenTire = null;
+        skidmarks.physicsMaterials.Add(new IRDSSkidmarks.PhysicMaterialSettings { physicsMaterials = new PhysicMaterial { name = "Kerb" } });
+        skidmarks.physicsMaterials.Add(new IRDSSkidmarks.PhysicMaterialSettings { physicsMaterials = new PhysicMaterial { name = "Gravel" },
+            newParticlesEmitters = { new IRDSSkidmarks.ParticlesEmitter() } });
+        IRDSCarVisuals carVisuals = car.GetComponent<IRDSCarVisuals>();
+        GameObject secondLight = new GameObject("BrakeLight2");
+        secondLight.transform.parent = car.transform;
+        LensFlare flare = secondLight.AddComponent<LensFlare>();
+        carVisuals.brakeLightsTransform = new[] { carVisuals.brakeLightsTransform[0], secondLight.transform };
+        int litFrames = 0;
+        while (Time.time < 20f)
+        {
+            Engine.Frame();
+            if (car.GetCarInputs().GetBrakeInput() > 0) { Assert.True(flare.enabled); litFrames++; }
+        }
+        Assert.True(litFrames > 0 && !flare.enabled);
+        Assert.Equal(0, Engine.exceptionCount);
+
+        // The arcade car without calipers, on a track surface (friction 1) and then on grass, the grass sound playing there.
+        car = RaceScene.Load(new RaceSettings { aiCars = 1, laps = 1, startCounterTime = 1, arcade = true }).GetAllDrivers()[0];
+        skidmarks = UnityEngine.Object.FindObjectOfType<IRDSSkidmarks>();
+        skidmarks.trackPhysicMaterial.newParticlesEmitters[0].shurikenTire = null;
+        skidmarks.grassPhysicMaterial.physicsMaterials = new PhysicMaterial { name = "Grass", dynamicFriction = 0.9f };
+        Collider ground = UnityEngine.Object.FindObjectOfType<IRDSWPManager>().transform.parent.Find("Ground").GetComponent<Collider>();
+        ground.sharedMaterial = new PhysicMaterial { name = "Track", dynamicFriction = 1f };
+        foreach (IRDSWheel w in car.GetCarInputs().wheels) w.modelCalliper = null;
+        bool grass = false;
+        while (Time.time < 12f)
+        {
+            Engine.Frame();
+            if (Time.time > 6f) ground.sharedMaterial = skidmarks.grassPhysicMaterial.physicsMaterials;
+            grass |= car.GetCarInputs().grassSound;
+        }
+        Assert.True(grass);
+        Assert.Equal(0, Engine.exceptionCount);
     }
 
     // Mean displacement of the body mesh's vertices at one end (front: z > 0) from where they were.
