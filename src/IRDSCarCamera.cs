@@ -397,7 +397,7 @@ public class IRDSCarCamera : MonoBehaviour
         if (IRDSStatistics.CurrentCar != null && activateDampingSpeed == true)
         {
             currentDampingSpeedMultiplier = Mathf.Lerp(dampingSpeedMultiplierMin, dampingSpeedMultiplierMax,
-                (IRDSStatistics.CurrentCar.GetCarInputs().body.velocity.sqrMagnitude - dampingMinSpeed) / dampingMaxSpeed);
+                (IRDSStatistics.CurrentCar.GetCarInputs().body.velocity.magnitude - dampingMinSpeed) / dampingMaxSpeed);
         }
 
         else

@@ -144,6 +144,7 @@ public class IRDSCarDamage : MonoBehaviour
 	private Transform[] transforms;
 	private Vertices[] originalMeshFilters;
 	private Vertices[] originalColliders;
+	private Mesh[] originalColliderMeshes;
 	private Vector3[] originalTransformsPosition;
 	private Vector3[] originalTransformsRotation;
 	private Transform myTransform;
@@ -188,11 +189,13 @@ public class IRDSCarDamage : MonoBehaviour
 		if (meshColliders != null)
 		{
 			originalColliders= new Vertices[meshColliders.Length];
+			originalColliderMeshes = new Mesh[meshColliders.Length];
 			
 			for (int i=0; i<meshColliders.Length; i++)
 			{
 				originalColliders[i] = new Vertices();
 				originalColliders[i].position = meshColliders[i].sharedMesh.vertices;			
+				originalColliderMeshes[i] = meshColliders[i].sharedMesh;
 			}
 			
 		}			
@@ -289,6 +292,10 @@ public class IRDSCarDamage : MonoBehaviour
 					if (isDone)
 					{
 						collidersDone = true;
+					}
+					if (meshColliders[i].sharedMesh != originalColliderMeshes[i])
+					{
+						Destroy(meshColliders[i].sharedMesh);
 					}
 					meshColliders[i].sharedMesh = sharedMesh;			
 				}
@@ -467,6 +474,10 @@ public class IRDSCarDamage : MonoBehaviour
 									
 									OnMeshForce(sharedMesh, meshColliders[i].transform, point, force, originalColliders[i].position);
 									
+									if (meshColliders[i].sharedMesh != originalColliderMeshes[i])
+									{
+										Destroy(meshColliders[i].sharedMesh);
+									}
 									meshColliders[i].sharedMesh = sharedMesh;
 								}		
 							}
@@ -566,7 +577,7 @@ public class IRDSCarDamage : MonoBehaviour
 	
 			for (int n=0; n < originPos.Length; n++)
 			{
-				if (originPos[n].thisCollider.GetType().ToString() == "WheelCollider")
+				if (originPos[n].thisCollider is WheelCollider)
 				{
 					continue;
 				}	

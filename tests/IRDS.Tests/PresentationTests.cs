@@ -213,19 +213,23 @@ public class PresentationTests
 
     static float Moved(GameObject car, string part, Vector3 from) { return (car.transform.Find(part).localPosition - from).magnitude; }
 
-    // Car a, on the example track's start straight, driven at full throttle from `gap` metres into the back of car b, which stands still.
-    float[] RearEnd(float gap, bool repair)
+    // Car a, on the example track's start straight, driven at full throttle from `gap` metres into the back of car b, which stands still;
+    // with meshCollider, the body's mesh also a MeshCollider of the cars.
+    float[] RearEnd(float gap, bool repair, bool meshCollider = false)
     {
         Engine.Reset();
         IRDSStatistics.canRace = true;   // the automatic gearbox shifts once the race runs
         try
         {
             GameObject a = null, b = null;
+            Mesh body = null;   // the cars' MeshCollider mesh: the prefab's, shared
             Engine.Load(() =>
             {
                 Vector3 slot = ExampleTrack.Build(new GameObject("IRDS")).transform.parent.Find("Grid").Find("Slot1").position + Vector3.up * 0.05f;
                 RaceScene.Skidmarks();
                 GameObject template = ExampleCar.Build();
+                if (meshCollider)
+                    template.AddComponent<MeshCollider>().sharedMesh = body = template.GetComponent<MeshFilter>().mesh;
                 a = (GameObject)UnityEngine.Object.Instantiate(template, slot, Quaternion.identity);
                 b = (GameObject)UnityEngine.Object.Instantiate(template, slot + Vector3.forward * (4.4f + gap), Quaternion.identity);
                 a.SetActive(true);
@@ -249,11 +253,14 @@ public class PresentationTests
             output.WriteLine("hit at " + speed + " m/s: damage " + damageA.totalDamage + " / " + damageB.totalDamage + "; dents (a front, b rear, a rear, b front, bumpers likewise) " + string.Join(", ", dents.Select(d => d.ToString("F3"))));
             if (repair)
             {
+                Mesh dented = meshCollider ? a.GetComponent<MeshCollider>().sharedMesh : null;
                 damageA.repair = true;
                 Engine.Run(3f);
                 Assert.Equal(0f, Dent(meshA, a, true));
                 Assert.Equal(0f, Moved(a, "BumperFront", bumperFront));
                 Assert.False(damageA.repair);
+                if (meshCollider)
+                    Assert.True(dented == null && body != null);   // the dented copy destroyed when the repair replaced it, not the prefab's mesh
             }
             Assert.Equal(0, Engine.exceptionCount);
             return dents;
@@ -265,6 +272,7 @@ public class PresentationTests
     public void DamageDentsTheCarsNearTheContactHarderHitsMoreAndRepairs()
     {
         float[] soft = RearEnd(3f, false), hard = RearEnd(20f, true);
+        RearEnd(20f, true, true);   // the cars with a MeshCollider too
         RearEnd(38f, true);   // at 19 m/s the front bumper comes back from below 0 degrees: its repair ends too
         foreach (float[] d in new[] { soft, hard })
         {
