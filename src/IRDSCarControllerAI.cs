@@ -2109,7 +2109,7 @@ public class IRDSCarControllerAI : MonoBehaviour
             {
                 rs = float.MaxValue;
             }
-            return MAXS < float.MaxValue ? MAXS : rs;
+            return Mathf.Min(MAXS, rs);
 
         }
         else
@@ -2152,7 +2152,7 @@ public class IRDSCarControllerAI : MonoBehaviour
             {
                 rs = float.MaxValue;
             }
-            return MAXS < float.MaxValue ? MAXS : rs;
+            return Mathf.Min(MAXS, rs);
 
         }
         else

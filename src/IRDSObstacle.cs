@@ -57,9 +57,8 @@ public class IRDSObstacle : MonoBehaviour {
 
 				if (body == null && _myTransform.root != null) {
 
-						Transform mt = _myTransform.root;
 						Transform tr = _myTransform.parent;
-						while (tr != mt && tr != null) {
+						while (tr != null) {
 								body = tr.GetComponent<Rigidbody> ();
 								if (body) {
 										break;

@@ -30,7 +30,8 @@ public class IRDSObstacleSensor : MonoBehaviour {
 						if (obst == null) {//if null is a child, get obstacle in the parent
 								obst = other.transform.root.GetComponent<IRDSObstacle> ();
 						}
-						carAI.obstacleVars.Add(obst);
+						if (obst != null && !carAI.obstacleVars.Contains(obst))
+								carAI.obstacleVars.Add(obst);
 				}
 
 		}

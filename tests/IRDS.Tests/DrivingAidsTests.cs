@@ -35,13 +35,24 @@ public class DrivingAidsTests
         }
     }
 
-    // An IRDSObstacle tagged "obstacle" on the racing line of the first straight: the car's sensor sees it and the AI steers round it
+    // An IRDSObstacle tagged "obstacle" on the racing line of the first straight: the car's sensor sees it and the AI steers round it;
+    // a box tagged "obstacle" without one, off the track beyond the first corner, the sensor passes by; an obstacle on a cart's box
+    // moves with the cart's body, on the cart's root as on a car
     [Fact]
     public void TheAISteersRoundAnObstacleOnTheRacingLine()
     {
         IRDSCarControllerAI car = OneCar();
         GameObject crate = Box("obstacle", new Vector3(0f, 0.75f, 200f), new Vector3(1.5f, 1.5f, 1.5f));
         crate.AddComponent<IRDSObstacle>();
+        Box("obstacle", new Vector3(0f, 0.75f, 245f), new Vector3(1.5f, 1.5f, 1.5f));
+        GameObject cart = new GameObject("Cart");
+        cart.transform.position = new Vector3(-60f, 5f, 0f);
+        Rigidbody cartBody = cart.AddComponent<Rigidbody>();
+        cartBody.useGravity = false;
+        cartBody.velocity = new Vector3(0f, 0f, 3f);
+        GameObject load = Box("obstacle", cart.transform.position, Vector3.one);
+        load.transform.parent = cart.transform;
+        IRDSObstacle loadObstacle = load.AddComponent<IRDSObstacle>();
         bool seen = false, hit = false;
         float sideAtCrate = 0, minSpeed = float.MaxValue;
         Run(8f, () =>
@@ -62,6 +73,9 @@ public class DrivingAidsTests
         Assert.True(sideAtCrate > 0.75f + car.CarWidth / 2f, "passes beside the crate, " + sideAtCrate + " m off its centre");
         Assert.True(minSpeed > 15f);
         Assert.True(car.transform.position.z > 225f, "drove on into the first corner");
+        Assert.DoesNotContain(null, car.obstacleVars);
+        Assert.False(loadObstacle.isStatic);
+        Assert.Equal(3f, loadObstacle.Speed.z, 2);
         Assert.Equal(0, Engine.exceptionCount);
     }
 
@@ -155,24 +169,30 @@ public class DrivingAidsTests
         Assert.Equal(0, Engine.exceptionCount);
     }
 
-    // EnableSpeedRestriction on waypoints 40-52 of the long straight: at most the limit inside the zone from its first waypoint, faster before and after it
+    // EnableSpeedRestriction on waypoints 40-52 of the long straight: at most the limit inside the zone from its first waypoint, faster before and after it;
+    // a hairpin on a crest: the lower of the two limits, the corner's
     [Fact]
     public void TheSpeedRestrictionHoldsInsideItsZoneOnly()
     {
         IRDSCarControllerAI car = OneCar();
         car.EnableSpeedRestriction(40, 52, false, 12f);
-        float inside = 0, before = 0, after = 0;
-        Run(22f, () =>
+        // the hairpin's waypoints on a gentle crest too (its limit, 140 m/s, above the corner's)
+        for (int i = 0; i < car.NavigateTWaypoints.radius.Length; i++)
+            if (car.NavigateTWaypoints.radius[i] < 20f) car.NavigateTWaypoints.radiusHill[i] = 2000f;
+        float inside = 0, before = 0, after = 0, hairpin = 0;
+        Run(32f, () =>
         {
             int s = car.NavigateTWaypoints.currentWaypointS;
             if (s >= 40 && s <= 52) inside = Mathf.Max(inside, car.GetCarSpeed());
             if (s >= 30 && s < 40) before = Mathf.Max(before, car.GetCarSpeed());
             if (s > 52 && s < 75) after = Mathf.Max(after, car.GetCarSpeed());
+            if (car.NavigateTWaypoints.radiusHill[s] == 2000f) hairpin = Mathf.Max(hairpin, car.GetCarSpeed());
         });
-        output.WriteLine("limit 12 m/s on waypoints 40-52: top speed on waypoints 30-39 " + before.ToString("F1") + ", on 40-52 " + inside.ToString("F1") + ", on 53-74 " + after.ToString("F1") + " m/s");
+        output.WriteLine("limit 12 m/s on waypoints 40-52: top speed on waypoints 30-39 " + before.ToString("F1") + ", on 40-52 " + inside.ToString("F1") + ", on 53-74 " + after.ToString("F1") + " m/s; in the hairpin on a crest " + hairpin.ToString("F1") + " m/s");
         Assert.True(inside <= 12.5f, "inside " + inside);
         Assert.True(before > 20f, "before " + before);
         Assert.True(after > 18f, "after " + after);
+        Assert.True(hairpin < 20f, "hairpin " + hairpin);   // about 18 m/s, as without the crest
         car.DisableSpeedRestriction();
         Assert.Equal(0f, car.spdLimit);
         Assert.Equal(0, Engine.exceptionCount);
