@@ -473,10 +473,11 @@ public class IRDSNavigateTWaypoints : MonoBehaviour
         if (currentTrack != 0)
         {
             //on a sub-track the car is as far along the main track's part it bypasses as it is along the sub-track
-            //(it may switch a few metres before the sub-track's first waypoint)
+            //(it may switch a few metres before the sub-track's first waypoint); the lap is the main track's, its closing segment included
             IRDSManager.IRDSSubTrackData subTrack = IRDSManager.Instance.mainManager[currentTrack - 1];
             float[] main = IRDSWPManager.Instance.SegmentDistanceFromStart1;
-            lap = main[main.Length - 1];
+            List<Transform> mainLine = IRDSWPManager.Instance.waypointsSerialized;
+            lap = main[main.Length - 1] + (IRDSWPManager.Instance.AutoClose ? Vector3.Distance(mainLine[mainLine.Count - 1].position, mainLine[0].position) : 0f);
             float along = segmentDistanceFromStart[currentWaypointS] + RelativeWaypointPositionSideways.z;
             left = lap - main[subTrack.mainTrackInitialWaypoint] - Mathf.Min(along, 0f) - Mathf.Max(along, 0f) * (main[subTrack.mainTrackEndWaypoint] - main[subTrack.mainTrackInitialWaypoint]) / lapLength;
         }

@@ -10,12 +10,13 @@ public class PitAndSubTrackTests
     readonly ITestOutputHelper output;
     public PitAndSubTrackTests(ITestOutputHelper output) { this.output = output; }
 
-    // The example's race loaded, with the player's car first on the grid, at the wheel through the analogue axes (no steering aid)
-    internal static IRDSCarControllerAI LoadRace(RaceSettings settings, out IRDSCarControllerAI[] cars)
+    // The example's race loaded (its settings changed by configure, if given), with the player's car first on the grid, at the wheel
+    // through the analogue axes (no steering aid)
+    internal static IRDSCarControllerAI LoadRace(RaceSettings settings, out IRDSCarControllerAI[] cars, Action<IRDSLevelLoadVariables> configure = null)
     {
         settings.player = true;
         settings.startCounterTime = 1;
-        cars = RaceScene.Load(settings).GetAllDrivers();
+        cars = RaceScene.Load(settings, configure).GetAllDrivers();
         IRDSCarControllerAI player = Array.Find(cars, c => c.IsPlayer);
         player.GetCarInputs().PlayerControls.controlType = IRDSPlayerControls.ControlType.Analogue;
         player.GetCarInputs().controllerInputDigital = false;
@@ -163,11 +164,25 @@ public class PitAndSubTrackTests
         Assert.Equal(0, Engine.exceptionCount);
     }
 
-    [Fact]
-    public void OnTheShortcutTrackTheAITakesTheFasterRouteThePlayerSwitchesAtTheEntranceAndBothRejoin()
+    // closingSegment: the oval's racing line and limits end a waypoint before the start line, which the track closes to
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void OnTheShortcutTrackTheAITakesTheFasterRouteThePlayerSwitchesAtTheEntranceAndBothRejoin(bool closingSegment)
     {
         IRDSCarControllerAI[] cars;
-        IRDSCarControllerAI player = LoadRace(new RaceSettings { shortcut = true, aiCars = 1, laps = 2 }, out cars);
+        IRDSCarControllerAI player = LoadRace(new RaceSettings { shortcut = true, aiCars = 1, laps = 2 }, out cars, race =>
+        {
+            if (!closingSegment)
+                return;
+            IRDSWPManager track = race.GetComponent<IRDSManager>().waypointsManager;
+            foreach (string line in new[] { "RacingLine", "trackLimitLeft", "trackLimitRight" })
+            {
+                Transform container = track.transform.parent.Find(line);
+                UnityEngine.Object.DestroyImmediate(container.GetChild(container.childCount - 1).gameObject);
+            }
+            track.ProcessTrackData();
+        });
         StartEngine();
         IRDSCarControllerAI ai = Array.Find(cars, c => c != player);
         IRDSManager.IRDSSubTrackData shortcut = IRDSManager.Instance.mainManager[0];
