@@ -426,7 +426,7 @@ public class IRDSWPManager : IRDSMonobehaviorSingleton<IRDSWPManager>
                     if (waypointsSerialized.Count > 1)
                     {
                         Gizmos.color = Color.red;
-                        Gizmos.DrawLine(changeTransformAlert ? Vector3.zero : waypointsSerialized[waypointsSerialized.Count - 1].position, changeTransformAlert ? Vector3.zero : waypointsSerialized[1].position);
+                        Gizmos.DrawLine(changeTransformAlert ? Vector3.zero : waypointsSerialized[waypointsSerialized.Count - 1].position, changeTransformAlert ? Vector3.zero : waypointsSerialized[0].position);
                     }
                     if (Transforms.Length > 1)
                     {
@@ -580,7 +580,7 @@ public class IRDSWPManager : IRDSMonobehaviorSingleton<IRDSWPManager>
         float dist = 0;
         int index = 0;
 
-        for (int i = 0; i < waypointTrackLimit.Count - 1; i++)
+        for (int i = 0; i < waypointTrackLimit.Count; i++)
         {
             Vector3 d = waypoint.InverseTransformPoint(waypointTrackLimit[i].position);
             var areParallel = Vector3.Dot(waypoint.forward, waypointTrackLimit[i].forward);
@@ -606,7 +606,7 @@ public class IRDSWPManager : IRDSMonobehaviorSingleton<IRDSWPManager>
         float dist = 0;
         int index = 0;
 
-        for (int i = 0; i < waypointTrackLimit.Count - 1; i++)
+        for (int i = 0; i < waypointTrackLimit.Count; i++)
         {
             Vector3 d = waypoint.InverseTransformPoint(waypointTrackLimit[i].transform.position);
 
@@ -900,7 +900,7 @@ public class IRDSWPManager : IRDSMonobehaviorSingleton<IRDSWPManager>
                     }
                 }
 
-                i += lengt;
+                i += lengt - 1;
 
             }
         }
