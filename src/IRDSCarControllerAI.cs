@@ -908,6 +908,8 @@ public class IRDSCarControllerAI : MonoBehaviour
             GameObject trailGO = currentTrail.gameObject;
             Destroy(trailGO);
         }
+        if (carup != null)
+            Destroy(carup);
     }
 
     void Start()
@@ -1110,7 +1112,8 @@ public class IRDSCarControllerAI : MonoBehaviour
 
     void CreatePitsStopCarUpObject()
     {
-        carup = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        if (carup == null)
+            carup = GameObject.CreatePrimitive(PrimitiveType.Cube);
         BoxCollider col = carup.GetComponent<BoxCollider>();
         col.enabled = false;
         if (!isExternalCarPhysics)
@@ -2461,7 +2464,7 @@ public class IRDSCarControllerAI : MonoBehaviour
             if (carInputs.GetCarSpeed() >= MAXSPEED)
             {
                 float v2 = MAXSPEED * MAXSPEED;
-                float distanceToBreak = GetBreakingDistance(v2);
+                float distanceToBreak = GetBreakingDistance(currentSpeedSqr - v2);
                 if (distanceToBreak >= distanceToTarget)
                 {
                     float brk = Mathf.Clamp01(Mathf.Abs((carInputs.GetCarSpeed() - MAXSPEED) / 2.0f) * distanceToBreak / distanceToTarget);
@@ -3015,8 +3018,6 @@ public class IRDSCarControllerAI : MonoBehaviour
         float lastOvertake = Time.time - lastOvertakeTime[i];
         if (lastOvertake > 2)
             overTakeOP[i] = false;
-        else
-            overTakeOP[i] = false;
 
         if (OpponentsVar[i].GetCenter() == null)
         {
@@ -3031,7 +3032,7 @@ public class IRDSCarControllerAI : MonoBehaviour
         {
             float relativeSpace = -OpponentsVar[i].myDistance + myDistance;
             //loop around case
-            float absoluteSpace = -myDistance + (NavigateTWaypoints.SegmentDistanceFromStart[NavigateTWaypoints.waypoints.Count - 1] + OpponentsVar[i].myDistance);
+            float absoluteSpace = -myDistance + (NavigateTWaypoints.LapLength + OpponentsVar[i].myDistance);
             if (absoluteSpace < relativeSpace)
             {
                 frontDistance[i] = -absoluteSpace;
@@ -3043,7 +3044,7 @@ public class IRDSCarControllerAI : MonoBehaviour
         }
         else
         {
-            float relativeSpace = NavigateTWaypoints.SegmentDistanceFromStart[NavigateTWaypoints.waypoints.Count - 1] + myDistance - OpponentsVar[i].myDistance;
+            float relativeSpace = NavigateTWaypoints.LapLength + myDistance - OpponentsVar[i].myDistance;
             //loop around case
             float absoluteSpace = -myDistance + OpponentsVar[i].myDistance;
             if (absoluteSpace < relativeSpace)
@@ -3724,7 +3725,7 @@ public class IRDSCarControllerAI : MonoBehaviour
             }
 
         }
-        else if (!threeWideStyle || startTime < 10)
+        else if (!threeWideStyle || Time.time - raceStartTime < 10)
         {
 
             if (overtakeOffsetX > backToLineIncrement)
@@ -4106,12 +4107,13 @@ public class IRDSCarControllerAI : MonoBehaviour
             {
                 if (gameObject.GetInstanceID() != opponent.gameObject.GetInstanceID())
                 {
-                    if (opponent.playerNumber == 0)
-                        player1IndexDAC = opponentsQty;
-
                     //do not add opponents that cannot drive!
                     if (opponent.carInputs.Drivetrain || opponent.isExternalCarPhysics)
+                    {
+                        if (opponent.playerNumber == 0)
+                            player1IndexDAC = OpponentsVar.Count;
                         OpponentsVar.Add(opponent);
+                    }
 
                     opponentsQty++;
                 }

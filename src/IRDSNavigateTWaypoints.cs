@@ -67,6 +67,8 @@ public class IRDSNavigateTWaypoints : MonoBehaviour
     public Transform CurrentWaypointTransform;
     //Distance from waypoint 0 of the current track to each of its waypoints
     public float[] SegmentDistanceFromStart { get { return segmentDistanceFromStart; } }
+    //Length of a lap of the current track, its closing segment included when it is closed
+    public float LapLength { get { return lapLength; } }
 
     const float jumpDistance = 10f;         //a car moved farther in one step was placed: look for its waypoint again
     const float wrongWayDistance = 15f;     //metres against the track before the car goes the wrong way, and back to clear it
