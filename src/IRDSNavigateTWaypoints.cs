@@ -67,6 +67,8 @@ public class IRDSNavigateTWaypoints : MonoBehaviour
     public Transform CurrentWaypointTransform;
     //Distance from waypoint 0 of the current track to each of its waypoints
     public float[] SegmentDistanceFromStart { get { return segmentDistanceFromStart; } }
+    //Length of a lap of the current track, its closing segment included when it is closed
+    public float LapLength { get { return lapLength; } }
 
     const float jumpDistance = 10f;         //a car moved farther in one step was placed: look for its waypoint again
     const float wrongWayDistance = 15f;     //metres against the track before the car goes the wrong way, and back to clear it
@@ -473,10 +475,11 @@ public class IRDSNavigateTWaypoints : MonoBehaviour
         if (currentTrack != 0)
         {
             //on a sub-track the car is as far along the main track's part it bypasses as it is along the sub-track
-            //(it may switch a few metres before the sub-track's first waypoint)
+            //(it may switch a few metres before the sub-track's first waypoint); the lap is the main track's, its closing segment included
             IRDSManager.IRDSSubTrackData subTrack = IRDSManager.Instance.mainManager[currentTrack - 1];
             float[] main = IRDSWPManager.Instance.SegmentDistanceFromStart1;
-            lap = main[main.Length - 1];
+            List<Transform> mainLine = IRDSWPManager.Instance.waypointsSerialized;
+            lap = main[main.Length - 1] + (IRDSWPManager.Instance.AutoClose ? Vector3.Distance(mainLine[mainLine.Count - 1].position, mainLine[0].position) : 0f);
             float along = segmentDistanceFromStart[currentWaypointS] + RelativeWaypointPositionSideways.z;
             left = lap - main[subTrack.mainTrackInitialWaypoint] - Mathf.Min(along, 0f) - Mathf.Max(along, 0f) * (main[subTrack.mainTrackEndWaypoint] - main[subTrack.mainTrackInitialWaypoint]) / lapLength;
         }
