@@ -222,7 +222,7 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
             maxCars = gridPositions.Length - 1;
         }
 
-        if (maxCars > IRDSLevelLoadVariables.Instance.driversNames.Length + 1)
+        if (maxCars > IRDSLevelLoadVariables.Instance.driversNames.Length + 1 + IRDSLevelLoadVariables.Instance.otherPlayers.Length)
         {
             maxCars = (IRDSLevelLoadVariables.Instance.driversNames.Length + 1) + IRDSLevelLoadVariables.Instance.otherPlayers.Length;
         }
@@ -238,7 +238,7 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
             }
         }
 
-        if (IRDSLevelLoadVariables.Instance.numberOfAiCars + 1 < maxCars)
+        if (IRDSLevelLoadVariables.Instance.numberOfAiCars + 1 + IRDSLevelLoadVariables.Instance.otherPlayers.Length < maxCars)
         {
             maxCars = IRDSLevelLoadVariables.Instance.numberOfAiCars + 1 + IRDSLevelLoadVariables.Instance.otherPlayers.Length;
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -30,6 +31,18 @@ public class RaceTests
             if (i > 0)
                 Assert.True(standings[i - 1].GetTotalTime() <= car.GetTotalTime());
         }
+        Assert.Equal(0, Engine.exceptionCount);
+
+        // two AI cars and two more players than the grid of 4 (the shortcut track's) holds with them: the grid is filled, one AI car fewer
+        statistics = RaceScene.Load(new RaceSettings { aiCars = 3, startCounterTime = 1, shortcut = true }, race => race.otherPlayers = new[]
+        {
+            new IRDSPlayerSettings { playerName = "Player 2", selectedCar = race.CarsForRace[0].name, controlAsigments = new IRDSControlAsigment() },
+            new IRDSPlayerSettings { playerName = "Player 3", selectedCar = race.CarsForRace[0].name, controlAsigments = new IRDSControlAsigment() }
+        });
+        Engine.Run(0.5f);
+        cars = statistics.GetAllDrivers();
+        Assert.Equal(4, cars.Length);
+        Assert.Equal(4, cars.Select(c => c.myGridPosition).Distinct().Count());
         Assert.Equal(0, Engine.exceptionCount);
     }
 }
