@@ -1145,15 +1145,17 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
     private void loadAI(ref IRDSCarControllerAI AIDriver, string name, DriversSettings[] driverSettings)
     {
         AIDriver.driverName = name;
-        if (IRDSLevelLoadVariables.Instance.levelOfAICarsMin > driverSettings.Length - 1)
+        int levelOfAICarsMin = IRDSLevelLoadVariables.Instance.levelOfAICarsMin;
+        int levelOfAICarsMax = IRDSLevelLoadVariables.Instance.levelOfAICarsMax;
+        if (levelOfAICarsMin > driverSettings.Length - 1)
         {
-            IRDSLevelLoadVariables.Instance.levelOfAICarsMin = 0;
+            levelOfAICarsMin = 0;
         }
-        if (IRDSLevelLoadVariables.Instance.levelOfAICarsMax > driverSettings.Length - 1)
+        if (levelOfAICarsMax > driverSettings.Length - 1)
         {
-            IRDSLevelLoadVariables.Instance.levelOfAICarsMax = driverSettings.Length - 1;
+            levelOfAICarsMax = driverSettings.Length - 1;
         }
-        int randomSettingsIndex = UnityEngine.Random.Range(IRDSLevelLoadVariables.Instance.levelOfAICarsMin, IRDSLevelLoadVariables.Instance.levelOfAICarsMax);
+        int randomSettingsIndex = UnityEngine.Random.Range(levelOfAICarsMin, levelOfAICarsMax);
         AIDriver.AggressivenessOnBrake = UnityEngine.Random.Range(driverSettings[randomSettingsIndex].AggressivenessOnBrakeMin, driverSettings[randomSettingsIndex].AggressivenessOnBrakeMax);
         AIDriver.speedSteeringFactor = UnityEngine.Random.Range(driverSettings[randomSettingsIndex].speedSteeringFactorMin, driverSettings[randomSettingsIndex].speedSteeringFactorMax);
         AIDriver.LOOKAHEAD_FACTOR = UnityEngine.Random.Range(driverSettings[randomSettingsIndex].LOOKAHEAD_FACTORMin, driverSettings[randomSettingsIndex].LOOKAHEAD_FACTORMax);

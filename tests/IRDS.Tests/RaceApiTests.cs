@@ -155,6 +155,27 @@ public class RaceApiTests
         Assert.Equal(0, Engine.exceptionCount);
     }
 
+    // The AI's skill levels (levelOfAICarsMin..Max over the scene's three driver settings): an AI car added with its own single
+    // settings leaves the scene's levels to the AI cars added after it
+    [Fact]
+    public void AICarsAddedAfterOneWithItsOwnSettingsDrawTheScenesSkillLevels()
+    {
+        RaceScene.Load(new RaceSettings { aiCars = 2, startCounterTime = 1 }, race =>
+        {
+            race.driverSettings = new[] { 0.85f, 0.9f, 0.95f }.Select(f => new DriversSettings { CorneringSpeedFactorMin = f, CorneringSpeedFactorMax = f }).ToArray();
+            race.levelOfAICarsMax = 2;
+        });
+        Engine.Run(0.5f);
+        GameObject prefab = IRDSLevelLoadVariables.Instance.CarsForRace[0];
+
+        IRDSPlaceCars.Instance.AddNewAICar(prefab, Color.red, "Own Settings", new DriversSettings { CorneringSpeedFactorMin = 0.8f, CorneringSpeedFactorMax = 0.8f });
+        float[] levels = Enumerable.Range(1, 5).Select(i => IRDSPlaceCars.Instance.AddNewAICar(prefab, Color.blue, "Added AI " + i).CorneringSpeedFactor).ToArray();
+
+        output.WriteLine("cornering speed factors of the AI cars added after it: " + string.Join(", ", levels));
+        Assert.Contains(levels, f => f > 0.85f);
+        Assert.Equal(0, Engine.exceptionCount);
+    }
+
     // AddNewCar and AddNewPlayerCar take free grid slots, RegisterNewCar lists a car the game made itself (a network car):
     // each joins the standings, the camera's targets and the racing cars' opponents; RemoveCar(car, false) keeps the object
     // and frees its slot, which the next car takes; then the grid (of 4 on the shortcut track) is full
