@@ -172,7 +172,7 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
     {
         if (IRDSLevelLoadVariables.Instance == null || IRDSManager.Instance == null || IRDSWPManager.Instance == null)
         {
-            Debug.LogWarning("You are trying to use the AI system without " + IRDSLevelLoadVariables.Instance == null ? "IRDSLevelLoadVariables " : IRDSManager.Instance == null ? "IRDSManager " : IRDSWPManager.Instance == null ? "IRDSWPManager " : "classes instances, this is not allowed! please add iRDSManager from iRDS menu!");
+            Debug.LogWarning("You are trying to use the AI system without " + (IRDSLevelLoadVariables.Instance == null ? "IRDSLevelLoadVariables " : IRDSManager.Instance == null ? "IRDSManager " : IRDSWPManager.Instance == null ? "IRDSWPManager " : "classes instances, this is not allowed! please add iRDSManager from iRDS menu!"));
             return false;
         }
         return true;
@@ -262,6 +262,7 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
         playerCounts = 0;
         lastGridPosition = 0;
         maxCars = 100;
+        randomPos.Clear();
     }
 
     private void InitializeAllFromLevelloadObjectSettings()
@@ -860,7 +861,7 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
         int carsMax = IRDSLevelLoadVariables.Instance.carNumberMax;
         if ((IRDSLevelLoadVariables.Instance.carNumberMax - IRDSLevelLoadVariables.Instance.carNumberMin) < (maxCars - howManyCarsWithControlledNumbers))
         {
-            carsMax = (carsMax + (IRDSLevelLoadVariables.Instance.carNumberMax - IRDSLevelLoadVariables.Instance.carNumberMin)) - (maxCars - howManyCarsWithControlledNumbers);
+            carsMax = (carsMax + (maxCars - howManyCarsWithControlledNumbers)) - (IRDSLevelLoadVariables.Instance.carNumberMax - IRDSLevelLoadVariables.Instance.carNumberMin);
         }
         randomCarsNumbers = GetRandomUniqueNumbers(IRDSLevelLoadVariables.Instance.carNumberMin, carsMax, maxCars, usedRandomCarsNumbers);
         return randomCarsNumbers;
@@ -989,7 +990,7 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
             int e = 0;
             int driversCounter = 0;
             bool[] b = new bool[g];
-            if (IRDSLevelLoadVariables.Instance.firstPlayerSettings.gridPosNumber > g)
+            if (IRDSLevelLoadVariables.Instance.firstPlayerSettings.gridPosNumber >= g)
             {
                 IRDSLevelLoadVariables.Instance.firstPlayerSettings.gridPosNumber = 0;
             }
@@ -1062,7 +1063,7 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
     {
         foreach (var item in cars)
         {
-            if (item.Contains(carName))
+            if (System.IO.Path.GetFileName(item.Replace("\\", "/")) == carName)
             {
                 return Resources.Load(item.Replace("\\", "/"));
             }
@@ -1084,7 +1085,7 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
     {
         foreach (var item in cars)
         {
-            if (item.Contains(carName))
+            if (System.IO.Path.GetFileName(item.Replace("\\", "/")) == carName)
             {
                 return item;
             }
@@ -1155,7 +1156,7 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
         {
             levelOfAICarsMax = driverSettings.Length - 1;
         }
-        int randomSettingsIndex = UnityEngine.Random.Range(levelOfAICarsMin, levelOfAICarsMax);
+        int randomSettingsIndex = UnityEngine.Random.Range(levelOfAICarsMin, levelOfAICarsMax + 1);
         AIDriver.AggressivenessOnBrake = UnityEngine.Random.Range(driverSettings[randomSettingsIndex].AggressivenessOnBrakeMin, driverSettings[randomSettingsIndex].AggressivenessOnBrakeMax);
         AIDriver.speedSteeringFactor = UnityEngine.Random.Range(driverSettings[randomSettingsIndex].speedSteeringFactorMin, driverSettings[randomSettingsIndex].speedSteeringFactorMax);
         AIDriver.LOOKAHEAD_FACTOR = UnityEngine.Random.Range(driverSettings[randomSettingsIndex].LOOKAHEAD_FACTORMin, driverSettings[randomSettingsIndex].LOOKAHEAD_FACTORMax);
@@ -1845,9 +1846,8 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
     /// <returns></returns>
     public bool RemoveCar(IRDSCarControllerAI car)
     {
-        IRDSManager.Instance.OpponentsVar.Remove(car);
+        bool result = IRDSManager.Instance.OpponentsVar.Remove(car);
         var Cars = IRDSManager.Instance.OpponentsVar.ToArray();
-        bool result = false;
         foreach (var item in Cars)
         {
             if (car.GetInstanceID() != item.GetInstanceID())
@@ -1886,9 +1886,8 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
     /// <returns></returns>
     public bool RemoveCar(IRDSCarControllerAI car, bool destroy)
     {
-        IRDSManager.Instance.OpponentsVar.Remove(car);
+        bool result = IRDSManager.Instance.OpponentsVar.Remove(car);
         var Cars = IRDSManager.Instance.OpponentsVar.ToArray();
-        bool result = false;
         foreach (var item in Cars)
         {
             if (car.GetInstanceID() != item.GetInstanceID())
