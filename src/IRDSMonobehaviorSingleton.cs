@@ -65,6 +65,12 @@ public class IRDSMonobehaviorSingleton<T> : MonoBehaviour where T : MonoBehaviou
 
     protected virtual void Awake() 
     {
+        if (_instance != null && _instance != this)
+        {
+            Destroy(gameObject);
+            return;
+        }
+        _instance = this as T;
         DontDestroyOnLoad(gameObject);    
     }
 
