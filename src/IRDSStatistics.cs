@@ -489,12 +489,12 @@ public class IRDSStatistics : IRDSMonobehaviorSingleton <IRDSStatistics>
         sec = Mathf.FloorToInt(ellapsedTime1 - (hour * 3600) - min * 60);
         fraction = Mathf.FloorToInt((ellapsedTime1 - ((hour * 3600) + min * 60) - (float)sec) * 100);
 
-        if (day == 0)
+        if (day == 0 && hour != 0)
         {
 
             timeCounter = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", hour, min, sec, fraction);
         }
-        if (hour == 0)
+        else if (hour == 0)
         {
 
             timeCounter = string.Format("{0:00}:{1:00}:{2:00}", min, sec, fraction);
