@@ -159,7 +159,7 @@ public class IRDSStatistics : IRDSMonobehaviorSingleton <IRDSStatistics>
         {
             Instance.OnPreDestroyAllCars();
         }
-        foreach (IRDSCarControllerAI car in  _instance.OpponentsVar)
+        foreach (IRDSCarControllerAI car in FindObjectsOfType(typeof(IRDSCarControllerAI)) as IRDSCarControllerAI[])
         {
             DestroyImmediate(car.transform.root.gameObject);
         }

@@ -79,6 +79,14 @@ public class RaceApiTests
         Assert.True(IRDSStatistics.canRace);
         Assert.All(after, c => Assert.True(c.GetCarSpeed() > 5f));
         Assert.Equal(0, Engine.exceptionCount);
+
+        // with a cop among the AI cars, which the standings leave out: the restart destroys it with the others
+        RaceScene.Load(new RaceSettings { aiCars = 3, cops = 1, startCounterTime = 1 });
+        Engine.Run(3f);
+        IRDSPlaceCars.Instance.RestartRaceAutoPositionCarsOnGrid();
+        Assert.Equal(3, UnityEngine.Object.FindObjectsOfType(typeof(IRDSCarControllerAI)).Length);
+        Assert.Equal(3, IRDSManager.Instance.OpponentsVar.Count);
+        Assert.Equal(0, Engine.exceptionCount);
     }
 
     // RestartRaceWithoutDestroyingCars: the same cars, reset (lap 1, every opponent known, player 1 found again for the dynamic
