@@ -172,7 +172,7 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
     {
         if (IRDSLevelLoadVariables.Instance == null || IRDSManager.Instance == null || IRDSWPManager.Instance == null)
         {
-            Debug.LogWarning("You are trying to use the AI system without " + IRDSLevelLoadVariables.Instance == null ? "IRDSLevelLoadVariables " : IRDSManager.Instance == null ? "IRDSManager " : IRDSWPManager.Instance == null ? "IRDSWPManager " : "classes instances, this is not allowed! please add iRDSManager from iRDS menu!");
+            Debug.LogWarning("You are trying to use the AI system without " + (IRDSLevelLoadVariables.Instance == null ? "IRDSLevelLoadVariables " : IRDSManager.Instance == null ? "IRDSManager " : IRDSWPManager.Instance == null ? "IRDSWPManager " : "classes instances, this is not allowed! please add iRDSManager from iRDS menu!"));
             return false;
         }
         return true;
@@ -222,7 +222,7 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
             maxCars = gridPositions.Length - 1;
         }
 
-        if (maxCars > IRDSLevelLoadVariables.Instance.driversNames.Length + 1)
+        if (maxCars > IRDSLevelLoadVariables.Instance.driversNames.Length + 1 + IRDSLevelLoadVariables.Instance.otherPlayers.Length)
         {
             maxCars = (IRDSLevelLoadVariables.Instance.driversNames.Length + 1) + IRDSLevelLoadVariables.Instance.otherPlayers.Length;
         }
@@ -238,7 +238,7 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
             }
         }
 
-        if (IRDSLevelLoadVariables.Instance.numberOfAiCars + 1 < maxCars)
+        if (IRDSLevelLoadVariables.Instance.numberOfAiCars + 1 + IRDSLevelLoadVariables.Instance.otherPlayers.Length < maxCars)
         {
             maxCars = IRDSLevelLoadVariables.Instance.numberOfAiCars + 1 + IRDSLevelLoadVariables.Instance.otherPlayers.Length;
         }
@@ -262,6 +262,7 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
         playerCounts = 0;
         lastGridPosition = 0;
         maxCars = 100;
+        randomPos.Clear();
     }
 
     private void InitializeAllFromLevelloadObjectSettings()
@@ -860,7 +861,7 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
         int carsMax = IRDSLevelLoadVariables.Instance.carNumberMax;
         if ((IRDSLevelLoadVariables.Instance.carNumberMax - IRDSLevelLoadVariables.Instance.carNumberMin) < (maxCars - howManyCarsWithControlledNumbers))
         {
-            carsMax = (carsMax + (IRDSLevelLoadVariables.Instance.carNumberMax - IRDSLevelLoadVariables.Instance.carNumberMin)) - (maxCars - howManyCarsWithControlledNumbers);
+            carsMax = (carsMax + (maxCars - howManyCarsWithControlledNumbers)) - (IRDSLevelLoadVariables.Instance.carNumberMax - IRDSLevelLoadVariables.Instance.carNumberMin);
         }
         randomCarsNumbers = GetRandomUniqueNumbers(IRDSLevelLoadVariables.Instance.carNumberMin, carsMax, maxCars, usedRandomCarsNumbers);
         return randomCarsNumbers;
@@ -989,7 +990,7 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
             int e = 0;
             int driversCounter = 0;
             bool[] b = new bool[g];
-            if (IRDSLevelLoadVariables.Instance.firstPlayerSettings.gridPosNumber > g)
+            if (IRDSLevelLoadVariables.Instance.firstPlayerSettings.gridPosNumber >= g)
             {
                 IRDSLevelLoadVariables.Instance.firstPlayerSettings.gridPosNumber = 0;
             }
@@ -1062,7 +1063,7 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
     {
         foreach (var item in cars)
         {
-            if (item.Contains(carName))
+            if (System.IO.Path.GetFileName(item.Replace("\\", "/")) == carName)
             {
                 return Resources.Load(item.Replace("\\", "/"));
             }
@@ -1084,7 +1085,7 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
     {
         foreach (var item in cars)
         {
-            if (item.Contains(carName))
+            if (System.IO.Path.GetFileName(item.Replace("\\", "/")) == carName)
             {
                 return item;
             }
@@ -1145,15 +1146,17 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
     private void loadAI(ref IRDSCarControllerAI AIDriver, string name, DriversSettings[] driverSettings)
     {
         AIDriver.driverName = name;
-        if (IRDSLevelLoadVariables.Instance.levelOfAICarsMin > driverSettings.Length - 1)
+        int levelOfAICarsMin = IRDSLevelLoadVariables.Instance.levelOfAICarsMin;
+        int levelOfAICarsMax = IRDSLevelLoadVariables.Instance.levelOfAICarsMax;
+        if (levelOfAICarsMin > driverSettings.Length - 1)
         {
-            IRDSLevelLoadVariables.Instance.levelOfAICarsMin = 0;
+            levelOfAICarsMin = 0;
         }
-        if (IRDSLevelLoadVariables.Instance.levelOfAICarsMax > driverSettings.Length - 1)
+        if (levelOfAICarsMax > driverSettings.Length - 1)
         {
-            IRDSLevelLoadVariables.Instance.levelOfAICarsMax = driverSettings.Length - 1;
+            levelOfAICarsMax = driverSettings.Length - 1;
         }
-        int randomSettingsIndex = UnityEngine.Random.Range(IRDSLevelLoadVariables.Instance.levelOfAICarsMin, IRDSLevelLoadVariables.Instance.levelOfAICarsMax);
+        int randomSettingsIndex = UnityEngine.Random.Range(levelOfAICarsMin, levelOfAICarsMax + 1);
         AIDriver.AggressivenessOnBrake = UnityEngine.Random.Range(driverSettings[randomSettingsIndex].AggressivenessOnBrakeMin, driverSettings[randomSettingsIndex].AggressivenessOnBrakeMax);
         AIDriver.speedSteeringFactor = UnityEngine.Random.Range(driverSettings[randomSettingsIndex].speedSteeringFactorMin, driverSettings[randomSettingsIndex].speedSteeringFactorMax);
         AIDriver.LOOKAHEAD_FACTOR = UnityEngine.Random.Range(driverSettings[randomSettingsIndex].LOOKAHEAD_FACTORMin, driverSettings[randomSettingsIndex].LOOKAHEAD_FACTORMax);
@@ -1843,9 +1846,8 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
     /// <returns></returns>
     public bool RemoveCar(IRDSCarControllerAI car)
     {
-        IRDSManager.Instance.OpponentsVar.Remove(car);
+        bool result = IRDSManager.Instance.OpponentsVar.Remove(car);
         var Cars = IRDSManager.Instance.OpponentsVar.ToArray();
-        bool result = false;
         foreach (var item in Cars)
         {
             if (car.GetInstanceID() != item.GetInstanceID())
@@ -1884,9 +1886,8 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
     /// <returns></returns>
     public bool RemoveCar(IRDSCarControllerAI car, bool destroy)
     {
-        IRDSManager.Instance.OpponentsVar.Remove(car);
+        bool result = IRDSManager.Instance.OpponentsVar.Remove(car);
         var Cars = IRDSManager.Instance.OpponentsVar.ToArray();
-        bool result = false;
         foreach (var item in Cars)
         {
             if (car.GetInstanceID() != item.GetInstanceID())

@@ -159,7 +159,7 @@ public class IRDSStatistics : IRDSMonobehaviorSingleton <IRDSStatistics>
         {
             Instance.OnPreDestroyAllCars();
         }
-        foreach (IRDSCarControllerAI car in  _instance.OpponentsVar)
+        foreach (IRDSCarControllerAI car in FindObjectsOfType(typeof(IRDSCarControllerAI)) as IRDSCarControllerAI[])
         {
             DestroyImmediate(car.transform.root.gameObject);
         }
@@ -489,12 +489,12 @@ public class IRDSStatistics : IRDSMonobehaviorSingleton <IRDSStatistics>
         sec = Mathf.FloorToInt(ellapsedTime1 - (hour * 3600) - min * 60);
         fraction = Mathf.FloorToInt((ellapsedTime1 - ((hour * 3600) + min * 60) - (float)sec) * 100);
 
-        if (day == 0)
+        if (day == 0 && hour != 0)
         {
 
             timeCounter = string.Format("{0:00}:{1:00}:{2:00}:{3:00}", hour, min, sec, fraction);
         }
-        if (hour == 0)
+        else if (hour == 0)
         {
 
             timeCounter = string.Format("{0:00}:{1:00}:{2:00}", min, sec, fraction);

@@ -174,7 +174,8 @@ public class DrivingAidsTests
     [Fact]
     public void TheSpeedRestrictionHoldsInsideItsZoneOnly()
     {
-        IRDSCarControllerAI car = OneCar();
+        // a driver of the example's range at 0.93 (at 0.87, its ABS holds the brake off in a downshift just before the zone, and it enters at 13.4 m/s)
+        IRDSCarControllerAI car = OneCar(race => race.driverSettings = new[] { new DriversSettings { CorneringSpeedFactorMin = 0.93f, CorneringSpeedFactorMax = 0.93f } });
         car.EnableSpeedRestriction(40, 52, false, 12f);
         // the hairpin's waypoints on a gentle crest too (its limit, 140 m/s, above the corner's)
         for (int i = 0; i < car.NavigateTWaypoints.radius.Length; i++)

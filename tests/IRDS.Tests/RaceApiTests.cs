@@ -33,8 +33,8 @@ public class RaceApiTests
         output.WriteLine(title + " (" + Time.time.ToString("F2") + " s): standings " + string.Join(", ", statistics.GetAllDrivers().Select(c => "P" + c.racePosition + " " + c.GetDriverName()))
             + "; camera targets " + string.Join(", ", ApiScene.CameraTargets().Select(c => c.GetDriverName())));
     }
-    // RestartRaceAutoPositionCarsOnGrid during a race: the cars are destroyed, new ones stand on the same grid, the countdown runs again; once more
-    // during that countdown: one countdown, from the last restart
+    // RestartRaceAutoPositionCarsOnGrid during a race: the cars are destroyed, new ones stand on the same grid slots (the random grid drawn anew),
+    // the countdown runs again; once more during that countdown: one countdown, from the last restart
     [Fact]
     public void RestartOnGridDestroysTheCarsAndPlacesNewOnesForANewCountdown()
     {
@@ -58,9 +58,9 @@ public class RaceApiTests
         output.WriteLine("restarted: old cars destroyed " + before.All(c => c == null) + "; grid " + string.Join(", ", after.Select(c => c.GetDriverName() + " slot " + (c.myGridPosition + 1) + " (" + c.transform.position.x.ToString("F1") + ", " + c.transform.position.z.ToString("F1") + ")")));
         Assert.Equal(3, after.Length);
         Assert.False(IRDSStatistics.canRace);
+        Assert.Equal(grid.Values.OrderBy(p => p), after.Select(c => c.myGridPosition).OrderBy(p => p));
         foreach (IRDSCarControllerAI car in after)
         {
-            Assert.Equal(grid[car.GetDriverName()], car.myGridPosition);
             Assert.True((car.transform.position - slots[car.myGridPosition + 1].position).magnitude < 0.1f);
             Assert.Equal(1, car.NavigateTWaypoints.Lap);
         }
@@ -78,6 +78,14 @@ public class RaceApiTests
         output.WriteLine("3 s later: " + string.Join(", ", after.Select(c => c.GetDriverName() + " " + c.GetCarSpeed().ToString("F1") + " m/s")));
         Assert.True(IRDSStatistics.canRace);
         Assert.All(after, c => Assert.True(c.GetCarSpeed() > 5f));
+        Assert.Equal(0, Engine.exceptionCount);
+
+        // with a cop among the AI cars, which the standings leave out: the restart destroys it with the others
+        RaceScene.Load(new RaceSettings { aiCars = 3, cops = 1, startCounterTime = 1 });
+        Engine.Run(3f);
+        IRDSPlaceCars.Instance.RestartRaceAutoPositionCarsOnGrid();
+        Assert.Equal(3, UnityEngine.Object.FindObjectsOfType(typeof(IRDSCarControllerAI)).Length);
+        Assert.Equal(3, IRDSManager.Instance.OpponentsVar.Count);
         Assert.Equal(0, Engine.exceptionCount);
     }
 
@@ -152,6 +160,27 @@ public class RaceApiTests
         Assert.Equal(2, ApiScene.CameraTargets().Count);
         Assert.Equal(2, IRDSManager.Instance.OpponentsVar.Count);
         Assert.All(all, c => Assert.Equal(new[] { all.Single(o => o != c) }, c.OpponentsVar));
+        Assert.Equal(0, Engine.exceptionCount);
+    }
+
+    // The AI's skill levels (levelOfAICarsMin..Max over the scene's three driver settings): an AI car added with its own single
+    // settings leaves the scene's levels to the AI cars added after it
+    [Fact]
+    public void AICarsAddedAfterOneWithItsOwnSettingsDrawTheScenesSkillLevels()
+    {
+        RaceScene.Load(new RaceSettings { aiCars = 2, startCounterTime = 1 }, race =>
+        {
+            race.driverSettings = new[] { 0.85f, 0.9f, 0.95f }.Select(f => new DriversSettings { CorneringSpeedFactorMin = f, CorneringSpeedFactorMax = f }).ToArray();
+            race.levelOfAICarsMax = 2;
+        });
+        Engine.Run(0.5f);
+        GameObject prefab = IRDSLevelLoadVariables.Instance.CarsForRace[0];
+
+        IRDSPlaceCars.Instance.AddNewAICar(prefab, Color.red, "Own Settings", new DriversSettings { CorneringSpeedFactorMin = 0.8f, CorneringSpeedFactorMax = 0.8f });
+        float[] levels = Enumerable.Range(1, 5).Select(i => IRDSPlaceCars.Instance.AddNewAICar(prefab, Color.blue, "Added AI " + i).CorneringSpeedFactor).ToArray();
+
+        output.WriteLine("cornering speed factors of the AI cars added after it: " + string.Join(", ", levels));
+        Assert.Contains(levels, f => f > 0.85f);
         Assert.Equal(0, Engine.exceptionCount);
     }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -30,6 +31,18 @@ public class RaceTests
             if (i > 0)
                 Assert.True(standings[i - 1].GetTotalTime() <= car.GetTotalTime());
         }
+        Assert.Equal(0, Engine.exceptionCount);
+
+        // three AI cars and three players on the shortcut track's grid of 4: the grid is filled, each car on a slot of its own
+        statistics = RaceScene.Load(new RaceSettings { aiCars = 3, startCounterTime = 1, shortcut = true }, race => race.otherPlayers = new[]
+        {
+            new IRDSPlayerSettings { playerName = "Player 2", selectedCar = race.CarsForRace[0].name, controlAsigments = new IRDSControlAsigment() },
+            new IRDSPlayerSettings { playerName = "Player 3", selectedCar = race.CarsForRace[0].name, controlAsigments = new IRDSControlAsigment() }
+        });
+        Engine.Run(0.5f);
+        cars = statistics.GetAllDrivers();
+        Assert.Equal(4, cars.Length);
+        Assert.Equal(4, cars.Select(c => c.myGridPosition).Distinct().Count());
         Assert.Equal(0, Engine.exceptionCount);
     }
 }
