@@ -47,7 +47,7 @@ public class IRDSCarCamera : MonoBehaviour
     Vector3 prevVelocityTarget;
     static bool initialView = true;
 
-    private Transform target1;
+    private Transform startTarget;
     private GameObject cameraToFollow;
     private IRDSLevelLoadVariables loadedSettings;
     private List<Transform> roadpointsList;
@@ -296,7 +296,7 @@ public class IRDSCarCamera : MonoBehaviour
         {
             loadedSettings = FindObjectOfType(typeof(IRDSLevelLoadVariables)) as IRDSLevelLoadVariables;
         }
-        target1 = target;
+        startTarget = target;
 
         if (loadedSettings)
         {
@@ -316,7 +316,7 @@ public class IRDSCarCamera : MonoBehaviour
         }
 
         //If there's a player car in the setting script set it as camera target
-        if (!target1)
+        if (!startTarget)
         {
             int count = 0;
             foreach (IRDSCarControllInput opp in potentialTarget)
@@ -324,14 +324,14 @@ public class IRDSCarCamera : MonoBehaviour
                 aiComponent = opp.GetComponent<IRDSCarControllerAI>();
                 if (opp.GetComponent<IRDSCarControllInput>().carPilot || (aiComponent != null && aiComponent.IsPlayer))
                 {
-                    target1 = opp.transform;
+                    startTarget = opp.transform;
                     targetIndex = count;
                 }
                 count++;
             }
-            if (!target1 && potentialTarget.Count > 0)
+            if (!startTarget && potentialTarget.Count > 0)
             {
-                target1 = potentialTarget[0].transform;
+                startTarget = potentialTarget[0].transform;
             }
         }
 
@@ -408,12 +408,12 @@ public class IRDSCarCamera : MonoBehaviour
         {
             if (potentialTarget.Count > 0)
             {
-                if (!target1)
+                if (!startTarget)
                 {
-                    target1 = potentialTarget[0].transform;
+                    startTarget = potentialTarget[0].transform;
                 }
 
-                target = target1;
+                target = startTarget;
                 targetRigidbody = target.root.GetComponent<Rigidbody>();
                 IRDSStatistics.CurrentCar = target.GetComponent<IRDSCarControllerAI>();
                 justOnce = true;
@@ -596,9 +596,7 @@ public class IRDSCarCamera : MonoBehaviour
                                 }
 
                                 Vector3 cameraPosInLocalSpace = target.InverseTransformPoint(transform.position);
-                                Vector3 to = distanceSides;
-                                Vector3 temp = cameraPosInLocalSpace;
-                                temp = Vector3.Lerp(temp, to, sidesDamping * Time.deltaTime * currentDampingSpeedMultiplier);
+                                Vector3 temp = Vector3.Lerp(cameraPosInLocalSpace, distanceSides, sidesDamping * Time.deltaTime * currentDampingSpeedMultiplier);
                                 transform.position = target.TransformPoint(temp);
 
                                 // Set the height of the camera
@@ -1120,9 +1118,9 @@ public class IRDSCarCamera : MonoBehaviour
         foreach (IRDSCarControllInput opp in potentialTarget)
         {
             tnumber = 0;
-            IRDSCameraPosition[] FloatArray = opp.transform.GetComponentsInChildren<IRDSCameraPosition>();
+            IRDSCameraPosition[] cameraPositions = opp.transform.GetComponentsInChildren<IRDSCameraPosition>();
 
-            foreach (IRDSCameraPosition flValue in FloatArray)
+            foreach (IRDSCameraPosition cameraPosition in cameraPositions)
             {
                 tnumber++;
 
@@ -1143,12 +1141,12 @@ public class IRDSCarCamera : MonoBehaviour
         foreach (IRDSCarControllInput opp in potentialTarget)
         {
             tnumber = 0;
-            IRDSCameraPosition[] FloatArray = opp.transform.GetComponentsInChildren<IRDSCameraPosition>();
+            IRDSCameraPosition[] cameraPositions = opp.transform.GetComponentsInChildren<IRDSCameraPosition>();
 
 
-            foreach (IRDSCameraPosition FloatValue in FloatArray)
+            foreach (IRDSCameraPosition cameraPosition in cameraPositions)
             {
-                cameraViewsTransform[tindex, tnumber] = FloatValue;
+                cameraViewsTransform[tindex, tnumber] = cameraPosition;
                 tnumber++;
 
             }
