@@ -265,17 +265,17 @@ public class IRDSCarDamage : MonoBehaviour
 		
 			if(repair)
 			{	
-				bool meshesDone = false;
-				bool collidersDone = false;
-				bool transformsDone = false;
+				bool meshesPending = false;
+				bool collidersPending = false;
+				bool transformsPending = false;
 				
 				for (int i=0; i<meshfilters.Length; i++)
 				{
-					bool isDone = onMeshRepair(meshfilters[i].mesh, meshfilters[i].transform, originalMeshFilters[i].position);
+					bool pending = onMeshRepair(meshfilters[i].mesh, meshfilters[i].transform, originalMeshFilters[i].position);
 					
-					if (isDone)
+					if (pending)
 					{
-						meshesDone = true;
+						meshesPending = true;
 					}
 				}
 				
@@ -287,11 +287,11 @@ public class IRDSCarDamage : MonoBehaviour
 					sharedMesh.vertices = meshColliders[i].sharedMesh.vertices;
 					sharedMesh.triangles = meshColliders[i].sharedMesh.triangles;
 					
-					bool isDone = onMeshRepair(sharedMesh, meshColliders[i].transform, originalColliders[i].position);
+					bool pending = onMeshRepair(sharedMesh, meshColliders[i].transform, originalColliders[i].position);
 					
-					if (isDone)
+					if (pending)
 					{
-						collidersDone = true;
+						collidersPending = true;
 					}
 					if (meshColliders[i].sharedMesh != originalColliderMeshes[i])
 					{
@@ -302,15 +302,15 @@ public class IRDSCarDamage : MonoBehaviour
 				
 				for (int i=0; i<transforms.Length; i++)
 				{
-					bool isDone = onTransformRepair(transforms[i], originalTransformsPosition[i], originalTransformsRotation[i]);
+					bool pending = onTransformRepair(transforms[i], originalTransformsPosition[i], originalTransformsRotation[i]);
 					
-					if (isDone)
+					if (pending)
 					{
-						transformsDone = true;
+						transformsPending = true;
 					}
 				}
 				
-				if (!meshesDone && !collidersDone && !transformsDone)
+				if (!meshesPending && !collidersPending && !transformsPending)
 				{
 					repair = false;
 					totalDamage = 0;
@@ -513,10 +513,7 @@ public class IRDSCarDamage : MonoBehaviour
 		{
 			if (collInfo.contacts.Length > 0)
 			{
-				float strength;				
-								
-				Vector3 relativeVelocity = collInfo.relativeVelocity;				
-				strength = Mathf.Clamp01(relativeVelocity.magnitude * 0.08f);
+				float strength = Mathf.Clamp01(collInfo.relativeVelocity.magnitude * 0.08f);
 				
 				strength *= Mathf.Clamp01(0.3f + Mathf.Abs(Vector3.Dot(collInfo.relativeVelocity.normalized, collInfo.contacts[0].normal)));
 								
