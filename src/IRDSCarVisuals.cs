@@ -8,7 +8,7 @@ public class IRDSCarVisuals : MonoBehaviour {
 	public float frontTiresSkidmarksWidth = 0.275f;
 	public float rearTiresSkidmarksWidth = 0.275f;
 	public Transform[] brakeLightsTransform;
-	private List<ParticleSystem[]> particleSystem1;
+	private List<ParticleSystem[]> backFireParticles;
 	public float frontTiresSkidmarkOffset;
 	public float rearTiresSkidmarkOffset;
 	private float[] skidMarkOffset = new float[4];
@@ -96,11 +96,11 @@ public class IRDSCarVisuals : MonoBehaviour {
 
 		IRDSBackFireFinder[] backFireFinders = transform.GetComponentsInChildren<IRDSBackFireFinder>();
 
-		particleSystem1 = new List<ParticleSystem[]>();
+		backFireParticles = new List<ParticleSystem[]>();
 
-		particleSystem1.Add(new ParticleSystem[backFireFinders.Length]);
+		backFireParticles.Add(new ParticleSystem[backFireFinders.Length]);
 		if(useBackFireForNitro == false){
-			particleSystem1.Add(new ParticleSystem[backFireFinders.Length]);
+			backFireParticles.Add(new ParticleSystem[backFireFinders.Length]);
 		}
 
 		backFireLights = new Light[backFireFinders.Length];
@@ -108,7 +108,7 @@ public class IRDSCarVisuals : MonoBehaviour {
 
 		int cont = 0;
 
-		if(particleSystem1.Count != 0){
+		if(backFireParticles.Count != 0){
 		
 			foreach(IRDSBackFireFinder item in backFireFinders){
 
@@ -117,7 +117,7 @@ public class IRDSCarVisuals : MonoBehaviour {
 				if(backfireSystem == null){
 					tempGO = Instantiate(Resources.Load("Efectos/BackFireParticles"), item.transform.position, item.transform.rotation) as GameObject;
 				}else{
-					tempGO = Instantiate(backfireSystem.transform.gameObject, item.transform.position, item.transform.rotation) as GameObject;
+					tempGO = Instantiate(backfireSystem.transform.gameObject, item.transform.position, item.transform.rotation);
 				}
 
 				if(useBackFireLight){
@@ -134,9 +134,9 @@ public class IRDSCarVisuals : MonoBehaviour {
 					backFireLights[cont].enabled = false;
 				}
 
-				particleSystem1[0][cont] = tempGO.GetComponent<ParticleSystem>();
+				backFireParticles[0][cont] = tempGO.GetComponent<ParticleSystem>();
 
-				particleSystem1[0][cont].transform.parent= transform;
+				backFireParticles[0][cont].transform.parent= transform;
 
 				cont++;
 			}
@@ -149,7 +149,7 @@ public class IRDSCarVisuals : MonoBehaviour {
 					if(nitroParticleSystem == null){
 						tempGO = Instantiate(Resources.Load("Efectos/BackFireParticles"), item.transform.position, item.transform.rotation) as GameObject;
 					}else{
-						tempGO = Instantiate(nitroParticleSystem.transform.gameObject, item.transform.position, item.transform.rotation) as GameObject;
+						tempGO = Instantiate(nitroParticleSystem.transform.gameObject, item.transform.position, item.transform.rotation);
 					}
 
 					if(useNitroLight){
@@ -168,8 +168,8 @@ public class IRDSCarVisuals : MonoBehaviour {
 					
 					
 					
-					particleSystem1[1][cont] = tempGO.GetComponent<ParticleSystem>();
-					particleSystem1[1][cont].transform.parent=transform;
+					backFireParticles[1][cont] = tempGO.GetComponent<ParticleSystem>();
+					backFireParticles[1][cont].transform.parent=transform;
 					
 					cont++;
 				}	
@@ -506,9 +506,8 @@ public class IRDSCarVisuals : MonoBehaviour {
 			}else{
 				lastSkid[i]=-1;
 			}
-			Vector3 osp = Vector3.zero;
-			bool isLeft = wheels[i].isLeft;
-			float camberAngle = isLeft? wheels[i].CamberAngle: -wheels[i].CamberAngle;
+			Vector3 modelPosition = Vector3.zero;
+			float camberAngle = wheels[i].isLeft? wheels[i].CamberAngle: -wheels[i].CamberAngle;
 			
 			if(wheels[i].model != null){
 
@@ -528,24 +527,24 @@ public class IRDSCarVisuals : MonoBehaviour {
 				wheels[i].model.transform.localEulerAngles = new Vector3(57.29578f*wheels[i].rotation, wheels[i].maxSteeringAngle * wheels[i].steering, 0f);
 				switch(wheels[i].suspensionType){
 				case(IRDSWheel.SuspensionType.Old):
-					osp = wheels[i].model.transform.localPosition = Vector3.up * Mathf.Lerp(wheels[i].model.transform.localPosition.y, (wheels[i].compression - 1f) * wheels[i].suspensionTravel, Time.deltaTime * 35f);
+					modelPosition = wheels[i].model.transform.localPosition = Vector3.up * Mathf.Lerp(wheels[i].model.transform.localPosition.y, (wheels[i].compression - 1f) * wheels[i].suspensionTravel, Time.deltaTime * 35f);
 					wheels[i].GetCamberTransform().localEulerAngles = new Vector3(wheels[i].tireAngles.x, wheels[i].tireAngles.y, wheels[i].tireAngles.z + camberAngle);
 					break;
 				case(IRDSWheel.SuspensionType.Basic):
-					Vector3 wP = wheels[i].basicSuspension.GetWheelPosition(wheels[i].compression, wheels[i].suspensionTravel);
-					osp = wheels[i].model.transform.localPosition = new Vector3(0f, wP.y - wheels[i].wheelLocalPosition.y - wheels[i].suspensionTravel, 0f);
+					Vector3 basicWheelPos = wheels[i].basicSuspension.GetWheelPosition(wheels[i].compression, wheels[i].suspensionTravel);
+					modelPosition = wheels[i].model.transform.localPosition = new Vector3(0f, basicWheelPos.y - wheels[i].wheelLocalPosition.y - wheels[i].suspensionTravel, 0f);
 					wheels[i].GetIRDSWheelTransform().localEulerAngles = new Vector3(wheels[i].tireAngles.x, wheels[i].tireAngles.y, wheels[i].tireAngles.z + camberAngle);
 					break;
 				case(IRDSWheel.SuspensionType.MacPherson):
 					wheels[i].GetIRDSWheelTransform().localEulerAngles = new Vector3(0f, 0f, camberAngle);
-					Vector3 wP3 = wheels[i].macPhersonSuspension.GetWheelPosition(wheels[i].compression, wheels[i].suspensionTravel, wheels[i].wheelLocalPosition, wheels[i].isLeft);
-					osp = wheels[i].model.transform.localPosition = new Vector3(wP3.x - wheels[i].wheelLocalPosition.x, wP3.y, wP3.z - wheels[i].wheelLocalPosition.z);
+					Vector3 macPhersonWheelPos = wheels[i].macPhersonSuspension.GetWheelPosition(wheels[i].compression, wheels[i].suspensionTravel, wheels[i].wheelLocalPosition, wheels[i].isLeft);
+					modelPosition = wheels[i].model.transform.localPosition = new Vector3(macPhersonWheelPos.x - wheels[i].wheelLocalPosition.x, macPhersonWheelPos.y, macPhersonWheelPos.z - wheels[i].wheelLocalPosition.z);
 					wheels[i].GetIRDSWheelTransform().localRotation *= wheels[i].macPhersonSuspension.mountrot;
 					break;
 				case(IRDSWheel.SuspensionType.Double_Whishbone):
 					wheels[i].GetIRDSWheelTransform().localEulerAngles = new Vector3(0f, 0f, camberAngle);
-					Vector3 wP4 = wheels[i].wishBoneSuspension.GetWheelPosition(wheels[i].compression, wheels[i].wheelLocalPosition, wheels[i].suspensionTravel, wheels[i].isLeft);
-					osp = wheels[i].model.transform.localPosition = new Vector3(wP4.x -wheels[i].wheelLocalPosition.x, wP4.y, wP4.z - wheels[i].wheelLocalPosition.z);
+					Vector3 wishBoneWheelPos = wheels[i].wishBoneSuspension.GetWheelPosition(wheels[i].compression, wheels[i].wheelLocalPosition, wheels[i].suspensionTravel, wheels[i].isLeft);
+					modelPosition = wheels[i].model.transform.localPosition = new Vector3(wishBoneWheelPos.x -wheels[i].wheelLocalPosition.x, wishBoneWheelPos.y, wishBoneWheelPos.z - wheels[i].wheelLocalPosition.z);
 					wheels[i].GetIRDSWheelTransform().localRotation *= wheels[i].wishBoneSuspension.mountrot;
 					break;
 				}
@@ -553,7 +552,7 @@ public class IRDSCarVisuals : MonoBehaviour {
 			
 			if(wheels[i].modelCalliper != null){
 				
-				wheels[i].modelCalliper.transform.localPosition = osp;
+				wheels[i].modelCalliper.transform.localPosition = modelPosition;
 				float stAn = wheels[i].maxSteeringAngle * wheels[i].steering;
 				wheels[i].modelCalliper.transform.localEulerAngles = new Vector3(wheels[i].modelCalliper.transform.localEulerAngles.x, stAn, camberAngle);
 			}
@@ -566,8 +565,7 @@ public class IRDSCarVisuals : MonoBehaviour {
 		for(int i=0;i<wheels.Length;i++){
 			
 			if(skid && simplePhysics.onGround){
-				float currentEmit;
-				currentEmit=Time.time-lastEmitTime[i];
+				float currentEmit=Time.time-lastEmitTime[i];
 				Vector3 lastpos=wheels[i].wheelVelo*currentEmit*skidmarkOffsetMultiplier;
 				
 				
@@ -639,8 +637,7 @@ public class IRDSCarVisuals : MonoBehaviour {
 								carController.gravelSound = true;
 								lastPowder[i]=skid.addPowder(worldPos, normal, amount, simplePhysics.body.velocity, wheelTC, lastPowder[i], lastEmitTimeOthers[i]);
 							}else if(simplePhysics.contactMaterial == null){
-								bool tryCOntactMaterial = (contactMaterial == null);
-								if(tryCOntactMaterial){
+								if(contactMaterial == null){
 									if(skid.defaulNoPhysicMaterial.useGrassParticles){
 										carController.grassSound = true;
 										lastGrass[i]=skid.addGrass(worldPos, normal, amount, simplePhysics.body.velocity, wheelTC, lastGrass[i], lastEmitTimeOthers[i]);	
@@ -690,8 +687,8 @@ public class IRDSCarVisuals : MonoBehaviour {
 		int[] brakeLightsIndex;
 
 		int contador = 0;
-		int contador1 = 0;
-		int contador2 = 0;
+		int lightIndex = 0;
+		int flareCount = 0;
 		brakeLightsIndex = new int[brakeLightsTransform.Length];
 		brakeLightRenderers = new Renderer[brakeLightsTransform.Length];
 
@@ -710,19 +707,19 @@ public class IRDSCarVisuals : MonoBehaviour {
 
 		foreach(Transform brakeLigthT in brakeLightsTransform){
 			if(brakeLigthT != null){
-				brakeLightRenderers[contador1] = brakeLigthT.GetComponent<Renderer>();
+				brakeLightRenderers[lightIndex] = brakeLigthT.GetComponent<Renderer>();
 				LensFlare[] flareComponents = brakeLigthT.GetComponentsInChildren<LensFlare>();
-				contador2 += flareComponents.Length;
+				flareCount += flareComponents.Length;
 				for(int i2 = 0; i2 < flareComponents.Length; i2++){
-					brakeFlares[contador1, contador] = flareComponents[i2];
+					brakeFlares[lightIndex, contador] = flareComponents[i2];
 					contador++;
 				}
 			}
 			contador = 0;
-			contador1++;
+			lightIndex++;
 		}
 
-		this.brakeLightsFlare = new LensFlare[contador2];
+		this.brakeLightsFlare = new LensFlare[flareCount];
 
 		int brakeFlaresIndex = 0;
 
@@ -736,7 +733,7 @@ public class IRDSCarVisuals : MonoBehaviour {
 		}
 
 		contador = 0;
-		contador1 = 0;
+		lightIndex = 0;
 
 		if(brakeLightsTransform.Length != 0){
 			for(int i=0;i<brakeLightsTransform.Length;i++){
@@ -760,13 +757,13 @@ public class IRDSCarVisuals : MonoBehaviour {
 	}
 	
 	void BackFireVisual(){
-		if(particleSystem1.Count != 0 && carController.Drivetrain){
+		if(backFireParticles.Count != 0 && carController.Drivetrain){
 			if((activateBackFireEffect && drivetrain.rpm > drivetrain.maxRPM/1.2f && drivetrain.throttle < 0.25f) || 
 			   (activateNitroEffect && drivetrain.nitroFuel > 0 && drivetrain.useNitro && useBackFireForNitro)){
 				
 				float distance=0;
 				
-				if(particleSystem1[0].Length != 0){	
+				if(backFireParticles[0].Length != 0){	
 					float maxPower = drivetrain.GetMaxPower();
 					distance = (drivetrain.currentPower == 0? maxPower * 0.002f: drivetrain.currentPower) / maxPower * 0.2f * 745.6999f;
 				}
@@ -775,10 +772,10 @@ public class IRDSCarVisuals : MonoBehaviour {
 				
 				if( Time.time-UnityEngine.Random.Range (0.001f,1.0f) > lastBackFireTime){
 					
-					for(int i=0; i<particleSystem1[0].Length; i++){
-						ParticleSystem.MainModule tempMain = particleSystem1[0][i].main;
+					for(int i=0; i<backFireParticles[0].Length; i++){
+						ParticleSystem.MainModule tempMain = backFireParticles[0][i].main;
 						tempMain.startSize = new ParticleSystem.MinMaxCurve(distance * particleMultiplier);					
-						particleSystem1[0][i].Play();
+						backFireParticles[0][i].Play();
 					}
 					if(useBackFireLight){
 						for(int i=0; i<backFireLights.Length; i++){
@@ -802,8 +799,8 @@ public class IRDSCarVisuals : MonoBehaviour {
 					}
 				}
 			}else{
-				for(int i=0; i<particleSystem1[0].Length; i++){
-					particleSystem1[0][i].Stop();
+				for(int i=0; i<backFireParticles[0].Length; i++){
+					backFireParticles[0][i].Stop();
 				}
 				if(useBackFireLight){
 					for(int i=0; i<backFireLights.Length; i++){
@@ -825,10 +822,10 @@ public class IRDSCarVisuals : MonoBehaviour {
 				
 				if( Time.time-UnityEngine.Random.Range (0.001f,1.0f) > lastBackFireTime){
 					
-					for(int i=0; i<particleSystem1[1].Length; i++){
-						ParticleSystem.MainModule tempMain = particleSystem1[1][i].main;
+					for(int i=0; i<backFireParticles[1].Length; i++){
+						ParticleSystem.MainModule tempMain = backFireParticles[1][i].main;
 						tempMain.startSize = new ParticleSystem.MinMaxCurve(distance * nitroParticleMultiplier);					
-						particleSystem1[1][i].Play();
+						backFireParticles[1][i].Play();
 					}
 					if(useNitroLight){
 						for(int i=0; i<nitroLights.Length; i++){
@@ -851,8 +848,8 @@ public class IRDSCarVisuals : MonoBehaviour {
 					}
 				}
 			}else if(useBackFireForNitro == false){
-				for(int i=0; i<particleSystem1[1].Length; i++){
-					particleSystem1[1][i].Stop();
+				for(int i=0; i<backFireParticles[1].Length; i++){
+					backFireParticles[1][i].Stop();
 				}
 				if(useNitroLight){
 					for(int i=0; i<nitroLights.Length; i++){
