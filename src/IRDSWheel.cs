@@ -1067,9 +1067,9 @@ public class IRDSWheel : MonoBehaviour
 
         float totalFriction = (brakeFT * brake) + (handBrakeFT * handbrake) + rollingFrictionVal;
 
-        float output_16 = totalFriction * Time.deltaTime;
+        float frictionImpulse = totalFriction * Time.deltaTime;
 
-        float dav_1 = output_16 / wheelInertia;
+        float frictionDeltaW = frictionImpulse / wheelInertia;
 
         if (isLeft)
         {
@@ -1126,24 +1126,24 @@ public class IRDSWheel : MonoBehaviour
             }
         }
 
-        float q = maxSteeringAngle * steering;
+        float steerAngle = maxSteeringAngle * steering;
 
 
-        localRotation = Quaternion.Euler(0, q, 0);
+        localRotation = Quaternion.Euler(0, steerAngle, 0);
         bool steeringStills = false;
-        bool brakesLock = (brake == 0 || brakeFrictionTorque == 0) && (handbrake == 0 || handbrakeFrictionTorque == 0);
+        bool brakesReleased = (brake == 0 || brakeFrictionTorque == 0) && (handbrake == 0 || handbrakeFrictionTorque == 0);
         
-        if ((carVar.inputTorque == 0 && velMagnitud < 11f && brakesLock) || (!isPoweredWheel && brakesLock))
+        if ((carVar.inputTorque == 0 && velMagnitud < 11f && brakesReleased) || (!isPoweredWheel && brakesReleased))
         {
 
             steeringStills = true;
 
-            float ff = q * Mathf.Deg2Rad;
-            angularVelocity = ((Mathf.Cos(ff) * velLocal.z + Mathf.Sin(ff) * velLocal.x) / radius);
+            float steerAngleRad = steerAngle * Mathf.Deg2Rad;
+            angularVelocity = ((Mathf.Cos(steerAngleRad) * velLocal.z + Mathf.Sin(steerAngleRad) * velLocal.x) / radius);
 
-            if (Mathf.Abs(angularVelocity) > dav_1)
+            if (Mathf.Abs(angularVelocity) > frictionDeltaW)
             {
-                angularVelocity -= dav_1 * Mathf.Sign(angularVelocity);
+                angularVelocity -= frictionDeltaW * Mathf.Sign(angularVelocity);
             }
             else
             {
@@ -1160,11 +1160,11 @@ public class IRDSWheel : MonoBehaviour
         float currentSlipRatio = slipRatio;
         float currentSlipAngle = slipAngle;
         slipRatio = Mathf.Clamp(SlipRatio(radius, velMagnitud), -1, 1);
-        float dd1 = (slipRatio - currentSlipRatio) * 0.85f * Mathf.Lerp(1, 0, velLocal.z / 2f);
-        slipRatio -= dd1;
+        float slipRatioCorrection = (slipRatio - currentSlipRatio) * 0.85f * Mathf.Lerp(1, 0, velLocal.z / 2f);
+        slipRatio -= slipRatioCorrection;
         slipAngle = Mathf.Clamp(SlipAngle(velMagnitud), -90, 90);
-        float dd2 = (slipAngle - currentSlipAngle) * 0.95f * Mathf.Lerp(1, 0, velLocal.z / 2f);
-        slipAngle -= dd2;
+        float slipAngleCorrection = (slipAngle - currentSlipAngle) * 0.95f * Mathf.Lerp(1, 0, velLocal.z / 2f);
+        slipAngle -= slipAngleCorrection;
         Vector3 forceWheel = grip * CombinedForce(normalForce, slipRatio, slipAngle);
         roadforce = forceWheel.z * radius * Time.deltaTime;
 
@@ -1176,9 +1176,9 @@ public class IRDSWheel : MonoBehaviour
         if (!steeringStills)
         {
 
-            if (Mathf.Abs(angularVelocity) > dav_1)
+            if (Mathf.Abs(angularVelocity) > frictionDeltaW)
             {
-                angularVelocity -= dav_1 * Mathf.Sign(angularVelocity);
+                angularVelocity -= frictionDeltaW * Mathf.Sign(angularVelocity);
             }
             else
             {
@@ -1186,7 +1186,7 @@ public class IRDSWheel : MonoBehaviour
             }
         }
         slipVelo = LVelocity.magnitude;
-        angularVelocity -= dd1; //para mantener velocidad de slip ratio a 0 en ruedas
+        angularVelocity -= slipRatioCorrection; //para mantener velocidad de slip ratio a 0 en ruedas
         return forceWheel;
     }
 
@@ -1195,7 +1195,7 @@ public class IRDSWheel : MonoBehaviour
         float wradius = radius * wheelTransform.lossyScale.y;
         float suspDistT = suspensionTravel * wheelTransform.lossyScale.y;
 
-        Vector3 localPos = wheelTransform.position;
+        Vector3 wheelPos = wheelTransform.position;
 
         up = camberTransform.up;
 
@@ -1208,14 +1208,14 @@ public class IRDSWheel : MonoBehaviour
         }
         else
         {
-            gHit = Physics.Raycast(localPos, -up, out hit1, suspensionTravel+tempRadius, layers);
+            gHit = Physics.Raycast(wheelPos, -up, out hit1, suspensionTravel+tempRadius, layers);
 
             if (!gHit)
             {
                 gHit = false;
 
                 float shortestDist = suspensionTravel + radius;
-                RaycastHit[] hits = Physics.RaycastAll(localPos, -up, suspensionTravel + radius, layers);
+                RaycastHit[] hits = Physics.RaycastAll(wheelPos, -up, suspensionTravel + radius, layers);
 
                 foreach (RaycastHit ht in hits)
                 {
@@ -1247,7 +1247,7 @@ public class IRDSWheel : MonoBehaviour
 
             Vector3 fricpos = Vector3.zero;
 
-            float ncompr = compression;
+            float lastCompression = compression;
 
             if (oldSuspension)
             {
@@ -1263,7 +1263,7 @@ public class IRDSWheel : MonoBehaviour
                 }
 
 
-                compression = 1 - ((Vector3.Dot(localPos - hit.point, wheelTransform.up) - tempRadius) / suspDistT);
+                compression = 1 - ((Vector3.Dot(wheelPos - hit.point, wheelTransform.up) - tempRadius) / suspDistT);
 
 
             }
@@ -1275,7 +1275,7 @@ public class IRDSWheel : MonoBehaviour
                 groundNormal = hit1.normal; 
                 float reference = Mathf.Clamp(Mathf.SmoothStep(0, materialBumpFactor, velLocal.z / 10), 0, suspDistT);
                 reference = UnityEngine.Random.Range(-reference, reference) * 0.1f;
-                compression = 1 - ((Vector3.Dot(localPos - fricpos, wheelTransform.up) - tempRadius - reference) / suspDistT);
+                compression = 1 - ((Vector3.Dot(wheelPos - fricpos, wheelTransform.up) - tempRadius - reference) / suspDistT);
 
             }
 
@@ -1298,10 +1298,10 @@ public class IRDSWheel : MonoBehaviour
 
             if (Time.timeSinceLevelLoad == 0)
             {
-                ncompr = compression;
+                lastCompression = compression;
             }
 
-            compresionRatio = (compression - ncompr) / Time.deltaTime;
+            compresionRatio = (compression - lastCompression) / Time.deltaTime;
 
 
             UpdateMaxSlips();
@@ -1311,7 +1311,7 @@ public class IRDSWheel : MonoBehaviour
             }
             else
             {
-                roadForce = RoadForce(localPos, wradius);
+                roadForce = RoadForce(wheelPos, wradius);
             }
 
             suspensionForce = SuspensionForce(suspDistT);
@@ -1333,8 +1333,7 @@ public class IRDSWheel : MonoBehaviour
             float anguladorPeso = roadForce.x * (torqueDist + wradius);
             float auxTorque = anguladorPeso - dS;
 
-            Vector3 vtemp = body.velocity;
-            float magnitudSquared = vtemp.sqrMagnitude;
+            float magnitudSquared = body.velocity.sqrMagnitude;
 
             if (magnitudSquared > 0.1f || ((carVar.inputTorque != 0 && (carVar.Drivetrain == null || carVar.Drivetrain.gear != 1)) || steering != 0))
             {
@@ -1344,17 +1343,17 @@ public class IRDSWheel : MonoBehaviour
                 }
                 else
                 {
-                    body.AddForceAtPosition(finalRoadForce, localPos);
+                    body.AddForceAtPosition(finalRoadForce, wheelPos);
                     body.AddTorque(wheelTransform.forward * auxTorque);
                 }
 
-                body.AddTorque(base.transform.right * -roadForce.z * radius * wheelieMultiplier);
+                body.AddTorque(transform.right * -roadForce.z * radius * wheelieMultiplier);
             }
             else
             {
 
                 actualStaticForce = Vector3.Lerp(actualStaticForce, velLocal.magnitude / Time.deltaTime * normalForce / -Physics.gravity.y * -new Vector3(wheelVelo.x, 0, wheelVelo.z).normalized, Time.deltaTime + (1f - Mathf.Min(normalForce / 100000f,1f)));
-                body.AddForceAtPosition(actualStaticForce, localPos);
+                body.AddForceAtPosition(actualStaticForce, wheelPos);
             }
 
             body.AddForceAtPosition(suspensionForce, wheelTransform.position);
@@ -1390,12 +1389,11 @@ public class IRDSWheel : MonoBehaviour
             if(magnitudSquared <= 0.2)
             {
                 float angle = Vector3.Angle(groundNormal, Vector3.up) * Mathf.Deg2Rad;
-                float Cd = normalForce;
                 Vector3 perp1 = groundNormal;
                 Vector3 perp2 = Vector3.Cross(groundNormal, Vector3.up);
                 Vector3 logicForce = Vector3.Cross(perp1, perp2.normalized);
-                Vector3 static1 = -logicForce.normalized.normalized * Mathf.Sin(angle) * Cd;
-                body.AddForceAtPosition(static1, localPos);
+                Vector3 static1 = -logicForce.normalized.normalized * Mathf.Sin(angle) * normalForce;
+                body.AddForceAtPosition(static1, wheelPos);
             }
         }
         else
@@ -1408,15 +1406,15 @@ public class IRDSWheel : MonoBehaviour
             compression = 0;
             suspensionForce = Vector3.zero;
             roadForce = Vector3.zero;
-            float n7 = inertia + drivetrainInertia;
-            float n8 = (brakeFrictionTorque * brake) + (handbrakeFrictionTorque * handbrake) + frictionTorque;
-            float n9 = n8 * Time.deltaTime;
-            float n10 = n9 / n7;
+            float wheelInertia = inertia + drivetrainInertia;
+            float totalFriction = (brakeFrictionTorque * brake) + (handbrakeFrictionTorque * handbrake) + frictionTorque;
+            float frictionImpulse = totalFriction * Time.deltaTime;
+            float frictionDeltaW = frictionImpulse / wheelInertia;
 
 
-            if (Mathf.Abs(angularVelocity) > n10)
+            if (Mathf.Abs(angularVelocity) > frictionDeltaW)
             {
-                angularVelocity -= n10 * Mathf.Sign(angularVelocity);
+                angularVelocity -= frictionDeltaW * Mathf.Sign(angularVelocity);
             }
             else
             {
@@ -1668,7 +1666,7 @@ public class IRDSWheel : MonoBehaviour
             float Fv = normalForce * 0.001f;
             float A = slipAngle;
 
-            float Fz0_prime, C, D, BCD, Br, E, B, Sh, a, b, c, G, t, temnormalFrictionForce;
+            float Fz0_prime, D, Br, B, c, G, t, Mz;
 
             float Fz2_m = Fv * Fv;
 
@@ -1680,15 +1678,15 @@ public class IRDSWheel : MonoBehaviour
             c = (cCoefficients[14] * Fz2_m + cCoefficients[15] * Fv) * calcCamberAngle + cCoefficients[16] * Fv + cCoefficients[17];
 
             G = (B * (1 - Br) * (A + t) + Br * PseudoAtan(B * (A + t)));
-            temnormalFrictionForce = D * Mathf.Sin(Fz0_prime * PseudoAtan(G)) + c;
+            Mz = D * Mathf.Sin(Fz0_prime * PseudoAtan(G)) + c;
 
-            if (float.IsNaN(temnormalFrictionForce))
+            if (float.IsNaN(Mz))
             {
                 return 0f;
             }
             else
             {
-                return temnormalFrictionForce * Mathf.Sign(-LVelocity.x);
+                return Mz * Mathf.Sign(-LVelocity.x);
 
             }
 
@@ -1734,7 +1732,7 @@ public class IRDSWheel : MonoBehaviour
 
     Vector2 CalcMaxLongitudinalLateralSlips(float Fn1)
     {
-        float slipA, slipR, maxFx, maxFy, newFy, newFx;
+        float slipA, slipR, maxFx, maxFy, newFy;
         float Fz = Fn1;
         maxFy = 0;
         maxFx = 0;
@@ -1765,11 +1763,11 @@ public class IRDSWheel : MonoBehaviour
         //Longitudinal
         while (true)
         {
-            float newFx2 = CalcLongitudinalForce(Fz, slipR);
+            float newFx = CalcLongitudinalForce(Fz, slipR);
 
-            if (maxFx < newFx2 && slipR != 0)
+            if (maxFx < newFx && slipR != 0)
             {
-                maxFx = newFx2;
+                maxFx = newFx;
             }
             else
             {
@@ -1887,19 +1885,19 @@ public class IRDSWheel : MonoBehaviour
 
         if (magnitud > Mathf.Epsilon)
         {
-            Vector3 temnormalFrictionForce = Vector3.zero;
+            Vector3 curveForces = Vector3.zero;
             Vector3 pureForces = Vector3.zero;
             Vector3 negativeSpeed = -LVelocity.normalized;
 
             if (tyreMode == 0)
             {
-                temnormalFrictionForce = new Vector3(multiplierFY * CalcLateralForceUnit(Fz, clampedA), 0f, multiplierFX * CalcLongitudinalForceUnit(Fz, clampedS));
-                pureForces = new Vector3(Mathf.Abs(temnormalFrictionForce.x) * negativeSpeed.x, 0, Mathf.Abs(temnormalFrictionForce.z) * negativeSpeed.z);
+                curveForces = new Vector3(multiplierFY * CalcLateralForceUnit(Fz, clampedA), 0f, multiplierFX * CalcLongitudinalForceUnit(Fz, clampedS));
+                pureForces = new Vector3(Mathf.Abs(curveForces.x) * negativeSpeed.x, 0, Mathf.Abs(curveForces.z) * negativeSpeed.z);
             }
             else
             {
-                temnormalFrictionForce = new Vector3(multiplierFY * CalcLateralForceUnit(Fz, unitAngle), 0f, multiplierFX * CalcLongitudinalForceUnit(Fz, unitSlip));
-                pureForces = temnormalFrictionForce.magnitude * negativeSpeed;
+                curveForces = new Vector3(multiplierFY * CalcLateralForceUnit(Fz, unitAngle), 0f, multiplierFX * CalcLongitudinalForceUnit(Fz, unitSlip));
+                pureForces = curveForces.magnitude * negativeSpeed;
             }
 
             if (Single.IsNaN(pureForces.x) || Single.IsNaN(pureForces.z))
