@@ -8,7 +8,7 @@ public class IRDSGroundCheck : MonoBehaviour
 
     private IRDSSimplePhysics simplePhysics;
 
-    private Queue<int> que = new Queue<int>();
+    private Queue<int> groundContacts = new Queue<int>();
 
     private void Start() {
         this.simplePhysics = this.transform.root.GetComponent<IRDSSimplePhysics>();
@@ -16,8 +16,8 @@ public class IRDSGroundCheck : MonoBehaviour
 
     private void OnTriggerExit(Collider collision) {
         if (((1 << collision.gameObject.layer) & (int)this.groundLayers) > 0) {
-            que.Dequeue();
-            if (que.Count == 0) {
+            groundContacts.Dequeue();
+            if (groundContacts.Count == 0) {
                 simplePhysics.onGround = false;
             }
         }
@@ -35,7 +35,7 @@ public class IRDSGroundCheck : MonoBehaviour
         {
             this.simplePhysics.onGround = true;
             this.simplePhysics.contactMaterial = collision.sharedMaterial;
-            que.Enqueue(0);
+            groundContacts.Enqueue(0);
         }
     }
 }
