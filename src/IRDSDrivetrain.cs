@@ -422,7 +422,7 @@ public class IRDSDrivetrain : MonoBehaviour
             torque = this.calculatedTorque * (-this.Sqr(this.rpm / this.torqueRPM - 1f) + 1f);
         }
         else {
-            float powerTorque = this.calculatedPower / (this.powerRPM * 2f * 3.1415927f / 60f);
+            float powerTorque = this.calculatedPower / (this.powerRPM * 2f * Mathf.PI / 60f);
             float falloff = Mathf.Max(this.calculatedTorque - powerTorque, 0f) / (2f * this.torqueRPM * this.powerRPM - this.Sqr(this.powerRPM) - this.Sqr(this.torqueRPM));
             float curveTorque = this.calculatedTorque - Mathf.Abs(falloff) * this.Sqr(this.rpm - this.torqueRPM);
             torque = ((curveTorque <= 0f) ? 0f : curveTorque);
@@ -439,11 +439,11 @@ public class IRDSDrivetrain : MonoBehaviour
         }
         if (this.useNitro && this.nitroFuel > 0f) {
             torque *= Mathf.Clamp(3f * this.nitroBoostDurability, 1.1f, float.MaxValue);
-            this.nitroFuel -= torque * 6.929883E-05f * UnityEngine.Time.fixedDeltaTime * Mathf.Clamp(this.nitroBoostDurability, 0.1f, float.MaxValue) * 10;
+            this.nitroFuel -= torque * fuelConsuption * UnityEngine.Time.fixedDeltaTime * Mathf.Clamp(this.nitroBoostDurability, 0.1f, float.MaxValue) * 10;
         }
-        this.currentPower = torque * 2f * 3.1415927f * this.rpm / 60f / 745.6999f;
+        this.currentPower = torque * 2f * Mathf.PI * this.rpm / 60f / 745.6999f;
         if (this.fuelTank != null && (double)this.fuelTankBody.mass >= 0.001 && this.fuelConsume) {
-            this.fuelTankBody.mass = Mathf.Clamp(this.fuelTankBody.mass - this.currentPower * ((this.throttleInput < this.throttle) ? this.throttle : this.throttleInput) * 6.929883E-05f * UnityEngine.Time.fixedDeltaTime * this.fuelConsumptionMultiplier, 0.0001f, float.MaxValue);
+            this.fuelTankBody.mass = Mathf.Clamp(this.fuelTankBody.mass - this.currentPower * ((this.throttleInput < this.throttle) ? this.throttle : this.throttleInput) * fuelConsuption * UnityEngine.Time.fixedDeltaTime * this.fuelConsumptionMultiplier, 0.0001f, float.MaxValue);
         }
         if (this.nitroFuel < 0f) {
             this.nitroFuel = 0f;
@@ -470,7 +470,7 @@ public class IRDSDrivetrain : MonoBehaviour
         this.gearSpeed = new float[this.gearRatios.Length];
         for (int i = 0; i < this.gearRatios.Length; i++) {
             this.gearSpeed[i] = this.maxRPM / (this.finalDriveRatio * this.gearRatios[i]) * this.poweredIRDSWheels[0].radius *
-                                2f * 3.1415927f * 60f / 1000f / 3.6f;
+                                2f * Mathf.PI * 60f / 1000f / 3.6f;
             if (float.IsNaN(this.gearSpeed[i]) || float.IsInfinity(this.gearSpeed[i])) {
                 this.gearSpeed[i] = float.MaxValue;
             }
@@ -514,8 +514,8 @@ public class IRDSDrivetrain : MonoBehaviour
             tempThrottleRatio = 0.5f;
         }
 
-        float libre = throttle >= 0.6f ? tempThrottleRatio * 0.8f : tempThrottleRatio * 0.5f;
-        float engineLoad = libre + tempRPMRatio * 0.5f + (throttle * 0.25f);
+        float throttleLoad = throttle >= 0.6f ? tempThrottleRatio * 0.8f : tempThrottleRatio * 0.5f;
+        float engineLoad = throttleLoad + tempRPMRatio * 0.5f + (throttle * 0.25f);
 
         this.engineLoad = Mathf.SmoothStep(this.engineLoad, engineLoad, 0.5f);
         this.engineLoad = Mathf.Clamp01(this.engineLoad);
@@ -856,7 +856,7 @@ public class IRDSDrivetrain : MonoBehaviour
         int rearCount = 0;
         int frontCount = 0;
         IRDSCarControllInput carInput = this.GetComponent<IRDSCarControllInput>();
-        if (!(bool)carInput) {
+        if (!carInput) {
             return result;
         }
         foreach (IRDSWheel wheel in carInput.wheels) {
