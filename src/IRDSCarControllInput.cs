@@ -719,27 +719,27 @@ public class IRDSCarControllInput : MonoBehaviour
                             actualInputTorque *= 0.6f;
                         }
 
-                        var dummyGear = drivetrain.gear;
-                        if ((_inputTorque < drivetrain.maxThrottleToShiftDown && carSpeed <= drivetrain.gearSpeed[dummyGear] * drivetrain.shiftDownRpmPercent) || carSpeed <= drivetrain.gearSpeed[dummyGear] * drivetrain.minRPMPercentageToShiftDown)
+                        var targetGear = drivetrain.gear;
+                        if ((_inputTorque < drivetrain.maxThrottleToShiftDown && carSpeed <= drivetrain.gearSpeed[targetGear] * drivetrain.shiftDownRpmPercent) || carSpeed <= drivetrain.gearSpeed[targetGear] * drivetrain.minRPMPercentageToShiftDown)
                         {
                             if (drivetrain.gear > 2)
                             {
-                                while ((carSpeed <= drivetrain.gearSpeed[dummyGear] * drivetrain.shiftDownRpmPercent) && dummyGear > 2)
+                                while ((carSpeed <= drivetrain.gearSpeed[targetGear] * drivetrain.shiftDownRpmPercent) && targetGear > 2)
                                 {
-                                    dummyGear--;
+                                    targetGear--;
                                 }
 
                                 if (Time.time - drivetrain.lastTimeShifted > drivetrain.ShiftSpeed)
                                 {
-                                    drivetrain.changeGearToTarget(dummyGear, drivetrain.ShiftSpeed);
+                                    drivetrain.changeGearToTarget(targetGear, drivetrain.ShiftSpeed);
                                 }
                             }
                         }
 
-                        var dummyShiftTime = Mathf.Clamp01((Time.time - lastShiftTime) / shiftSpeed);
+                        var shiftProgress = Mathf.Clamp01((Time.time - lastShiftTime) / shiftSpeed);
                         if (drivetrain.gear > 2 && drivetrain.automatic)
                         {
-                            actualInputTorque *= dummyShiftTime;
+                            actualInputTorque *= shiftProgress;
                         }
                     }
 
@@ -795,15 +795,13 @@ public class IRDSCarControllInput : MonoBehaviour
                     wheels[i].steering = Mathf.Clamp(steerWanted, -1, 1);
 
                     slipVelo += wheels[i].slipVelo;
-                    var tWh = tWheel;
-                    var tWhIndex = tWheelsIndex;
 
                     if (wheels[i].materialFriction == 1)
                     {
                         tWheel[tWheelsIndex] = true;
                     }
 
-                    if (tWh[tWhIndex])
+                    if (tWheel[tWheelsIndex])
                     {
                         onTrack = true;
                         wheelOnTrack = true;
@@ -971,18 +969,18 @@ public class IRDSCarControllInput : MonoBehaviour
             return accel; //do not do the next calculations
         }
         slip = 0;
-        var dummySlip = float.MinValue;
+        var maxWheelSlip = float.MinValue;
 
         for (var i = 0; i < drivetrain.poweredIRDSWheels.Length; i++)
         {
             slip = Mathf.Max(Mathf.Abs(drivetrain.poweredIRDSWheels[i].slipRatio / drivetrain.poweredIRDSWheels[i].maxSlip), Mathf.Abs(drivetrain.poweredIRDSWheels[i].slipAngle / drivetrain.poweredIRDSWheels[i].maxAngle));
-            if (slip > dummySlip)
+            if (slip > maxWheelSlip)
             {
-                dummySlip = slip;
+                maxWheelSlip = slip;
             }
         }
 
-        slip = dummySlip;
+        slip = maxWheelSlip;
 
         slip = (slip * (1 - TCLSlip));
 
@@ -1003,13 +1001,13 @@ public class IRDSCarControllInput : MonoBehaviour
 
         steerHelpTriggered = false;
 
-        float dummy = 0;
+        float unitSlip = 0;
         float slip = 0;
         int slipCountNR = 0;
         absTriggered = false;
         for (var i = 0; i < wheels.Length; i++)
         {
-            dummy = dummy + (wheels[i].UnitSlip + wheels[i].UnitAngle);
+            unitSlip = unitSlip + (wheels[i].UnitSlip + wheels[i].UnitAngle);
             slipCountNR++;
 
             if (ABSSlip != 0 && absEnable)
@@ -1034,8 +1032,8 @@ public class IRDSCarControllInput : MonoBehaviour
         {
             if (drivetrain != null ? drivetrain.gear != 0 : true)
             {
-                dummy /= slipCountNR;
-                var steerHelpBool = Mathf.Abs(dummy) * (1f - steerHelp) > 1f;
+                unitSlip /= slipCountNR;
+                var steerHelpBool = Mathf.Abs(unitSlip) * (1f - steerHelp) > 1f;
                 if (steerHelpBool && steer > 0)
                 {
                     clampFactor -= 0.01f;
