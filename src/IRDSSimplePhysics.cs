@@ -211,9 +211,9 @@ public class IRDSSimplePhysics : MonoBehaviour
 
 		}
 
-		float megaActualGrip = contactMaterial!=null ? contactMaterial.dynamicFriction : 1f;
+		float surfaceGrip = contactMaterial!=null ? contactMaterial.dynamicFriction : 1f;
 
-		currentTireForce = engineTorque * (1-Mathf.Clamp (engineWheelSpeedDiff, 0, 0.1f)) * megaActualGrip;
+		currentTireForce = engineTorque * (1-Mathf.Clamp (engineWheelSpeedDiff, 0, 0.1f)) * surfaceGrip;
 		if (currentTireForce < 0)
         {
             currentTireForce = 1;
@@ -231,7 +231,7 @@ public class IRDSSimplePhysics : MonoBehaviour
         }
 
 		lateralSlip = Mathf.Abs(slideSpeed / 3);
-		actualGrip = Mathf.Lerp (lateralGripLowSpeed, lateralGripHighSpeed, mySpeed * 0.02f) * megaActualGrip;
+		actualGrip = Mathf.Lerp (lateralGripLowSpeed, lateralGripHighSpeed, mySpeed * 0.02f) * surfaceGrip;
 
         impulse = right * (-(slideSpeed / Time.deltaTime) * body.mass* actualGrip); // Magic factors
     }
@@ -259,16 +259,16 @@ public class IRDSSimplePhysics : MonoBehaviour
 
         if (brake > 0 && body.velocity.sqrMagnitude > 1)
         {
-            float temp = brakeTorque * brake;
-            if (temp > halfMaxTireForce)
+            float brakeForce = brakeTorque * brake;
+            if (brakeForce > halfMaxTireForce)
             {
-                longSlip = (temp - halfMaxTireForce) * Mathf.Clamp01 (speed / 10) / (halfMaxTireForce);
+                longSlip = (brakeForce - halfMaxTireForce) * Mathf.Clamp01 (speed / 10) / (halfMaxTireForce);
 
 				if (longSlip > 20)
 				{
                     longSlip = 20;
                 }
-                temp = halfMaxTireForce;
+                brakeForce = halfMaxTireForce;
             }
 
             body.AddForce(Mathf.Sign (localspeed.z) * -flatDir * brakeTorque * 10f * body.mass * brake * Time.deltaTime * engineForceTimer);
@@ -287,8 +287,7 @@ public class IRDSSimplePhysics : MonoBehaviour
         }
 
         
-		float temp2 = Mathf.Sign (ratio) * mySpeed * 1.6f * Time.deltaTime;
-        rotation += temp2;
+        rotation += Mathf.Sign (ratio) * mySpeed * 1.6f * Time.deltaTime;
        
     }
 
