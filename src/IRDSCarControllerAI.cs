@@ -1080,7 +1080,7 @@ public class IRDSCarControllerAI : MonoBehaviour
         {
             CreateCopTargetTrail();
 
-            if (((IRDSManager.RaceModes)IRDSMonobehaviorSingleton<IRDSManager>.Instance.raceModes) == IRDSManager.RaceModes.CaptureTheFlag)
+            if (IRDSMonobehaviorSingleton<IRDSManager>.Instance.raceModes == IRDSManager.RaceModes.CaptureTheFlag)
                 copPatrolSpeed = float.MaxValue;
         }
     }
@@ -1357,7 +1357,7 @@ public class IRDSCarControllerAI : MonoBehaviour
     void CheckRaceStatus()
     {
 
-        switch ((IRDSManager.RaceModes)IRDSMonobehaviorSingleton<IRDSManager>.Instance.raceModes)
+        switch (IRDSMonobehaviorSingleton<IRDSManager>.Instance.raceModes)
         {
             case IRDSManager.RaceModes.Circuit:
                 return;
@@ -1652,7 +1652,7 @@ public class IRDSCarControllerAI : MonoBehaviour
         if (!Stucked)
         {
             inputTorque = Mathf.Clamp01(GetAccel());
-            if ((IRDSManager.RaceModes)IRDSMonobehaviorSingleton<IRDSManager>.Instance.raceModes ==
+            if (IRDSMonobehaviorSingleton<IRDSManager>.Instance.raceModes ==
                 IRDSManager.RaceModes.CaptureTheFlag && IRDSStatistics.racePositionFlag > racePosition)
                 inputTorque = inputTorque / 2f;
 
@@ -3921,7 +3921,7 @@ public class IRDSCarControllerAI : MonoBehaviour
             carInputs.soundController.raceEnded = true;
         }
 
-        if (((IRDSManager.RaceModes)IRDSMonobehaviorSingleton<IRDSManager>.Instance.raceModes == IRDSManager.RaceModes.CaptureTheFlag) && haveTheFlag == true)
+        if ((IRDSMonobehaviorSingleton<IRDSManager>.Instance.raceModes == IRDSManager.RaceModes.CaptureTheFlag) && haveTheFlag == true)
         {
             for (int i = 0; i < OpponentsVar.Count; i++)
             {
