@@ -1454,8 +1454,7 @@ public class IRDSCarControllerAI : MonoBehaviour
                 tPos0 += IRDSWPManager.waypointsPits[navigateTWaypoint.currentWaypointPit].transform.right * xOffset2;
             }
 
-            float a = GetSteer(tPos, tPos0, o, true, nearMyPit);
-            angleSteer = a;
+            angleSteer = GetSteer(tPos, tPos0, o, true, nearMyPit);
             steering = angleSteer;
             overtakeOffsetX = Mathf.Lerp(overtakeOffsetX, 0, Time.deltaTime * 0.5f);
             oppSideCollisionOffsetX = Mathf.Lerp(oppSideCollisionOffsetX, 0, Time.deltaTime * 0.5f);
@@ -2357,8 +2356,7 @@ public class IRDSCarControllerAI : MonoBehaviour
             }
             else
             {
-                int c_index = navigateTWaypoint.currentWaypointB;
-                distanceToTarget = navigateTWaypoint.GetWaypointDistance(c_index);
+                distanceToTarget = navigateTWaypoint.GetWaypointDistance(navigateTWaypoint.currentWaypointB);
             }
 
             if ((carInputs.GetCarSpeed() >= MAXSPEED))
@@ -2497,10 +2495,8 @@ public class IRDSCarControllerAI : MonoBehaviour
         //Transformation from global world targetpoint to local car space
         Vector2 point = GetTargetPointInLocalPosition(targetPoint, previousT, onPits);
 
-        float x = point.x;
-
         float carSpeedFactor = Mathf.Lerp(1, Mathf.Clamp(1500f / mass, .7f, 2f), LOOKAHEAD_FACTOR / 4);
-        float steerA = x / (point.magnitude * carSpeedFactor);
+        float steerA = point.x / (point.magnitude * carSpeedFactor);
         if (tireSlipRatio)
         {
             steerF += 0.01f;
@@ -2531,11 +2527,9 @@ public class IRDSCarControllerAI : MonoBehaviour
 
         Vector3 relativePos = wheelsCenter.transform.InverseTransformPoint(Point.x, wheelsCenter.transform.position.y, Point.z);// We need something to steer without the steer wheels to make another transformation
 
-        float x = relativePos.x, z = relativePos.z;
-
         navigateTWaypoint.CurrentWaypointTransform.position = Point;
 
-        Vector2 point = new Vector2(x, z);
+        Vector2 point = new Vector2(relativePos.x, relativePos.z);
         Debug.DrawLine(wheelsCenter.transform.position, wheelsCenter.transform.TransformPoint(new Vector3(point.x, relativePos.y, point.y)), Color.green);
         return point;
     }
