@@ -58,7 +58,7 @@ public class IRDSCarControllerAI : MonoBehaviour
     public float[] maxSpeed;
     public List<IRDSCarControllerAI> OpponentsVar = new List<IRDSCarControllerAI>();
     public int playerNumber = -1;
-    private float resetTime1 = 1.0f;
+    private float unstuckTime = 1.0f;
     public bool respawn = true;
     public bool respawnAtWP = true;
     public float resetTime = 1;
@@ -216,7 +216,7 @@ public class IRDSCarControllerAI : MonoBehaviour
     bool opponentToOvertake = false;
     int opponentsQty = 0;
     float targetAngleS = 0.0f;
-    float CA, resetTimer1 = 0.0f;
+    float CA, unstuckTimer = 0.0f;
     // Result of Comportamento
     float angleSteer = 0.0f, maxSpeedPit = 0.0f;
     float overtakeOffsetIncrement = 0f,
@@ -421,7 +421,7 @@ public class IRDSCarControllerAI : MonoBehaviour
     }
     public void SetUnstuckTime(float time)
     {
-        resetTime1 = time;
+        unstuckTime = time;
     }
     public void SetRespawnTimer(float time)
     {
@@ -753,7 +753,7 @@ public class IRDSCarControllerAI : MonoBehaviour
         inputTorque = 0.0f;
         Stucked = false;
         justUnstucked = false;
-        resetTimer1 = 0.0f;
+        unstuckTimer = 0.0f;
         angleSteer = 0.0f;
         maxSpeedPit = 0.0f;
         opponentToOvertake = false;
@@ -1184,7 +1184,7 @@ public class IRDSCarControllerAI : MonoBehaviour
                     justOnceTimeStart = true;
                     carInputs.handbrake = 0.0f;
                     resetTimer = 0.0f;
-                    resetTimer1 = 0.0f;
+                    unstuckTimer = 0.0f;
                     carInputs.brake = 0.0f;
                     carInputs.setThrottleInput(1.0f);
                     speedOverride = 0;
@@ -1466,11 +1466,11 @@ public class IRDSCarControllerAI : MonoBehaviour
             if (!carInputs.carPilot || autoSteering)
             {
 
-                float a = 0;
+                float targetSteer = 0;
                 if (!copMode || (copMode && copCurrentTarget == null) || (copMode && copCurrentTarget != null && copCurrentTarget.OnTrack))
                 {
                     copTrail.Clear();
-                    a = GetSteer(navigateTWaypoint.waypoints[navigateTWaypoint.currentWaypoint].position, navigateTWaypoint.waypoints[navigateTWaypoint.previousWaypointSteer].position, o, true);
+                    targetSteer = GetSteer(navigateTWaypoint.waypoints[navigateTWaypoint.currentWaypoint].position, navigateTWaypoint.waypoints[navigateTWaypoint.previousWaypointSteer].position, o, true);
                 }
                 else
                     if (copTargetDist > copLockOnDistance * copLockOnDistance)
@@ -1479,7 +1479,7 @@ public class IRDSCarControllerAI : MonoBehaviour
                     {
 
                         copTrail.Add(new IRDSCopTrails(copCurrentTarget.transform.position, copCurrentTarget.transform.rotation, Mathf.Abs(copCurrentTarget.steering) > 0.2f ? copCurrentTarget.GetCarSpeed() : float.MaxValue));
-                        a = GetSteer(copTrail[0].position, o, false);
+                        targetSteer = GetSteer(copTrail[0].position, o, false);
                         oppSideCollisionOffsetX = 0;
                         trackSidesOffsetX = 0;
                         offTrackOffsetX = 0;
@@ -1494,7 +1494,7 @@ public class IRDSCarControllerAI : MonoBehaviour
                         oppSideCollisionOffsetX = 0;
                         trackSidesOffsetX = 0;
                         offTrackOffsetX = 0;
-                        a = GetSteer(copTrail[1].position, copTrail[0].position, o, false, false);
+                        targetSteer = GetSteer(copTrail[1].position, copTrail[0].position, o, false, false);
                         currentTrail.position = copTrail[0].position;
                         currentTrail.rotation = copTrail[0].rotation;
                         if (currentTrail.InverseTransformPoint(center.transform.position).z > -lookAheadDistance)
@@ -1504,14 +1504,14 @@ public class IRDSCarControllerAI : MonoBehaviour
                 }
                 else if (copTargetDist <= copLockOnDistance * copLockOnDistance)
                 {
-                    a = GetSteer(copCurrentTarget.transform.position, o, false);
+                    targetSteer = GetSteer(copCurrentTarget.transform.position, o, false);
                     oppSideCollisionOffsetX = 0;
                     trackSidesOffsetX = 0;
                     offTrackOffsetX = 0;
                     copTrail.Clear();
                 }
 
-                angleSteer = a;
+                angleSteer = targetSteer;
                 angleSteer = Mathf.Clamp(angleSteer + (Mathf.Clamp(DriftAngle / maxSteerLock, -1, 1) * steeringDriftFactor), -1.0f, 1.0f);
                 steering = angleSteer;
 
@@ -1532,7 +1532,7 @@ public class IRDSCarControllerAI : MonoBehaviour
                 {
                     isPitting = true;
                     maxSpeedPit = 0;
-                    resetTimer1 = 0.0f;
+                    unstuckTimer = 0.0f;
                     Stucked = false;
                 }
             }
@@ -1717,16 +1717,16 @@ public class IRDSCarControllerAI : MonoBehaviour
         }
         if (justUnstucked)
         {
-            resetTimer1 += Time.deltaTime;
+            unstuckTimer += Time.deltaTime;
 
             throttle = 0f;
             brake = 1f;
             steering = 0;
-            if (resetTimer1 > resetTime1 / 1.5f)
+            if (unstuckTimer > unstuckTime / 1.5f)
             {
                 justUnstucked = false;
                 Stucked = false;
-                resetTimer1 = 0.0f;
+                unstuckTimer = 0.0f;
                 brake = 0f;
                 if (!isExternalCarPhysics)
                 {
@@ -1761,7 +1761,7 @@ public class IRDSCarControllerAI : MonoBehaviour
                 carInputs.targetGearExtarnelPhysics = 1;
             }
 
-            resetTimer1 = 0;
+            unstuckTimer = 0;
             Stucked = false;
         }
         if (!carInputs.carPilot)
@@ -1997,9 +1997,9 @@ public class IRDSCarControllerAI : MonoBehaviour
     {
         if (Stucked && !justUnstucked)//if we're stucked for certain time and we're not unstucking
         {
-            if ((resetTimer1 > resetTime1 && GetCarSpeed() > 5f) || resetTimer1 > resetTime1 * 3)
+            if ((unstuckTimer > unstuckTime && GetCarSpeed() > 5f) || unstuckTimer > unstuckTime * 3)
             {
-                resetTimer1 = 0.0f;
+                unstuckTimer = 0.0f;
                 Stucked = false;
                 if (!isExternalCarPhysics)
                 {
@@ -2024,14 +2024,14 @@ public class IRDSCarControllerAI : MonoBehaviour
         {//If we're not
             if (GetCarSpeed() < 1f && !justUnstucked)
             {
-                resetTimer1 += Time.deltaTime;
+                unstuckTimer += Time.deltaTime;
             }
-            else if (!justUnstucked) resetTimer1 = 0.0f;
+            else if (!justUnstucked) unstuckTimer = 0.0f;
 
-            if (resetTimer1 > resetTime1 && !justUnstucked)
+            if (unstuckTimer > unstuckTime && !justUnstucked)
             {
                 //if we are not justunstucked recently, check for stucked status for unstucking!
-                resetTimer1 = 0.0f;
+                unstuckTimer = 0.0f;
                 Stucked = true;
                 UnstuckCar(o);
 
@@ -2064,7 +2064,7 @@ public class IRDSCarControllerAI : MonoBehaviour
         inputTorque = 1f;
         brake = 0f;
 
-        resetTimer1 += Time.deltaTime;
+        unstuckTimer += Time.deltaTime;
 
     }
 
@@ -2091,20 +2091,20 @@ public class IRDSCarControllerAI : MonoBehaviour
             }
 
             // calculation of Max instant cornering speed
-            float b = 0f;
+            float bankAngle = 0f;
             if (bankedAngle != null && i < bankedAngle.Length)
             {
-                b = bankedAngle[i];
+                bankAngle = bankedAngle[i];
             }
             else
             {
-                b = Waypoints[i].localEulerAngles.z;
+                bankAngle = Waypoints[i].localEulerAngles.z;
             }
 
             if (float.IsNaN(Radius))
                 return float.MaxValue;
 
-            float ang = b * Mathf.Deg2Rad;
+            float ang = bankAngle * Mathf.Deg2Rad;
             float rs = Mathf.Sqrt(Radius * gravity * ((Mathf.Tan(ang) + mu) / (1 - (mu * Mathf.Tan(ang)))));
 
             if (float.IsNaN(rs))
@@ -2142,12 +2142,12 @@ public class IRDSCarControllerAI : MonoBehaviour
             }
 
             // calculation of Max instant cornering speed
-            float b = 0f;
+            float bankAngle = 0f;
 
             if (float.IsNaN(Radius))
                 return float.MaxValue;
 
-            float ang = b * Mathf.Deg2Rad;
+            float ang = bankAngle * Mathf.Deg2Rad;
             float rs = Mathf.Sqrt(Radius * gravity * ((Mathf.Tan(ang) + mu) / (1 - (mu * Mathf.Tan(ang)))));
 
             if (float.IsNaN(rs))
@@ -2298,7 +2298,7 @@ public class IRDSCarControllerAI : MonoBehaviour
 
 
         int checkedWaypoints = 0;
-        int degreeCounter = 0;
+        int pitWaypointIndex = 0;
 
         if (obstaclesInRange.Count > 0 && nearestObstacleIndex != -1)
         {
@@ -2306,19 +2306,19 @@ public class IRDSCarControllerAI : MonoBehaviour
             t.waypointIndex = navigateTWaypoint.currentWaypointB;
         }
 
-        float m = float.MaxValue;
+        float minSqrDistance = float.MaxValue;
         while (distanceToTarget < MaxDistanceToBrake && checkedWaypoints < navigateTWaypoint.waypoints.Count)
         {
             checkedWaypoints++;
 
             if (obstaclesInRange.Count > 0 && nearestObstacleIndex != -1)
             {
-                float x = (obstaclesInRange[nearestObstacleIndex].vars.MyTransform.position -
+                float sqrDistance = (obstaclesInRange[nearestObstacleIndex].vars.MyTransform.position -
                             navigateTWaypoint.waypoints[navigateTWaypoint.currentWaypointB].position).sqrMagnitude;
                 IRDSobstaclesInRange t;
-                if (x < m)
+                if (sqrDistance < minSqrDistance)
                 {
-                    m = x;
+                    minSqrDistance = sqrDistance;
                     t = obstaclesInRange[nearestObstacleIndex];
                     t.waypointIndex = navigateTWaypoint.currentWaypointB;
                     obstaclesInRange[nearestObstacleIndex] = t;
@@ -2344,15 +2344,15 @@ public class IRDSCarControllerAI : MonoBehaviour
             }
             if (navigateTWaypoint.GoPits && navigateTWaypoint.currentWaypointB > IRDSWPManager.pitEntrance)
             {
-                if (degreeCounter < IRDSWPManager.waypointsPits.Count)
+                if (pitWaypointIndex < IRDSWPManager.waypointsPits.Count)
                 {
-                    MAXSPEED = GetMaxSpeed(degreeCounter, IRDSWPManager.radiusPit[degreeCounter], ref IRDSWPManager.waypointsPits) / 1.1f;
-                    distanceToTarget = center.transform.InverseTransformPoint(IRDSWPManager.waypointsPits[degreeCounter].position).z;
+                    MAXSPEED = GetMaxSpeed(pitWaypointIndex, IRDSWPManager.radiusPit[pitWaypointIndex], ref IRDSWPManager.waypointsPits) / 1.1f;
+                    distanceToTarget = center.transform.InverseTransformPoint(IRDSWPManager.waypointsPits[pitWaypointIndex].position).z;
                 }
                 else
                     return brake;
 
-                degreeCounter++;
+                pitWaypointIndex++;
             }
             else
             {
@@ -2604,7 +2604,7 @@ public class IRDSCarControllerAI : MonoBehaviour
                 throttle = 0;
                 copTargetBehind = false;
                 copHitBrakes = false;
-                resetTimer1 = 0;
+                unstuckTimer = 0;
                 return 1;
             }
             else
@@ -2704,7 +2704,7 @@ public class IRDSCarControllerAI : MonoBehaviour
                         {
                             opponentInFront[i] = true;
                             opponentColl[i] = true;
-                            resetTimer1 = 0;
+                            unstuckTimer = 0;
                         }
                         else
                         {
@@ -2789,8 +2789,8 @@ public class IRDSCarControllerAI : MonoBehaviour
         {
             if (obstaclesInRange[nearestCollObstacleIndex].coll)
             {
-                float x = obstaclesInRange[nearestCollObstacleIndex].vars.Speed.z;
-                float oSqr = x * x;
+                float oSpeed = obstaclesInRange[nearestCollObstacleIndex].vars.Speed.z;
+                float oSqr = oSpeed * oSpeed;
                 //the speed of that opponent
                 //in order to stop within the front distance of the opponent, it needs to get in contact with the sum of both speeds.
                 float distanceToStop = -Mathf.Log((c + (oSqr * d)) / (c + currentSpeedSqr * d)) / (2.0f * d) + LENGTH_MARGIN;
@@ -2864,12 +2864,12 @@ public class IRDSCarControllerAI : MonoBehaviour
                 bool behind = obstaclesInRange[nearestObstacleIndex].obstacleDistance.z - obstaclesInRange[i].obstacleDistance.z < 0;
                 bool onLeft = (obstaclesInRange[nearestObstacleIndex].obstacleDistance.x - obstaclesInRange[i].obstacleDistance.x) > 0;
 
-                int a = (obstaclesInRange[nearestObstacleIndex].obstacleToLeftIndex != -1 ? obstaclesInRange[nearestObstacleIndex].obstacleToLeftIndex : nearestObstacleIndex);
-                int b = (obstaclesInRange[nearestObstacleIndex].obstacleToRightIndex != -1 ? obstaclesInRange[nearestObstacleIndex].obstacleToRightIndex : nearestObstacleIndex);
+                int leftObstacleIndex = (obstaclesInRange[nearestObstacleIndex].obstacleToLeftIndex != -1 ? obstaclesInRange[nearestObstacleIndex].obstacleToLeftIndex : nearestObstacleIndex);
+                int rightObstacleIndex = (obstaclesInRange[nearestObstacleIndex].obstacleToRightIndex != -1 ? obstaclesInRange[nearestObstacleIndex].obstacleToRightIndex : nearestObstacleIndex);
                 float centreDepthDif = obstaclesInRange[i].obstacleDistance.z + (behind ? 1 : -1) * obstaclesInRange[i].depth / 2f -
                     (obstaclesInRange[nearestObstacleIndex].obstacleDistance.z - (behind ? -1 : 1) * obstaclesInRange[nearestObstacleIndex].depth / 2f);
                 float centreWidthDif = obstaclesInRange[i].obstacleDistance.x + (onLeft ? 1 : -1) * obstaclesInRange[i].width / 2f -
-                    ((onLeft ? -1 : 1) * obstaclesInRange[onLeft ? a : b].obstacleDistance.x + obstaclesInRange[onLeft ? a : b].width / 2f);
+                    ((onLeft ? -1 : 1) * obstaclesInRange[onLeft ? leftObstacleIndex : rightObstacleIndex].obstacleDistance.x + obstaclesInRange[onLeft ? leftObstacleIndex : rightObstacleIndex].width / 2f);
 
                 if (centreDepthDif < CarDepth * 2 && centreWidthDif < CarWidth + sideMargin)
                 {
@@ -3388,7 +3388,7 @@ public class IRDSCarControllerAI : MonoBehaviour
             //draw the cols
             float cw = halfCarWidth, csm = SIDE_MARGIN + cw + cw / 2f;
             bool gcl = false, gcr = false;
-            float int_0 = 0f, int_1 = 0f, obstacleHalfWidth = obstaclesInRange[nearestObstacleIndex].width / 2.0f;
+            float roomOnLeft = 0f, roomOnRight = 0f, obstacleHalfWidth = obstaclesInRange[nearestObstacleIndex].width / 2.0f;
 
             int fobsID = obstaclesInRange[nearestObstacleIndex].waypointIndex;
 
@@ -3396,17 +3396,17 @@ public class IRDSCarControllerAI : MonoBehaviour
 
             Vector3 ao = navigateTWaypoint.waypoints[fobsID].InverseTransformPoint(obstaclesInRange[nearestObstacleIndex].vars.MyTransform.position);
 
-            int ao_0 = obstaclesInRange[nearestObstacleIndex].obstacleToLeftIndex == -1 ? nearestObstacleIndex : obstaclesInRange[nearestObstacleIndex].obstacleToLeftIndex,
-                ao_1 = obstaclesInRange[nearestObstacleIndex].obstacleToRightIndex == -1 ? nearestObstacleIndex : obstaclesInRange[nearestObstacleIndex].obstacleToRightIndex;
+            int leftObstacleIndex = obstaclesInRange[nearestObstacleIndex].obstacleToLeftIndex == -1 ? nearestObstacleIndex : obstaclesInRange[nearestObstacleIndex].obstacleToLeftIndex,
+                rightObstacleIndex = obstaclesInRange[nearestObstacleIndex].obstacleToRightIndex == -1 ? nearestObstacleIndex : obstaclesInRange[nearestObstacleIndex].obstacleToRightIndex;
 
-            Vector3 o_0 = navigateTWaypoint.waypointsRight[w1].InverseTransformPoint(obstaclesInRange[ao_0].vars.MyTransform.position),
-                o_1 = navigateTWaypoint.waypointsLeft[w0].InverseTransformPoint(obstaclesInRange[ao_1].vars.MyTransform.position);
+            Vector3 leftObstaclePos = navigateTWaypoint.waypointsRight[w1].InverseTransformPoint(obstaclesInRange[leftObstacleIndex].vars.MyTransform.position),
+                rightObstaclePos = navigateTWaypoint.waypointsLeft[w0].InverseTransformPoint(obstaclesInRange[rightObstacleIndex].vars.MyTransform.position);
 
-            if (o_1.x > 0 && o_0.x < 0)
+            if (rightObstaclePos.x > 0 && leftObstaclePos.x < 0)
             {
                 c = Color.yellow;
-                float nintersectL = ao.x - obstaclesInRange[ao_0].width / 2.0f - sideMargin - CarWidth - SIDE_MARGIN,
-                      nintersectR = ao.x + obstaclesInRange[ao_1].width / 2.0f + sideMargin + CarWidth + SIDE_MARGIN;
+                float nintersectL = ao.x - obstaclesInRange[leftObstacleIndex].width / 2.0f - sideMargin - CarWidth - SIDE_MARGIN,
+                      nintersectR = ao.x + obstaclesInRange[rightObstacleIndex].width / 2.0f + sideMargin + CarWidth + SIDE_MARGIN;
 
                 if (gcl)
                     globalClampL = nintersectR;
@@ -3414,9 +3414,9 @@ public class IRDSCarControllerAI : MonoBehaviour
                 if (gcr)
                     globalClampR = nintersectL;
 
-                int_0 = Mathf.Abs(Mathf.Clamp(o_1.x - (obstacleHalfWidth + sideMargin), 0, float.MaxValue));
+                roomOnLeft = Mathf.Abs(Mathf.Clamp(rightObstaclePos.x - (obstacleHalfWidth + sideMargin), 0, float.MaxValue));
 
-                int_1 = Mathf.Abs(Mathf.Clamp(o_0.x + (obstacleHalfWidth + sideMargin), float.MinValue, 0));
+                roomOnRight = Mathf.Abs(Mathf.Clamp(leftObstaclePos.x + (obstacleHalfWidth + sideMargin), float.MinValue, 0));
 
                 float margin = 0f;
 
@@ -3439,35 +3439,35 @@ public class IRDSCarControllerAI : MonoBehaviour
                           wD = Mathf.Abs(centerD - relativeX) - colW,
                           sD = centerD - relativeX;
 
-                if (wD < colW || Mathf.Abs(obstaclesInRange[ao_0].sideWeight) < colW || Mathf.Abs(obstaclesInRange[ao_1].sideWeight) < colW)
+                if (wD < colW || Mathf.Abs(obstaclesInRange[leftObstacleIndex].sideWeight) < colW || Mathf.Abs(obstaclesInRange[rightObstacleIndex].sideWeight) < colW)
                 {
-                    sD += obstaclesInRange[ao_1].sideWeight;
+                    sD += obstaclesInRange[rightObstacleIndex].sideWeight;
                     c = Color.red;
                     if (sD <= 0 && !gcr)
                     {
                         c = Color.cyan;
-                        if (int_1 > csm && (o[1] == -1 || !opponentInRight[o[1]]))
+                        if (roomOnRight > csm && (o[1] == -1 || !opponentInRight[o[1]]))
                         {
                             if (obstacleAvoidOffset <= 0)
                                 obstacleAvoidOffset += margin > overtakeOffsetIncrementMax ? margin : overtakeOffsetIncrementMax;
                             else
                                 obstacleAvoidOffset += margin;
                         }
-                        else if (int_0 > csm && !gcl && (o[1] == -1 || !opponentInLeft[o[1]]))
+                        else if (roomOnLeft > csm && !gcl && (o[1] == -1 || !opponentInLeft[o[1]]))
                         {
                             if (obstacleAvoidOffset >= 0)
                                 obstacleAvoidOffset -= margin > overtakeOffsetIncrementMax ? margin : overtakeOffsetIncrementMax;
                             else
                                 obstacleAvoidOffset -= margin;
                         }
-                        else if (int_1 > csm)
+                        else if (roomOnRight > csm)
                         {
                             if (obstacleAvoidOffset <= 0)
                                 obstacleAvoidOffset += margin > overtakeOffsetIncrementMax ? margin : overtakeOffsetIncrementMax;
                             else
                                 obstacleAvoidOffset += margin;
                         }
-                        else if (int_0 > csm && !gcl)
+                        else if (roomOnLeft > csm && !gcl)
                         {
                             if (obstacleAvoidOffset >= 0)
                                 obstacleAvoidOffset -= margin > overtakeOffsetIncrementMax ? margin : overtakeOffsetIncrementMax;
@@ -3478,28 +3478,28 @@ public class IRDSCarControllerAI : MonoBehaviour
                     else if (sD > 0 && !gcl)
                     {
                         c = Color.white;
-                        if (int_0 > csm && (o[1] == -1 || !opponentInLeft[o[1]]))
+                        if (roomOnLeft > csm && (o[1] == -1 || !opponentInLeft[o[1]]))
                         {
                             if (obstacleAvoidOffset >= 0)
                                 obstacleAvoidOffset -= margin > overtakeOffsetIncrementMax ? margin : overtakeOffsetIncrementMax;
                             else
                                 obstacleAvoidOffset -= margin;
                         }
-                        else if (int_1 > csm && !gcr && (o[1] == -1 || !opponentInRight[o[1]]))
+                        else if (roomOnRight > csm && !gcr && (o[1] == -1 || !opponentInRight[o[1]]))
                         {
                             if (obstacleAvoidOffset <= 0)
                                 obstacleAvoidOffset += margin > overtakeOffsetIncrementMax ? margin : overtakeOffsetIncrementMax;
                             else
                                 obstacleAvoidOffset += margin;
                         }
-                        else if (int_0 > csm)
+                        else if (roomOnLeft > csm)
                         {
                             if (obstacleAvoidOffset >= 0)
                                 obstacleAvoidOffset -= margin > overtakeOffsetIncrementMax ? margin : overtakeOffsetIncrementMax;
                             else
                                 obstacleAvoidOffset -= margin;
                         }
-                        else if (int_1 > csm && !gcr)
+                        else if (roomOnRight > csm && !gcr)
                         {
                             if (obstacleAvoidOffset <= 0)
                                 obstacleAvoidOffset += margin > overtakeOffsetIncrementMax ? margin : overtakeOffsetIncrementMax;
@@ -3551,7 +3551,7 @@ public class IRDSCarControllerAI : MonoBehaviour
 
     float OpponentOvertake(int[] o)
     {
-        float ca = 0f, cb = 0f;
+        float roomLeftOfOpponent = 0f, roomRightOfOpponent = 0f;
         bool sclamp = false;
         this.copHitBrakes = false;
         if (copCurrentTarget != null && copMode)
@@ -3593,9 +3593,9 @@ public class IRDSCarControllerAI : MonoBehaviour
                     (OpponentsVar[o[2]].OnTrack || copMode))
                 {
                     //This is the Xoffset to the waypoints left position of the car being overtaken, if it's positive, it's in the left of the opponent
-                    ca = Mathf.Abs(Mathf.Clamp(OpponentsVar[o[2]].NavigateTWaypoints.RelativeWaypointPositionLeftOnCar.x - halfOppWidth, 0, float.MaxValue));
+                    roomLeftOfOpponent = Mathf.Abs(Mathf.Clamp(OpponentsVar[o[2]].NavigateTWaypoints.RelativeWaypointPositionLeftOnCar.x - halfOppWidth, 0, float.MaxValue));
                     //This is the Xoffset to the waypoints right position of the car being overtaken, if it's negative, it's in the right of the opponent
-                    cb = Mathf.Abs(Mathf.Clamp(OpponentsVar[o[2]].NavigateTWaypoints.RelativeWaypointPositionRightOnCar.x + halfOppWidth, float.MinValue, 0));
+                    roomRightOfOpponent = Mathf.Abs(Mathf.Clamp(OpponentsVar[o[2]].NavigateTWaypoints.RelativeWaypointPositionRightOnCar.x + halfOppWidth, float.MinValue, 0));
                     opponentToOvertake = false;
 
 
@@ -3631,7 +3631,7 @@ public class IRDSCarControllerAI : MonoBehaviour
                     if (copScape || copTargetBehind)
                     {
                         st *= copAgressivenessMultiplier;
-                        resetTimer1 = 0;
+                        unstuckTimer = 0;
                     }
                     if (frontDistance[o[2]] < 0 && frontDistance[o[2]] > -copBrakeRange && Mathf.Abs(catchdist[o[2]]) < halfWidth && OpponentsVar[o[2]].GetCarSpeed() > 5 && OnTrack)
                     {
@@ -3651,7 +3651,7 @@ public class IRDSCarControllerAI : MonoBehaviour
                         //If Xoffset in the opponent left waypoint is greater than the margin, then overtake to the right
                         if (rDif <= 0)
                         {
-                            if (cb > minHeight && rRightSidewaysPos < -colWidth && navigateTWaypoint.RelativeWaypointPositionRightOnCar.x < -colWidth)
+                            if (roomRightOfOpponent > minHeight && rRightSidewaysPos < -colWidth && navigateTWaypoint.RelativeWaypointPositionRightOnCar.x < -colWidth)
                             {
 
                                 if (overtakeOffsetX <= 0 && oppSpeed[o[2]] < 5)
@@ -3662,7 +3662,7 @@ public class IRDSCarControllerAI : MonoBehaviour
                                     carInputs.soundController.overtakingRight = true;
 
                             }
-                            else if (ca > minHeight && rLeftSidewaysPos > colWidth && navigateTWaypoint.RelativeWaypointPositionLeftOnCar.x > colWidth)
+                            else if (roomLeftOfOpponent > minHeight && rLeftSidewaysPos > colWidth && navigateTWaypoint.RelativeWaypointPositionLeftOnCar.x > colWidth)
                             {
 
                                 if (overtakeOffsetX >= 0 && oppSpeed[o[2]] < 5)
@@ -3677,7 +3677,7 @@ public class IRDSCarControllerAI : MonoBehaviour
                         }
                         else
                         {//If is on the opposite side of the opponent, invert the direction of the overtake
-                            if (ca > minHeight && rLeftSidewaysPos > colWidth && navigateTWaypoint.RelativeWaypointPositionLeftOnCar.x > colWidth)
+                            if (roomLeftOfOpponent > minHeight && rLeftSidewaysPos > colWidth && navigateTWaypoint.RelativeWaypointPositionLeftOnCar.x > colWidth)
                             {
                                 if (overtakeOffsetX >= 0 && oppSpeed[o[2]] < 5)
                                     overtakeOffsetX -= st > overtakeOffsetIncrementMax ? st : overtakeOffsetIncrementMax;
@@ -3686,7 +3686,7 @@ public class IRDSCarControllerAI : MonoBehaviour
                                 if (!isExternalCarPhysics)
                                     carInputs.soundController.overtakingLeft = true;
                             }
-                            else if (cb > minHeight && rRightSidewaysPos < -colWidth && navigateTWaypoint.RelativeWaypointPositionRightOnCar.x < -colWidth)
+                            else if (roomRightOfOpponent > minHeight && rRightSidewaysPos < -colWidth && navigateTWaypoint.RelativeWaypointPositionRightOnCar.x < -colWidth)
                             {
 
                                 if (overtakeOffsetX <= 0 && oppSpeed[o[2]] < 5)
@@ -4133,7 +4133,7 @@ public class IRDSCarControllerAI : MonoBehaviour
             return;
         }
         float minFriction = float.MaxValue;
-        float b = float.MaxValue;
+        float minTyreWear = float.MaxValue;
         kFriction[0] = 0f; kFriction[1] = 0f;
         tireSlipAngle = false;
         tireSlipRatio = false;
@@ -4150,7 +4150,7 @@ public class IRDSCarControllerAI : MonoBehaviour
 
             tireBrakeForce += (wheels[i].brakeFrictionTorque / wheels[i].radius) / Mathf.Max(wheels[i].radius / wheels[i].inertia / 0.09f, 0.95f);
             tyreWear = wheels[i].b[2];
-            if (tyreWear < b) b = tyreWear;
+            if (tyreWear < minTyreWear) minTyreWear = tyreWear;
 
         }
 
@@ -4158,7 +4158,7 @@ public class IRDSCarControllerAI : MonoBehaviour
         //It's also the same division for normal force, so we avoid dividing to improve performance
         kFriction[1] /= wheels.Length;
         kFriction[0] = minFriction;
-        tyreWear = b;
+        tyreWear = minTyreWear;
     }
 
     float CalculateMinFriction(float minFriction, int index)
@@ -4301,7 +4301,7 @@ public class IRDSCarControllerAI : MonoBehaviour
         myBody.velocity = Vector3.zero;
         myBody.angularVelocity = Vector3.zero;
         resetTimer = 0;
-        resetTimer1 = 0f;
+        unstuckTimer = 0f;
         Stucked = false;
         inputTorque = 0;
         if (!isExternalCarPhysics)
