@@ -906,33 +906,32 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
     }
 
     /// <summary>
-    /// Gets the other players positions and assign it to the randomPost1 list
+    /// Gets the other players positions and assign it to the randomPositions list
     /// </summary>
-    /// <param name="randomPos1"></param>
+    /// <param name="randomPositions"></param>
     /// <param name="numberOfPlayers"></param>
     /// <param name="maxCars"></param>
-    /// <param name="flag"></param>
-    private void GetOtherPlayersPositions(ref List<int> randomPos1, int numberOfPlayers, int maxCars, bool flag)
+    /// <param name="randomGrid"></param>
+    private void GetOtherPlayersPositions(ref List<int> randomPositions, int numberOfPlayers, int maxCars, bool randomGrid)
     {
-        int cars = IRDSLevelLoadVariables.Instance.numberOfAiCars <= maxCars - numberOfPlayers ? IRDSLevelLoadVariables.Instance.numberOfAiCars : maxCars - numberOfPlayers;
-        int rivals = cars;
-        int oplayers = numberOfPlayers;
+        int rivals = IRDSLevelLoadVariables.Instance.numberOfAiCars <= maxCars - numberOfPlayers ? IRDSLevelLoadVariables.Instance.numberOfAiCars : maxCars - numberOfPlayers;
+        int playerCount = numberOfPlayers;
         numberOfPlayers = numberOfPlayers + rivals;
-        int g = numberOfPlayers;
-        int[] a = new int[numberOfPlayers];
+        int slotCount = numberOfPlayers;
+        int[] carSlots = new int[numberOfPlayers];
 
-        bool isCapTheFlagMode = IRDSLevelLoadVariables.Instance.activateCopMode ? IRDSLevelLoadVariables.Instance.spawnCopsAtRandomPos : false;
-        if (isCapTheFlagMode && IRDSLevelLoadVariables.Instance.numberOfAiCars > 0 && IRDSLevelLoadVariables.Instance.numberOfAiCars > IRDSLevelLoadVariables.Instance.numberOfCops)
+        bool copsAtRandomPos = IRDSLevelLoadVariables.Instance.activateCopMode ? IRDSLevelLoadVariables.Instance.spawnCopsAtRandomPos : false;
+        if (copsAtRandomPos && IRDSLevelLoadVariables.Instance.numberOfAiCars > 0 && IRDSLevelLoadVariables.Instance.numberOfAiCars > IRDSLevelLoadVariables.Instance.numberOfCops)
         {
-            g -= IRDSLevelLoadVariables.Instance.numberOfCops;
+            slotCount -= IRDSLevelLoadVariables.Instance.numberOfCops;
         }
 
-        if (flag)
+        if (randomGrid)
         {
-            int e = 0;
-            bool[] b;
+            int placedPlayers = 0;
+            bool[] slotTaken;
             int copCount = 0;
-            if (!isCapTheFlagMode)
+            if (!copsAtRandomPos)
             {
                 copCount = 0;
             }
@@ -940,26 +939,25 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
             {
                 copCount = IRDSLevelLoadVariables.Instance.numberOfCops;
             }
-            b = new bool[g];
+            slotTaken = new bool[slotCount];
             int specificAIDriverCount = copCount;//only useful if the copmode is active
             for (int c = 0; c < numberOfPlayers; c++)
             {
-                if (c > IRDSLevelLoadVariables.Instance.otherPlayers.Length + (isCapTheFlagMode == false ? 0 : IRDSLevelLoadVariables.Instance.numberOfCops))
+                if (c > IRDSLevelLoadVariables.Instance.otherPlayers.Length + (copsAtRandomPos == false ? 0 : IRDSLevelLoadVariables.Instance.numberOfCops))
                 {
                     if (!IRDSLevelLoadVariables.Instance.randomGridAI && IRDSLevelLoadVariables.Instance.assignCarsToAIDrivers)
                     {
-                        b[IRDSLevelLoadVariables.Instance.carsDrivers[specificAIDriverCount].gridPosNumber] = true;
-                        a[c] = IRDSLevelLoadVariables.Instance.carsDrivers[specificAIDriverCount].gridPosNumber;
+                        slotTaken[IRDSLevelLoadVariables.Instance.carsDrivers[specificAIDriverCount].gridPosNumber] = true;
+                        carSlots[c] = IRDSLevelLoadVariables.Instance.carsDrivers[specificAIDriverCount].gridPosNumber;
                         specificAIDriverCount++;
                     }
                     else
                     {
-                        int d;
-                        d = UnityEngine.Random.Range(0, g);
-                        if (!b[d])
+                        int slot = UnityEngine.Random.Range(0, slotCount);
+                        if (!slotTaken[slot])
                         {
-                            a[c] = d;
-                            b[d] = true;
+                            carSlots[c] = slot;
+                            slotTaken[slot] = true;
                             specificAIDriverCount++;
                         }
                         else
@@ -969,63 +967,62 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
                     }
                 }
             }
-            while (e < oplayers)
+            while (placedPlayers < playerCount)
             {
-                int num2 = UnityEngine.Random.Range(0, g);
-                if (!b[num2])
+                int slot = UnityEngine.Random.Range(0, slotCount);
+                if (!slotTaken[slot])
                 {
-                    a[e] = num2;
-                    b[num2] = true;
-                    e = e + 1;
+                    carSlots[placedPlayers] = slot;
+                    slotTaken[slot] = true;
+                    placedPlayers = placedPlayers + 1;
 
                 }
             }
-            foreach (int c in a)
+            foreach (int c in carSlots)
             {
-                randomPos1.Add(c);
+                randomPositions.Add(c);
             }
         }
         else
         {
-            int e = 0;
+            int placedCars = 0;
             int driversCounter = 0;
-            bool[] b = new bool[g];
-            if (IRDSLevelLoadVariables.Instance.firstPlayerSettings.gridPosNumber >= g)
+            bool[] slotTaken = new bool[slotCount];
+            if (IRDSLevelLoadVariables.Instance.firstPlayerSettings.gridPosNumber >= slotCount)
             {
                 IRDSLevelLoadVariables.Instance.firstPlayerSettings.gridPosNumber = 0;
             }
-            b[IRDSLevelLoadVariables.Instance.firstPlayerSettings.gridPosNumber] = true;
-            randomPos1.Add(IRDSLevelLoadVariables.Instance.firstPlayerSettings.gridPosNumber);
-            while (e < numberOfPlayers - 1)
+            slotTaken[IRDSLevelLoadVariables.Instance.firstPlayerSettings.gridPosNumber] = true;
+            randomPositions.Add(IRDSLevelLoadVariables.Instance.firstPlayerSettings.gridPosNumber);
+            while (placedCars < numberOfPlayers - 1)
             {
-                if (e < IRDSLevelLoadVariables.Instance.otherPlayers.Length)
+                if (placedCars < IRDSLevelLoadVariables.Instance.otherPlayers.Length)
                 {
-                    randomPos1.Add(IRDSLevelLoadVariables.Instance.otherPlayers[e].gridPosNumber);
-                    b[IRDSLevelLoadVariables.Instance.otherPlayers[e].gridPosNumber] = true;
-                    e = e + 1;
+                    randomPositions.Add(IRDSLevelLoadVariables.Instance.otherPlayers[placedCars].gridPosNumber);
+                    slotTaken[IRDSLevelLoadVariables.Instance.otherPlayers[placedCars].gridPosNumber] = true;
+                    placedCars = placedCars + 1;
                 }
                 else if (IRDSLevelLoadVariables.Instance.randomGridAI || driversCounter >= IRDSLevelLoadVariables.Instance.carsDrivers.Count)
                 {
-                    int num3;
-                    num3 = UnityEngine.Random.Range(0, g);
-                    if (!b[num3])
+                    int slot = UnityEngine.Random.Range(0, slotCount);
+                    if (!slotTaken[slot])
                     {
-                        if (IRDSLevelLoadVariables.Instance.activateCopMode && !IRDSLevelLoadVariables.Instance.dontAddCops || e >= (isCapTheFlagMode == false ? oplayers - 1 : g - 1))
+                        if (IRDSLevelLoadVariables.Instance.activateCopMode && !IRDSLevelLoadVariables.Instance.dontAddCops || placedCars >= (copsAtRandomPos == false ? playerCount - 1 : slotCount - 1))
                         {
-                            b[num3] = true;
+                            slotTaken[slot] = true;
                         }
-                        randomPos1.Add(num3);
-                        e = e + 1;
+                        randomPositions.Add(slot);
+                        placedCars = placedCars + 1;
                     }
                 }
                 else
                 {
                     if (driversCounter < IRDSLevelLoadVariables.Instance.carsDrivers.Count)
                     {
-                        randomPos1.Add(IRDSLevelLoadVariables.Instance.carsDrivers[driversCounter].gridPosNumber);
+                        randomPositions.Add(IRDSLevelLoadVariables.Instance.carsDrivers[driversCounter].gridPosNumber);
                     }
                     driversCounter = driversCounter + 1;
-                    e = e + 1;
+                    placedCars = placedCars + 1;
                 }
             }
         }
