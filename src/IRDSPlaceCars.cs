@@ -895,7 +895,7 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
         Quaternion rotAux = tempObj.transform.rotation;
         if (IRDSLevelLoadVariables.Instance.addDriverNamesOnTopOfCars && IRDSLevelLoadVariables.Instance.driverNameslabel != null)
         {
-            GameObject tempObjnametag = (GameObject)Instantiate(IRDSLevelLoadVariables.Instance.driverNameslabel, Vector3.zero, tempObj.transform.rotation);
+            GameObject tempObjnametag = Instantiate(IRDSLevelLoadVariables.Instance.driverNameslabel, Vector3.zero, tempObj.transform.rotation);
             float carheightoffset = ObjectSize(tempObj).y;
             tempObjnametag.transform.parent = tempObj.transform;
             tempObjnametag.transform.localPosition = new Vector3(0, carheightoffset, 0) + IRDSLevelLoadVariables.Instance.labelOffset;
@@ -1796,10 +1796,10 @@ public class IRDSPlaceCars : IRDSMonobehaviorSingleton<IRDSPlaceCars>
                 IRDSCarControllerAI AI = tempObj.GetComponent<IRDSCarControllerAI>();
                 if (AI != null)
                 {
-                    IRDSManager m_ = IRDSManager.Instance;
-                    if (!m_.OpponentsVar.Contains(AI))
+                    IRDSManager manager = IRDSManager.Instance;
+                    if (!manager.OpponentsVar.Contains(AI))
                     {
-                        m_.OpponentsVar.Add(AI);
+                        manager.OpponentsVar.Add(AI);
                     }
                     foreach (var item in Cars)
                     {
