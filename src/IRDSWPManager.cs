@@ -32,7 +32,7 @@ public class IRDSWPManager : IRDSMonobehaviorSingleton<IRDSWPManager>
     Vector3[] pts;
     public bool waypointscreated = false;
     public bool CalculateBanked = false;
-    int X = 0;
+    int editModeDrawCount = 0;
 
     #region Set in Inspector Child tracks
     public GameObject trackCenterContainer;
@@ -146,13 +146,13 @@ public class IRDSWPManager : IRDSMonobehaviorSingleton<IRDSWPManager>
     #region calc real estimated distance
     public float GetTrackEstimatedDistance()
     {
-        IRDSMarker[] Transforms = trackCenterContainer.GetComponentsInChildren<IRDSMarker>();
+        IRDSMarker[] markers = trackCenterContainer.GetComponentsInChildren<IRDSMarker>();
         float trackDistance = 0;
         int index = 1;
-        for (int i = 0; i < Transforms.Length; i++)
+        for (int i = 0; i < markers.Length; i++)
         {
 
-            if (index >= Transforms.Length)
+            if (index >= markers.Length)
             {
                 if (AutoClose)
                 {
@@ -165,7 +165,7 @@ public class IRDSWPManager : IRDSMonobehaviorSingleton<IRDSWPManager>
             }
 
 
-            trackDistance += Vector3.Distance(Transforms[i].transform.position, Transforms[index].transform.position);
+            trackDistance += Vector3.Distance(markers[i].transform.position, markers[index].transform.position);
             index++;
 
         }
@@ -234,16 +234,16 @@ public class IRDSWPManager : IRDSMonobehaviorSingleton<IRDSWPManager>
     }
     void GetWaypoinsInitial()
     {
-        var a = transform.parent.Find("RacingLine");
+        var line = transform.parent.Find("RacingLine");
 
-        if (a == null)
+        if (line == null)
         {
             Debug.LogError("No racing line found, please Add the racing line on IRDSManager Object");
             Debug.Break();
             return;
         }
 
-        Transform[] pathTransforms = a.GetComponentsInChildren<Transform>();
+        Transform[] pathTransforms = line.GetComponentsInChildren<Transform>();
         waypoints = new List<Transform>();
         for (int i = 1; i < pathTransforms.Length; i++)
         {
@@ -255,16 +255,16 @@ public class IRDSWPManager : IRDSMonobehaviorSingleton<IRDSWPManager>
     }
     void GetWaypoinsPitsInitial()
     {
-        var a = transform.parent.Find("PitLine_Track");
+        var line = transform.parent.Find("PitLine_Track");
 
-        if (a == null)
+        if (line == null)
         {
             Debug.LogError("No Pit line found, please Add the Pit line on IRDSManager Object");
             Debug.Break();
             return;
         }
 
-        Transform[] pathTransforms = a.GetComponentsInChildren<Transform>();
+        Transform[] pathTransforms = line.GetComponentsInChildren<Transform>();
         waypointsPits = new List<Transform>();
         for (int i = 1; i < pathTransforms.Length; i++)
         {
@@ -276,25 +276,25 @@ public class IRDSWPManager : IRDSMonobehaviorSingleton<IRDSWPManager>
     }
     void GetTrackLimitsInitial()
     {
-        var a = transform.parent.Find("trackLimitRight");
+        var limit = transform.parent.Find("trackLimitRight");
 
-        if (a == null)
+        if (limit == null)
         {
             Debug.LogError("No trackLimitRight line found, please Add the racing line on IRDSManager Object");
             Debug.Break();
             return;
         }
-        trackLimitRight = a.gameObject;
+        trackLimitRight = limit.gameObject;
 
-        a = transform.parent.Find("trackLimitLeft");
+        limit = transform.parent.Find("trackLimitLeft");
 
-        if (a == null)
+        if (limit == null)
         {
             Debug.LogError("No trackLimitLeft line found, please Add the racing line on IRDSManager Object");
             Debug.Break();
             return;
         }
-        trackLimitLeft = a.gameObject;
+        trackLimitLeft = limit.gameObject;
         waypointsRight = new List<Transform>();
         waypointsLeft = new List<Transform>();
 
@@ -329,8 +329,8 @@ public class IRDSWPManager : IRDSMonobehaviorSingleton<IRDSWPManager>
 
             int index = 0;
             Gizmos.color = Color.red;
-            Transform[] Transforms = trackRightContainer.GetComponentsInChildren<Transform>();
-            Transform[] Transforms2 = trackLeftContainer.GetComponentsInChildren<Transform>();
+            Transform[] rightLimits = trackRightContainer.GetComponentsInChildren<Transform>();
+            Transform[] leftLimits = trackLeftContainer.GetComponentsInChildren<Transform>();
             if (radiusHill1 == null || radiusHill1.Length != waypointsSerialized.Count)
             {
                 radiusHill1 = new float[waypointsSerialized.Count];
@@ -339,9 +339,9 @@ public class IRDSWPManager : IRDSMonobehaviorSingleton<IRDSWPManager>
             {
                 radius1 = new float[waypointsSerialized.Count];
             }
-            int trackLoop = waypointsSerialized.Count >= Transforms.Length - 1 ? waypointsSerialized.Count : Transforms.Length - 1;
+            int trackLoop = waypointsSerialized.Count >= rightLimits.Length - 1 ? waypointsSerialized.Count : rightLimits.Length - 1;
             bool changeTransformAlert = waypointsSerialized != null && waypointsSerialized.Count > 1 && waypointsSerialized[0] != null ? false : true;
-            Transform[] Transforms3 = new Transform[0];
+            Transform[] pitWaypoints = new Transform[0];
             bool isPittrack = GameObject.Find("PitLine_Track") ? true : false;
             if (pitsActive)
             {
@@ -351,8 +351,8 @@ public class IRDSWPManager : IRDSMonobehaviorSingleton<IRDSWPManager>
                     {
                         pitLine = GameObject.Find("PitLine_Track");
                     }
-                    Transforms3 = pitLine.GetComponentsInChildren<Transform>();
-                    trackLoop = trackLoop >= Transforms3.Length - 1 ? trackLoop : Transforms3.Length - 1;
+                    pitWaypoints = pitLine.GetComponentsInChildren<Transform>();
+                    trackLoop = trackLoop >= pitWaypoints.Length - 1 ? trackLoop : pitWaypoints.Length - 1;
                 }
             }
 
@@ -361,65 +361,65 @@ public class IRDSWPManager : IRDSMonobehaviorSingleton<IRDSWPManager>
                 index = 0;
                 for (; index < trackLoop; index++)
                 {
-                    Vector3 pos = Vector3.zero;
-                    Vector3 pos2 = Vector3.zero;
-                    if (index < Transforms.Length)
+                    Vector3 leftPos = Vector3.zero;
+                    Vector3 rightPos = Vector3.zero;
+                    if (index < rightLimits.Length)
                     {
-                        pos2 = Transforms[index < Transforms.Length ? index : 1].position;
+                        rightPos = rightLimits[index < rightLimits.Length ? index : 1].position;
                     }
-                    if (index < Transforms2.Length)
+                    if (index < leftLimits.Length)
                     {
-                        pos = Transforms2[index < Transforms2.Length ? index : 1].position;
+                        leftPos = leftLimits[index < leftLimits.Length ? index : 1].position;
                     }
-                    Vector3 pos3 = Vector3.zero;
+                    Vector3 pitPos = Vector3.zero;
                     if (pitsActive)
                     {
                         if (isPittrack)
                         {
-                            pos3 = Transforms3[index < Transforms3.Length ? index : 0].position;
+                            pitPos = pitWaypoints[index < pitWaypoints.Length ? index : 0].position;
                         }
                     }
                     if (!changeTransformAlert && index > 1 && index < trackLoop)
                     {
-                        Vector3 pos1 = changeTransformAlert ? Vector3.zero : waypointsSerialized[index < waypointsSerialized.Count ? index : 0].position;
+                        Vector3 racingLinePos = changeTransformAlert ? Vector3.zero : waypointsSerialized[index < waypointsSerialized.Count ? index : 0].position;
                         int rad = (index - 1 < waypointsSerialized.Count ? index - 1 : 0);
-                        var s = waypointsSerialized[rad].GetComponent<IRDSSpeedLimits>();
-                        radiusHill1[rad] = s.hillRadius;
-                        float g = ((radiusHill1[rad] != float.MaxValue && radiusHill1[rad] < float.MaxValue ? radiusHill1[rad] : radius1[rad])) / 300f;
-                        float u = 300f / ((radiusHill1[rad] != float.MaxValue && radiusHill1[rad] < float.MaxValue ? radiusHill1[rad] : radius1[rad]));
-                        Gizmos.color = new Color(u, g, 0, 1);
+                        var speedLimits = waypointsSerialized[rad].GetComponent<IRDSSpeedLimits>();
+                        radiusHill1[rad] = speedLimits.hillRadius;
+                        float green = ((radiusHill1[rad] != float.MaxValue && radiusHill1[rad] < float.MaxValue ? radiusHill1[rad] : radius1[rad])) / 300f;
+                        float red = 300f / ((radiusHill1[rad] != float.MaxValue && radiusHill1[rad] < float.MaxValue ? radiusHill1[rad] : radius1[rad]));
+                        Gizmos.color = new Color(red, green, 0, 1);
                         Vector3 wp = waypointsSerialized[rad].position;
-                        Gizmos.DrawLine(wp, pos1);
+                        Gizmos.DrawLine(wp, racingLinePos);
                     }
 
                     if (index > 1 && index < trackLoop)
                     {
-                        Vector3 pos3_2 = Vector3.zero;
-                        Vector3 pos4 = Vector3.zero;
+                        Vector3 previousRightPos = Vector3.zero;
+                        Vector3 previousLeftPos = Vector3.zero;
                         Gizmos.color = Color.yellow;
-                        if (index < Transforms.Length)
+                        if (index < rightLimits.Length)
                         {
-                            pos3_2 = Transforms[index - 1 < Transforms.Length ? index - 1 : 1].position;
-                            Gizmos.DrawLine(pos3_2, pos2);
+                            previousRightPos = rightLimits[index - 1 < rightLimits.Length ? index - 1 : 1].position;
+                            Gizmos.DrawLine(previousRightPos, rightPos);
                         }
-                        if (index < Transforms2.Length)
+                        if (index < leftLimits.Length)
                         {
-                            pos4 = Transforms2[index - 1 < Transforms2.Length ? index - 1 : 1].position;
+                            previousLeftPos = leftLimits[index - 1 < leftLimits.Length ? index - 1 : 1].position;
 
-                            Gizmos.DrawLine(pos4, pos);
+                            Gizmos.DrawLine(previousLeftPos, leftPos);
                         }
                         if (pitsActive)
                         {
-                            if (isPittrack && index < Transforms3.Length)
+                            if (isPittrack && index < pitWaypoints.Length)
                             {
-                                Vector3 pos5 = Transforms3[index - 1 < Transforms3.Length ? index - 1 : 0].position;
+                                Vector3 previousPitPos = pitWaypoints[index - 1 < pitWaypoints.Length ? index - 1 : 0].position;
                                 Gizmos.color = Color.green;
-                                Gizmos.DrawLine(pos5, pos3);
+                                Gizmos.DrawLine(previousPitPos, pitPos);
                             }
                         }
                     }
                 }
-                X++;
+                editModeDrawCount++;
 
                 if (AutoClose)
                 {
@@ -428,14 +428,14 @@ public class IRDSWPManager : IRDSMonobehaviorSingleton<IRDSWPManager>
                         Gizmos.color = Color.red;
                         Gizmos.DrawLine(changeTransformAlert ? Vector3.zero : waypointsSerialized[waypointsSerialized.Count - 1].position, changeTransformAlert ? Vector3.zero : waypointsSerialized[0].position);
                     }
-                    if (Transforms.Length > 1)
+                    if (rightLimits.Length > 1)
                     {
                         Gizmos.color = Color.yellow;
-                        Gizmos.DrawLine(Transforms[Transforms.Length - 1].position, Transforms[1].position);
+                        Gizmos.DrawLine(rightLimits[rightLimits.Length - 1].position, rightLimits[1].position);
                     }
-                    if (Transforms2.Length > 1)
+                    if (leftLimits.Length > 1)
                     {
-                        Gizmos.DrawLine(Transforms2[Transforms2.Length - 1].position, Transforms2[1].position);
+                        Gizmos.DrawLine(leftLimits[leftLimits.Length - 1].position, leftLimits[1].position);
                     }
                 }
             }
@@ -443,18 +443,18 @@ public class IRDSWPManager : IRDSMonobehaviorSingleton<IRDSWPManager>
 
         if (manager.mainManager.Count > 0)
         {
-            foreach (var a in manager.mainManager)
+            foreach (var subTrack in manager.mainManager)
             {
-                if (a.trackCenter)
+                if (subTrack.trackCenter)
                 {
                     int index = 0;
                     Gizmos.color = Color.red;
-                    Transform[] Transforms = a.racingLine.GetComponentsInChildren<Transform>();
-                    Transform[] Transforms2 = a.trackRightContainer.GetComponentsInChildren<Transform>();
-                    Transform[] Transforms3 = a.trackLeftContainer.GetComponentsInChildren<Transform>();
-                    int trackloop = Transforms.Length >= Transforms2.Length ? Transforms.Length : Transforms2.Length;
-                    bool xChangeAlert = Transforms.Length > 1 && Transforms != null && Transforms[0] != null ? false : true;
-                    bool xChangeRailAlert = Transforms2.Length > 1 && Transforms2 != null && Transforms2[0] != null && Transforms3.Length > 1 && Transforms3 != null && Transforms3[0] != null ? false : true;
+                    Transform[] racingLineWaypoints = subTrack.racingLine.GetComponentsInChildren<Transform>();
+                    Transform[] rightLimits = subTrack.trackRightContainer.GetComponentsInChildren<Transform>();
+                    Transform[] leftLimits = subTrack.trackLeftContainer.GetComponentsInChildren<Transform>();
+                    int trackloop = racingLineWaypoints.Length >= rightLimits.Length ? racingLineWaypoints.Length : rightLimits.Length;
+                    bool xChangeAlert = racingLineWaypoints.Length > 1 && racingLineWaypoints != null && racingLineWaypoints[0] != null ? false : true;
+                    bool xChangeRailAlert = rightLimits.Length > 1 && rightLimits != null && rightLimits[0] != null && leftLimits.Length > 1 && leftLimits != null && leftLimits[0] != null ? false : true;
                     if (EditMode)
                     {
                         index = 0;
@@ -467,36 +467,36 @@ public class IRDSWPManager : IRDSMonobehaviorSingleton<IRDSWPManager>
 
                                 if (!xChangeAlert)
                                 {
-                                    Gizmos.color = a.redLineColor;
-                                    Vector3 pos = Transforms[index < Transforms.Length ? index : 0].position;
-                                    Vector3 pos3_2 = Transforms[index - 1 < Transforms.Length ? index - 1 : 0].position;
+                                    Gizmos.color = subTrack.redLineColor;
+                                    Vector3 racingLinePos = racingLineWaypoints[index < racingLineWaypoints.Length ? index : 0].position;
+                                    Vector3 previousRacingLinePos = racingLineWaypoints[index - 1 < racingLineWaypoints.Length ? index - 1 : 0].position;
 
-                                    Gizmos.DrawLine(pos3_2, pos);
+                                    Gizmos.DrawLine(previousRacingLinePos, racingLinePos);
                                 }
                                 if (!xChangeRailAlert)
                                 {
-                                    Vector3 pos = Transforms3[index < Transforms3.Length ? index : 0].position;
-                                    Vector3 pos2 = Transforms2[index < Transforms2.Length ? index : 0].position;
-                                    Vector3 pos3_2 = Transforms2[index - 1 < Transforms2.Length ? index - 1 : 0].position;
-                                    Vector3 pos4 = Transforms3[index - 1 < Transforms3.Length ? index - 1 : 0].position;
-                                    Gizmos.color = a.trackLimitsColor;
-                                    Gizmos.DrawLine(pos3_2, pos2);
-                                    Gizmos.DrawLine(pos4, pos);
+                                    Vector3 leftPos = leftLimits[index < leftLimits.Length ? index : 0].position;
+                                    Vector3 rightPos = rightLimits[index < rightLimits.Length ? index : 0].position;
+                                    Vector3 previousRightPos = rightLimits[index - 1 < rightLimits.Length ? index - 1 : 0].position;
+                                    Vector3 previousLeftPos = leftLimits[index - 1 < leftLimits.Length ? index - 1 : 0].position;
+                                    Gizmos.color = subTrack.trackLimitsColor;
+                                    Gizmos.DrawLine(previousRightPos, rightPos);
+                                    Gizmos.DrawLine(previousLeftPos, leftPos);
                                 }
                             }
 
                         }
-                        X++;
+                        editModeDrawCount++;
                     }
-                    if (a.myMainTrackInitial == 0)
+                    if (subTrack.myMainTrackInitial == 0)
                     {
-                        Gizmos.DrawCube(manager.waypointsManager.waypointsSerialized[a.mainTrackInitialWaypoint].transform.position, Vector3.one * 2.5f);
-                        Gizmos.DrawCube(manager.waypointsManager.waypointsSerialized[a.mainTrackEndWaypoint].transform.position, Vector3.one * 2.5f);
+                        Gizmos.DrawCube(manager.waypointsManager.waypointsSerialized[subTrack.mainTrackInitialWaypoint].transform.position, Vector3.one * 2.5f);
+                        Gizmos.DrawCube(manager.waypointsManager.waypointsSerialized[subTrack.mainTrackEndWaypoint].transform.position, Vector3.one * 2.5f);
                     }
                     else
                     {
-                        Gizmos.DrawCube(manager.mainManager[a.myMainTrackInitial - 1].waypointsSerialized[a.mainTrackInitialWaypoint].transform.position, Vector3.one * 2.5f);
-                        Gizmos.DrawCube(manager.mainManager[a.myMainTrackEnd - 1].waypointsSerialized[a.mainTrackEndWaypoint].transform.position, Vector3.one * 2.5f);
+                        Gizmos.DrawCube(manager.mainManager[subTrack.myMainTrackInitial - 1].waypointsSerialized[subTrack.mainTrackInitialWaypoint].transform.position, Vector3.one * 2.5f);
+                        Gizmos.DrawCube(manager.mainManager[subTrack.myMainTrackEnd - 1].waypointsSerialized[subTrack.mainTrackEndWaypoint].transform.position, Vector3.one * 2.5f);
                     }
                 }
             }
@@ -505,19 +505,19 @@ public class IRDSWPManager : IRDSMonobehaviorSingleton<IRDSWPManager>
 
     public void ActivateMarkerRenderers()
     {
-        Transform[] Transforms = waypointContainer.GetComponentsInChildren<Transform>();
-        Transform[] Transforms2 = roadCameraPositionContainer.GetComponentsInChildren<Transform>();
-        Transform[] Transforms3 = waypointPitsContainer.GetComponentsInChildren<Transform>();
-        activateMeshWaypoints(Transforms, EditMode, false);
-        activateMeshWaypoints(Transforms3, EditMode, false);
-        activateMeshWaypoints(Transforms2, EditMode, false);
+        Transform[] waypointTransforms = waypointContainer.GetComponentsInChildren<Transform>();
+        Transform[] roadCameraTransforms = roadCameraPositionContainer.GetComponentsInChildren<Transform>();
+        Transform[] pitWaypointTransforms = waypointPitsContainer.GetComponentsInChildren<Transform>();
+        activateMeshWaypoints(waypointTransforms, EditMode, false);
+        activateMeshWaypoints(pitWaypointTransforms, EditMode, false);
+        activateMeshWaypoints(roadCameraTransforms, EditMode, false);
         activateMeshWaypoints(trackCenterContainer.GetComponentsInChildren<Transform>(), EditMode, false);
 
         if (AditionalPointsToShow.Length != 0)
         {
-            foreach (var a in AditionalPointsToShow)
+            foreach (var points in AditionalPointsToShow)
             {
-                var AditionalPointsToShowWaypoints = a.GetComponentsInChildren<Transform>();
+                var AditionalPointsToShowWaypoints = points.GetComponentsInChildren<Transform>();
                 activateMeshWaypoints(AditionalPointsToShowWaypoints, EditMode, false);
             }
         }
@@ -525,14 +525,14 @@ public class IRDSWPManager : IRDSMonobehaviorSingleton<IRDSWPManager>
         if (manager.mainManager.Count > 0)
         {
 
-            foreach (var a in manager.mainManager)
+            foreach (var subTrack in manager.mainManager)
             {
-                if (a.trackCenter)
+                if (subTrack.trackCenter)
                 {
 
-                    var b1 = a.waypointContainer.GetComponentsInChildren<Transform>();
-                    activateMeshWaypoints(b1, EditMode, false);
-                    activateMeshWaypoints(a.trackCenterContainer.GetComponentsInChildren<Transform>(), EditMode, false);
+                    var subTrackWaypoints = subTrack.waypointContainer.GetComponentsInChildren<Transform>();
+                    activateMeshWaypoints(subTrackWaypoints, EditMode, false);
+                    activateMeshWaypoints(subTrack.trackCenterContainer.GetComponentsInChildren<Transform>(), EditMode, false);
 
                 }
             }
@@ -638,10 +638,10 @@ public class IRDSWPManager : IRDSMonobehaviorSingleton<IRDSWPManager>
             GetWaypoinsPitsInitial();
             radiusPit1 = GetRadius(waypointsPitsSerialized);
         }
-        foreach (var a in transform.root.GetComponent<IRDSManager>().mainManager)
+        foreach (var subTrack in transform.root.GetComponent<IRDSManager>().mainManager)
         {
-            ProcessTrackData(a.waypointsSerialized, a.waypointsLeftSerialized, a.waypointsRightSerialized, ref a.SegmentDistanceFromStart1, ref a.radius1, ref a.radiusHill1, ref a.bankedAngle1, ref a.currentWaypointLeft1, ref a.currentWaypointRight1);
-            a.dataNotProcessed = false;
+            ProcessTrackData(subTrack.waypointsSerialized, subTrack.waypointsLeftSerialized, subTrack.waypointsRightSerialized, ref subTrack.SegmentDistanceFromStart1, ref subTrack.radius1, ref subTrack.radiusHill1, ref subTrack.bankedAngle1, ref subTrack.currentWaypointLeft1, ref subTrack.currentWaypointRight1);
+            subTrack.dataNotProcessed = false;
         }
         dataNotProcessed = false;
     }
