@@ -482,12 +482,10 @@ public class IRDSStatistics : IRDSMonobehaviorSingleton <IRDSStatistics>
 
     internal void timeFormat(float ellapsedTime, out string timeCounter)
     {
-        float ellapsedTime1 = ellapsedTime;
-
-        hour = Mathf.FloorToInt(ellapsedTime1 / 3600);
-        min = Mathf.FloorToInt((ellapsedTime1 - (hour * 3600)) / 60);
-        sec = Mathf.FloorToInt(ellapsedTime1 - (hour * 3600) - min * 60);
-        fraction = Mathf.FloorToInt((ellapsedTime1 - ((hour * 3600) + min * 60) - (float)sec) * 100);
+        hour = Mathf.FloorToInt(ellapsedTime / 3600);
+        min = Mathf.FloorToInt((ellapsedTime - (hour * 3600)) / 60);
+        sec = Mathf.FloorToInt(ellapsedTime - (hour * 3600) - min * 60);
+        fraction = Mathf.FloorToInt((ellapsedTime - ((hour * 3600) + min * 60) - (float)sec) * 100);
 
         if (day == 0 && hour != 0)
         {
@@ -519,12 +517,12 @@ public class IRDSStatistics : IRDSMonobehaviorSingleton <IRDSStatistics>
         return Time.time;
     }
 
-    float getEllapsedTime(float startTime1)
+    float getEllapsedTime(float startTime)
     {
         //Sum the ellapsed time to the current time
-        float ellapsedTime0 = Time.time - startTime1;
+        float ellapsedTime = Time.time - startTime;
 
-        return ellapsedTime0;
+        return ellapsedTime;
 
     }
 
